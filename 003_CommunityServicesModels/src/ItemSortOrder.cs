@@ -1,0 +1,11 @@
+namespace CommunityServices.Models
+{
+  /// <summary>
+  /// Descending is 0 and therefore the default.
+  /// </summary>
+  public enum ItemSortOrder
+  {
+    Descending,
+    Ascending
+  }
+}

@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Windows;
+using Sytato.DataTypes;
+using Sytato.DataTypes.Bible;
+using Sytato.DigitalLibrary;
+using Sytato.DigitalLibrary.Guides;
+using Sytato.DigitalLibrary.GuideTransactions;
+using Sytato.DigitalLibrary.RichText;
+using Sytato.RichText;
+using Sytato.Utility;
+using Sytato.Utility.Threading;
+using Sytato.Utility.Windows;
+using Sytato.Utility.Windows.Threading;
+
+namespace Sytato.DigitalLibrary.Guides.Sections
+{
+    [ObjectiveCVisible]
+	public sealed class ParallelPassagesSection : GuideSection
+	{
+		private const string c_strParallelPassageTraitName = "has-parallel-passages";
+
+		private const int c_nMaxResources = 3;
+
+		public static readonly double ColumnViewWidth = 150d;
+
+		public static readonly string ResultsProperty = ExpressionUtility.GetPropertyName<ParallelPassagesSection, ReadOnlyObservableCollection<ParallelPassageResourceResult>>(x => x.Results);
+
+		private readonly LibraryCatalog m_libraryCatalog;
+
+		private readonly ResourceManager m_resourceManager;
+
+		private readonly KeyLinkManager m_keyLinkManager;
+
+		private readonly ObservableCollection<ParallelPassageResourceResult> m_listResults;
+
+		private readonly ReadOnlyObservableCollection<ParallelPassageResourceResult> m_listResultsReadOnly;
+
+		private double m_fWidth;
+
+		private bool m_bIsNarrowView;
+
+		private bool m_bShowMore;
+
+		private int m_nCurrentIndex;
+
+		private ReadOnlyCollection<ResourceInfo> m_collResources;
+
+		private AsyncWorkToken m_work;
+
+		public override string Name
+		{
+			get
+			{
+				return "ParallelPassages";
+			}
+		}
+
+		public override string Title
+		{
+			get
+			{
+				return OurResources.GuidePanelParallelPassagesSectionTitle;
+			}
+		}
+
+		public override string Description
+		{
+			get
+			{
+				return OurResources.GuidePanelPrepositionUsageSectionDescription;
+			}
+		}
+
+		public override string SortTitle
+		{
+			get
+			{
+				return OurResources.GuidePanelParallelPassagesSectionTitle;
+			}
+		}
+
+		public override GuideKeyKind Kind
+		{
+			get
+			{
+				return default(GuideKeyKind);
+			}
+		}
+
+		public override int Version
+		{
+			get
+			{
+				return 1;
+			}
+		}
+
+		public ReadOnlyObservableCollection<ParallelPassageResourceResult> Results
+		{
+			get
+			{
+				return this.m_listResultsReadOnly;
+			}
+		}
+
+		public Behavior<double> SizeChangedBehavior
+		{
+			get
+			{
+				return new Behavior<double>(new Action<double>(this.SizeChanged));
+			}
+		}
+
+		public ParallelPassagesSection(ResourceManager resourceManager, LibraryCatalog libraryCatalog, KeyLinkManager keyLinkManager)
+		{
+			this.m_libraryCatalog = libraryCatalog;
+			this.m_resourceManager = resourceManager;
+			this.m_keyLinkManager = keyLinkManager;
+			this.m_nCurrentIndex = 0;
+			this.m_listResults = new ObservableCollection<ParallelPassageResourceResult>();
+			this.m_listResultsReadOnly = new ReadOnlyObservableCollection<ParallelPassageResourceResult>(this.m_listResults);
+		}
+
+		protected override GuideSection OnCopy()
+		{
+			return new ParallelPassagesSection(this.m_resourceManager, this.m_libraryCatalog, this.m_keyLinkManager);
+		}
+
+		protected override IEnumerable<RichTextElement> ExportToRichTextCore(Size pageSize)
+		{
+			List<RichTextElement> list = new List<RichTextElement>(GuideSectionExportUtility.CreateSectionHeading(this.Title, base.Subtitle));
+			foreach (ParallelPassageResourceResult current in this.m_listResults)
+			{
+				List<RichTextElement> list2 = list;
+				RichTextHeading richTextHeading = new RichTextHeading();
+				richTextHeading.Level = new int?(3);
+				richTextHeading.Margin = new RichTextFrameThickness?(new RichTextFrameThickness(0.0, 8.0, 0.0, 4.0));
+				richTextHeading.FontBold = new bool?(true);
+				using (RichTextUtility.AddScopedElement(list2, richTextHeading))
+				{
+					list.Add(new RichTextRun
+					{
+						Text = current.ResourceTitle
+					});
+				}
+				foreach (ParallelPassageSectionResult current2 in current.AllParallelPassageSectionResults)
+				{
+					using (RichTextUtility.AddScopedElement(list, new RichTextParagraph()))
+					{
+						using (RichTextUtility.AddScopedElement(list, new RichTextResourceLink
+						{
+							ResourceId = current.ResourceId,
+							Position = current2.SectionPosition.SaveToString()
+						}))
+						{
+							list.Add(new RichTextRun
+							{
+								Text = current2.SectionTitle
+							});
+						}
+					}
+					// Each narrow-row group is exported as one indented paragraph, whatever layout
+					// is currently on screen.
+					foreach (ReadOnlyCollection<ParallelPassageResult> current3 in current2.ParallelSectionNarrowResults)
+					{
+						string text = new string(' ', 3);
+						using (RichTextUtility.AddScopedElement(list, new RichTextParagraph()))
+						{
+							list.Add(new RichTextRun
+							{
+								Text = text
+							});
+							foreach (ParallelPassageResult current4 in current3)
+							{
+								// Links are joined by " || ". The last passage in a row closes the
+								// paragraph instead. Equals compares against Last(), so a
+								// duplicate of the last item earlier in the row would also take
+								// this branch.
+								if (!current4.Equals(current3.Last<ParallelPassageResult>()))
+								{
+									using (RichTextUtility.AddScopedElement(list, new RichTextResourceLink
+									{
+										Reference = current4.Reference
+									}))
+									{
+										list.Add(new RichTextRun
+										{
+											Text = current4.ShortRenderStyle
+										});
+									}
+									list.Add(new RichTextRun
+									{
+										Text = " || "
+									});
+								}
+								else
+								{
+									using (RichTextUtility.AddScopedElement(list, new RichTextResourceLink
+									{
+										Reference = current4.Reference
+									}))
+									{
+										list.Add(new RichTextRun
+										{
+											Text = current4.ShortRenderStyle
+										});
+									}
+									list.Add(new RichTextEndElement());
+									list.Add(new RichTextParagraph());
+								}
+							}
+						}
+					}
+				}
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// Cancels any running load before resetting the state, so an old run cannot append results
+		/// or advance the index after the reset.
+		/// </summary>
+		protected override void Clear()
+		{
+			AsyncWorkTokenUtility.Cancel(ref this.m_work);
+			this.m_listResults.Clear();
+			this.m_bIsNarrowView = false;
+			this.m_bShowMore = false;
+			this.m_nCurrentIndex = 0;
+		}
+
+		protected override void FindMore()
+		{
+			this.m_bShowMore = true;
+			DispatcherAsyncWorker.Start(base.Parent.WorkGroup, ParallelPassagesSection.DoWork(this), ref this.m_work);
+		}
+
+		protected override IEnumerable<AsyncAction> OnStartWork()
+		{
+			return ParallelPassagesSection.DoWork(this);
+		}
+
+		/// <summary>
+		/// Runs in two modes. A first load fetches the prioritized resource list and stops once
+		/// three resources have produced results; a show-more run reuses the saved list and keeps
+		/// going to the end. Either way it resumes at m_nCurrentIndex.
+		/// </summary>
+		private static IEnumerable<AsyncAction> DoWork(ParallelPassagesSection section)
+		{
+			using (section.StartWorking())
+			{
+				BibleReference bibleReference = ((BibleReferenceGuideKey)section.Key).Reference;
+				LibraryCatalog libraryCatalog = section.m_libraryCatalog;
+				ResourceManager resources = section.m_resourceManager;
+				KeyLinkManager linker = section.m_keyLinkManager;
+				// The show-more flag and start index are copied here on the UI thread because the
+				// body below switches to the thread pool.
+				bool bShowMore = section.m_bShowMore;
+				int nCurrentIndex = section.m_nCurrentIndex;
+				yield return AsyncActions.SwitchToThreadPool;
+				// On show-more this relies on m_collResources saved by an earlier run. FindMore is
+				// only meaningful after a run has set CanContinue.
+				ReadOnlyCollection<ResourceInfo> readOnlyCollection = bShowMore ? section.m_collResources : ParallelPassagesSection.GetParallelPassageResources(libraryCatalog, linker, bibleReference.DataType, AsyncWorkItem.Current);
+				IEnumerator<ResourceInfo> collectionEnumerator = readOnlyCollection.Skip(nCurrentIndex).GetEnumerator();
+				using (collectionEnumerator)
+				{
+					while (collectionEnumerator.MoveNext())
+					{
+						ResourceInfo current = collectionEnumerator.Current;
+						AsyncWorkItem<ParallelPassageResourceResult> asyncWorkItem;
+						yield return AsyncActions.Execute<ParallelPassageResourceResult>(ParallelPassagesSectionUtility.DoResourceWork(current, resources, bibleReference), out asyncWorkItem);
+						ParallelPassageResourceResult result = asyncWorkItem.Result;
+						yield return AsyncActions.SwitchToSyncContext;
+						// The index advances for every resource tried, including ones with no
+						// results, so a later show-more run never queries the same resource twice.
+						section.m_nCurrentIndex++;
+						if (result != null && result.AllParallelPassageSectionResults.Count != 0)
+						{
+							section.m_listResults.Add(result);
+							// A newly added result takes the current layout, because
+							// UpdateViewKind below only pushes the flag to all results when the
+							// flag actually changes.
+							result.AllParallelPassageSectionResults.ForEach(delegate(ParallelPassageSectionResult resultPassage)
+							{
+								resultPassage.IsNarrowView = section.m_bIsNarrowView;
+							});
+							section.UpdateViewKind();
+							// On a first load with three resources already showing, the loop stops
+							// here and the remaining resources wait for FindMore. The limit is
+							// counted in resources that produced results, not in resources tried.
+							if (!bShowMore && section.m_listResultsReadOnly.Count >= 3)
+							{
+								break;
+							}
+						}
+						yield return AsyncActions.SwitchToThreadPool;
+					}
+				}
+				yield return AsyncActions.SwitchToSyncContext;
+				section.HasContent = section.m_listResultsReadOnly.Count != 0;
+				// CanContinue is true only when the loop broke early. For example, if 5 resources
+				// exist and the third one tried makes the list reach 3, the index is 3 and 3 < 5.
+				section.CanContinue = (section.m_nCurrentIndex < readOnlyCollection.Count);
+				// The list is saved for the next show-more run. It is assigned on the UI thread,
+				// after the loop.
+				section.m_collResources = readOnlyCollection;
+			}
+		}
+
+		private static ReadOnlyCollection<ResourceInfo> GetParallelPassageResources(LibraryCatalog libraryCatalog, KeyLinkManager keyLinkManager, DataType dataType, IWorkState workState)
+		{
+			return keyLinkManager.PrioritizeResources(dataType, libraryCatalog.GetResourcesHavingTrait(c_strParallelPassageTraitName, new ResourceFieldSet(new ResourceField[]
+			{
+				ResourceField.Extensions,
+				ResourceField.Index
+			})), workState);
+		}
+
+		private void SizeChanged(double fWidth)
+		{
+			// Exact comparison of the width skips layout work when the reported width has not
+			// changed.
+			if (this.m_fWidth != fWidth)
+			{
+				this.m_fWidth = fWidth;
+				this.UpdateViewKind();
+			}
+		}
+
+		private void UpdateViewKind()
+		{
+			// The widest result sets the layout. Only the first section of each resource is
+			// measured, so every result must have at least one section. DoWork only adds results
+			// with a nonzero section count.
+			int num = this.m_listResultsReadOnly.IsNullOrEmpty<ParallelPassageResourceResult>() ? 0 : this.m_listResultsReadOnly.Select(delegate(ParallelPassageResourceResult result)
+			{
+				return result.AllParallelPassageSectionResults[0].ColumnHeaders.Count;
+			}).Max();
+			// Each column needs 150 units. For example, 4 columns need 600 units, so a width of
+			// 500 switches to the narrow layout.
+			bool flag = num * ParallelPassagesSection.ColumnViewWidth > this.m_fWidth;
+			if (this.m_bIsNarrowView != flag)
+			{
+				this.m_bIsNarrowView = flag;
+				this.m_listResultsReadOnly.SelectMany((ParallelPassageResourceResult result) => result.AllParallelPassageSectionResults).ForEach(delegate(ParallelPassageSectionResult results)
+				{
+					results.IsNarrowView = flag;
+				});
+			}
+		}
+	}
+}
