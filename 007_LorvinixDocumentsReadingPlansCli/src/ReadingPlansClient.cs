@@ -452,15 +452,15 @@ namespace Lorvinix.Documents.ReadingPlans.Client
                 // If the enum value combines several flags, ToString yields a comma-and-space list
                 // such as "X, Y". Lowercasing and removing spaces turns that into "x,y", the form
                 // sent to the service.
-                path += "&refInclude= " + refInclude.Value.ToString().ToLower().Replace(" ", "");
+                path += "&refInclude=" + refInclude.Value.ToString().ToLower().Replace(" ", "");
             }
             if (contentsEntryInclude.HasValue)
             {
-                path += "&contentsEntryInclude= " + contentsEntryInclude.Value.ToString().ToLower().Replace(" ", "");
+                path += "&contentsEntryInclude=" + contentsEntryInclude.Value.ToString().ToLower().Replace(" ", "");
             }
             if (displayArticleInclude.HasValue)
             {
-                path += "&displayArticleInclude= " + displayArticleInclude.Value.ToString().ToLower().Replace(" ", "");
+                path += "&displayArticleInclude=" + displayArticleInclude.Value.ToString().ToLower().Replace(" ", "");
             }
             // An empty string means no option was set. Returning early avoids a trailing "?".
             if (path.Length == 0)

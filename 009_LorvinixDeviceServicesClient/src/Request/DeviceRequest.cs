@@ -2,6 +2,7 @@ using System;
 using Sytato.Utility.Json.Web;
 using Sytato.Utility.Net;
 using Lorvinix.DeviceServices.Client.Response.Devices;
+using AccountServices.Models.Devices;
 using Lorvinix.DeviceServices.Models;
 
 namespace Lorvinix.DeviceServices.Client.Request

@@ -1,4 +1,5 @@
 using Sytato.Utility.Json.Web;
+using AccountServices.Models.Devices;
 using Lorvinix.DeviceServices.Models;
 
 namespace Lorvinix.DeviceServices.Client.Response.Devices
