@@ -12,6 +12,15 @@ namespace Sytato.Native
         private readonly global::ClrUtil.SnapWindowPointer m_npSnapWindow;
 
         /// <summary>
+        /// Creates the native snap object that the messages are passed to.
+        /// </summary>
+        public unsafe SnapWindowImpl()
+        {
+            global::WinUtil.CSnapWindow* pSnapWindow = (global::WinUtil.CSnapWindow*)global::Module1.@new((uint)sizeof(global::WinUtil.CSnapWindow));
+            this.m_npSnapWindow = new global::ClrUtil.SnapWindowPointer(global::Module1.fe(pSnapWindow));
+        }
+
+        /// <summary>
         /// Returns true for the four message numbers below, whatever handled is set to. Any other
         /// message returns false and leaves result and handled unchanged.
         /// </summary>
