@@ -24,9 +24,9 @@ namespace Lorvinix.Documents.Contracts.MobileResources
             // Convenience "copy constructor" for implementing Clone.
         }
 
-        public MobileResourceSyncItem Clone()
+        public DeviceAppSyncItem Clone()
         {
-            return (MobileResourceSyncItem)CloneCore();
+            return (DeviceAppSyncItem)CloneCore();
         }
 
         protected override Boolean IsEquivalentToCore(SyncItem other)

@@ -4,7 +4,6 @@ using Sytato.Utility.Json.Serializers;
 using Sytato.Utility.Json.Web;
 using Sytato.Utility.Net;
 using Sytato.Utility.Threading;
-using Lorvinix.Documents.Contracts.Properties;
 using Newtonsoft.Json;
 using Lorvinix.Documents.Contracts.NotesDocs;
 

@@ -9,6 +9,11 @@ namespace Lorvinix.Documents.Contracts.ReadingPlans
     public enum ReadingPlanFrequencyDays
     {
         /// <summary>
+        /// No day.
+        /// </summary>
+        None        = 0,
+
+        /// <summary>
         /// Represents Sunday.
         /// </summary>
         Sunday      = 1 << (int) DayOfWeek.Sunday,

@@ -14,10 +14,10 @@ namespace Lorvinix.Documents.Contracts.WordLists
         }
 
         /// <summary>
-        /// Copies only this type's fields; no base constructor is chained, so nothing from the
-        /// SyncItem base is carried into the clone.
+        /// Copies this type's fields; the base constructor copies those of SyncItem.
         /// </summary>
         private MemorySessionSyncItem(MemorySessionSyncItem source)
+            : base(source)
         {
             ListId = source.ListId;
             ListModifiedDate = source.ListModifiedDate;
