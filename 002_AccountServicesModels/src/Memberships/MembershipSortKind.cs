@@ -7,6 +7,7 @@ namespace AccountServices.Models.Memberships
 	{
 		None,
 		Alias,
-		DateJoined
+		DateJoined,
+		FriendlyName
 	}
 }
