@@ -19,6 +19,22 @@ namespace Sytato.Utility
 			m_b = b;
 		}
 
+		/// <summary>
+		/// The color of the four channels (each 0 to 255).
+		/// </summary>
+		public static Color32 FromArgb(int a, int r, int g, int b)
+		{
+			return new Color32(checked((byte) a), checked((byte) r), checked((byte) g), checked((byte) b));
+		}
+
+		/// <summary>
+		/// The opaque color of the three channels (each 0 to 255).
+		/// </summary>
+		public static Color32 FromRgb(int r, int g, int b)
+		{
+			return FromArgb(255, r, g, b);
+		}
+
 		public byte A => m_a;
 		public byte R => m_r;
 		public byte G => m_g;
