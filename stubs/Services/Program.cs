@@ -19,6 +19,8 @@ namespace Services
 		{
 			return new Service[]
 			{
+				new Accounts.AccountService(),
+				new Sync.SyncService(),
 			};
 		}
 

@@ -76,6 +76,14 @@ namespace Services
 		}
 
 		/// <summary>
+		/// A status with the bytes as a body of the specified type.
+		/// </summary>
+		public static ServiceResult Bytes(HttpStatusCode status, string contentType, byte[] body)
+		{
+			return new ServiceResult(status, body, contentType);
+		}
+
+		/// <summary>
 		/// Adds a response header and returns this result.
 		/// </summary>
 		public ServiceResult WithHeader(string name, string value)
