@@ -19,6 +19,7 @@ namespace BRIVIVEX.Indexer
 	/// </summary>
 	public enum IndexerProcessCommand
 	{
+		Nothing = 0,
 		EnterDownloadOnlyMode = 1,
 		UpdateDownloadTime = 2,
 		IgnoreDownloadTime = 3,

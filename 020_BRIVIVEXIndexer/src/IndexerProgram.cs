@@ -20,6 +20,7 @@ using System.Reflection;
 using Sytato.Globalization;
 using BRIVIVEX.Indexer;
 using System.Collections.ObjectModel;
+using LicenseManager = Sytato.DigitalLibrary.LicenseManager;
 
 namespace BRIVIVEX.Indexer
 {

@@ -407,17 +407,8 @@ namespace BRIVIVEX.Indexer
 
 			// Set up the state for monitoring downloads.
 			KnownUpdatesSet = new HashSet<DownloadableUpdate>();
-			StatusToUpdateDictionary = new Dictionary<DownloadableUpdateStatus, List<DownloadableUpdate>>
-			{
-				{ DownloadableUpdateStatus.NotStarted, new List<DownloadableUpdate>() },
-				{ DownloadableUpdateStatus.Requested, new List<DownloadableUpdate>() },
-				{ DownloadableUpdateStatus.Starting, new List<DownloadableUpdate>() },
-				{ DownloadableUpdateStatus.Downloading, new List<DownloadableUpdate>() },
-				{ DownloadableUpdateStatus.Succeeded, new List<DownloadableUpdate>() },
-				{ DownloadableUpdateStatus.Failed, new List<DownloadableUpdate>() },
-				{ DownloadableUpdateStatus.Cancelled, new List<DownloadableUpdate>() },
-				{ DownloadableUpdateStatus.IncompleteUpdate, new List<DownloadableUpdate>() }
-			};
+			StatusToUpdateDictionary = Enum.GetValues(typeof(DownloadableUpdateStatus)).Cast<DownloadableUpdateStatus>()
+				.ToDictionary(status => status, status => new List<DownloadableUpdate>());
 
 			// Perform any final tasks necessary now that application downloads are complete.
 			FinalizeApplicationUpdates();
