@@ -2,6 +2,7 @@ namespace Lorvinix.WebBrowser
 {
 	using System.Windows.Input;
     using Awesomium.Mono;
+    using CursorType = Awesomium.Mono.CursorType;
 
 	/// <summary>
 	/// Provides a custom set of extension methods.

@@ -11,6 +11,8 @@ using Sytato.Utility;
 using Sytato.Utility.Logging;
 using Sytato.Utility.Windows;
 using Awesomium.Mono;
+using CursorType = Awesomium.Mono.CursorType;
+using MouseButton = System.Windows.Input.MouseButton;
 
 /// <summary>
 /// WPF user control wrapper for <see cref="WebBrowserModel"/>.
