@@ -1,4 +1,3 @@
-using Microsoft.Contracts;
 using System.Collections.Generic;
 using System.Linq;
 

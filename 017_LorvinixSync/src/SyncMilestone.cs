@@ -19,7 +19,7 @@ namespace Lorvinix.Sync
 			return new SyncMilestone(revisionNumber, itemId, lastCompletedRevisionNumber);
 		}
 
-		public static SyncMilestone FromRevisionNumberAndItemId(long? revisionNumber, string itemId)
+		public static SyncMilestone FromRevisionNumberAndItemId(long? revisionNumber, string itemId = null)
 		{
 			return new SyncMilestone(revisionNumber, itemId);
 		}

@@ -53,7 +53,7 @@ namespace Lorvinix.Sync
 						.Select(x => new SyncError()
 						{
 							SubmittedItemId = x.SubmittedItemId,
-							ErrorCode = SyncErrorType.InvalidItemDownloaded
+							ErrorCode = SyncErrorCode.InvalidItemDownloaded
 						}))
 					.ToReadOnlyCollection()
 					.NullIfEmpty()

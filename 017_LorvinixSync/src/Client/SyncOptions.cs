@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.Contracts;
 using Sytato.Utility;
-using Sytato.Utility.Requests;
 
 namespace Lorvinix.Sync.Client
 {

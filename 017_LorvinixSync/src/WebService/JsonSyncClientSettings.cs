@@ -2,8 +2,6 @@ using System.ComponentModel.Composition;
 using System.Diagnostics.Contracts;
 using Sytato.Utility;
 using Sytato.Utility.Json.Web;
-using Sytato.Utility.Parsers;
-using Sytato.Utility.Web;
 using Lorvinix.Sync.WebService;
 
 namespace Lorvinix.Sync.WebService {

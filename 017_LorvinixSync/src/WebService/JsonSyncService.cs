@@ -138,8 +138,8 @@ namespace Lorvinix.Sync.WebService
 				if (response.OK != null)
 				{
 					var result = response.OK;
-					if (result.Version != SyncLatestItemsResult.CurrentVersion)
-						throw new SyncClientException(StringUtility.FormatInvariant(c_unsupportedVersionMessageFormat, result.Version, SyncLatestItemsResult.CurrentVersion));
+					if (result.Version != SyncLatestItemsResult<SyncItem>.CurrentVersion)
+						throw new SyncClientException(StringUtility.FormatInvariant(c_unsupportedVersionMessageFormat, result.Version, SyncLatestItemsResult<SyncItem>.CurrentVersion));
 					return result;
 				}
 				else if (response.ServiceUnavailable)

@@ -133,6 +133,104 @@ namespace Lorvinix.Sync.Client.Database
         }
 
         /// <inheritdoc />
+        protected sealed override void IntegrateSubmitResultCore(SyncSubmitResult<TSyncItem> result, SyncClientSyncResult syncResult, IWorkState state)
+        {
+            var changes = new List<SyncItemChange>();
+            var newRevisionNumbers = new List<SyncItemIdAndRevisionNumber>();
+            var supportsPatching = SupportsPatching();
+            using (OpenConnection())
+            using (BeginTransaction())
+            {
+                PreIntegrateSubmitResult(result, state);
+
+                // Only items still PendingSync take the result; an item edited since it was
+                // gathered is Modified again and goes up on the next sync.
+                foreach (var itemId in result.SuccessfulItemIds.EmptyIfNull())
+                {
+                    if (GetItemState(itemId) == SyncClientItemState.PendingSync)
+                    {
+                        if (IsItemDeleted(itemId))
+                        {
+                            DeleteItem(itemId);
+                        }
+                        else
+                        {
+                            DoSetItemRevisionNumber(itemId, result.NewRevisionNumber, newRevisionNumbers);
+                            SetItemState(itemId, SyncClientItemState.Synced);
+                            if (supportsPatching)
+                                UpdateItemToPatch(ReadItem(itemId));
+                        }
+                    }
+                    ++syncResult.UploadSuccessCount;
+                }
+
+                foreach (var error in result.Errors.EmptyIfNull())
+                {
+                    var itemId = error.SubmittedItemId;
+                    var itemState = itemId == null ? null : GetItemState(itemId);
+                    if (itemState != null && error.ErrorCode == SyncErrorCode.NoPermission)
+                    {
+                        DoLosePermission(itemId, itemState, changes, syncResult);
+                        continue;
+                    }
+
+                    if (error.ErrorCode != SyncErrorCode.PendingSubmit)
+                    {
+                        if (itemState == SyncClientItemState.PendingSync)
+                            SetItemState(itemId, SyncClientItemState.SubmitError);
+                        ++syncResult.UploadErrorCount;
+                    }
+                }
+
+                foreach (var conflict in result.Conflicts.EmptyIfNull())
+                {
+                    var itemId = conflict.SubmittedItemId;
+                    if (GetItemState(itemId) != SyncClientItemState.PendingSync)
+                        continue;
+
+                    if (conflict.Recommendation == SyncConflictResolution.OverwriteClientItem && conflict.ConflictingItem != null)
+                    {
+                        var conflictingItem = ApplyAnyConflictItemPatch(conflict.ConflictingItem);
+                        if (conflictingItem != null)
+                        {
+                            DoUpdateItem(conflictingItem, SyncClientItemState.Synced, changes);
+                            ++syncResult.UploadSuccessCount;
+                            continue;
+                        }
+                    }
+                    else if (conflict.Recommendation == SyncConflictResolution.OverwriteServerItem)
+                    {
+                        // resubmitted against the server's revision, or as a new item when the server has none
+                        SetItemRevisionNumber(itemId, conflict.ConflictingItem == null ? null : conflict.ConflictingItem.RevisionNumber);
+                        SetItemState(itemId, SyncClientItemState.Modified);
+                        ++syncResult.UploadConflictCount;
+                        continue;
+                    }
+                    else if (conflict.Recommendation == SyncConflictResolution.MergeItems && conflict.RecommendedItem != null)
+                    {
+                        var recommendedItem = ApplyAnyConflictItemPatch(conflict.RecommendedItem);
+                        if (recommendedItem != null)
+                        {
+                            UpdateItem(recommendedItem, SyncClientItemState.Modified);
+                            ++syncResult.UploadConflictCount;
+                            continue;
+                        }
+                    }
+
+                    SetItemState(itemId, SyncClientItemState.SubmitError);
+                    ++syncResult.UploadErrorCount;
+                }
+
+                CommitTransaction();
+            }
+
+            PostIntegrateSubmitResult(state);
+            ReportNewRevisionNumbers(newRevisionNumbers);
+            if (changes.Count != 0)
+                DoReportChangedItems(changes.AsReadOnly());
+        }
+
+        /// <inheritdoc />
         protected sealed override SyncMilestones GetLastKnownMilestonesCore()
         {
             using (OpenConnection())
@@ -585,12 +683,11 @@ namespace Lorvinix.Sync.Client.Database
                     UpdateItem(item, state);
                 }
 
-                // A change is reported only when the deleted flag actually flips. The kind follows
-                // the stored flag: when the stored copy was deleted and the incoming one is not, a
-                // Delete is recorded.
+                // A change is reported only when the deleted flag actually flips: Delete when the
+                // incoming item is deleted, Undelete when the stored copy was.
                 if (isDeleted != itemIsDeleted)
                 {
-                    var changeKind = isDeleted ? SyncItemChangeKind.Delete : SyncItemChangeKind.Undelete;
+                    var changeKind = itemIsDeleted ? SyncItemChangeKind.Delete : SyncItemChangeKind.Undelete;
                     var changeHint = CreateHintForChange(preUpdateOrDeleteInfo, item, state, changeKind);
                     changes.Add(new SyncItemChange(itemId, changeKind, changeHint));
                 }

@@ -10,6 +10,7 @@ namespace Lorvinix.Sync.Client.Database
 	{
 		Add,
 		Update,
-		Delete
+		Delete,
+		Undelete
 	}
 }

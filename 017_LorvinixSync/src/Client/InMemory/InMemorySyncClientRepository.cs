@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Sytato.Utility.Threading;
 using Lorvinix.Sync.Client;
-using Microsoft.Contracts;
 
 namespace Lorvinix.Sync.Client.InMemory
 {
@@ -293,9 +292,9 @@ namespace Lorvinix.Sync.Client.InMemory
                             continue;
                         }
 
-                        // A UseRecommendedItem without a recommended item, and any other
+                        // A MergeItems without a recommended item, and any other
                         // recommendation, falls through to SubmitError.
-                        if (conflict.Recommendation == SyncConflictResolution.UseRecommendedItem
+                        if (conflict.Recommendation == SyncConflictResolution.MergeItems
                             && conflict.RecommendedItem != null)
                         {
                             record.Item = (TSyncItem)conflict.RecommendedItem.Clone();

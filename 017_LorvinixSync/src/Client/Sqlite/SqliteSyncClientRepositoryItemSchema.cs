@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 using Sytato.Utility;
 using Sytato.Utility.Json;
-using Lorvinix.Utility;
 
 namespace Lorvinix.Sync.Client.Sqlite {
 	/// <summary>

@@ -142,13 +142,82 @@ namespace Lorvinix.Sync.Server.InMemory
 
 				items = items.OrderBy(item => item.RevisionNumber).ThenBy(item => item.Id, StringComparer.Ordinal).ToList().AsReadOnly();
 
-				result.Permissions = syncPermissions.NullIfEmpty();
+				result.Permissions = syncPermissions?.ToList().NullIfEmpty();
 				// The milestone sits one past the current count, so a client holding it sees only
 				// grants appended after this call.
 				result.PermissionMilestone = SyncMilestone.FromRevisionNumberAndItemId(m_permissions.Count + 1, null);
 				result.Items = items.NullIfEmpty();
 				result.ItemMilestone = SyncMilestone.FromRevisionNumberAndItemId(m_records.Count + 1, null);
 				return result;
+			}
+		}
+
+		protected override SyncSubmitResult<TSyncItem> SubmitItemsCore(SyncClientIds clientIds, IEnumerable<TSyncItem> items, SyncSubmitItemsSettings settings)
+		{
+			lock (m_lock)
+			{
+				if (clientIds.ServerId != null && clientIds.ServerId != m_serverId)
+					return CreateSubmitResultForWrongServerId(items);
+
+				var successfulItemIds = new List<string>();
+				var errors = new List<SyncError>();
+				var conflicts = new List<SyncConflict<TSyncItem>>();
+				var accepted = new List<TSyncItem>();
+				foreach (TSyncItem item in items.OrderBy(x => x.Id, StringComparer.Ordinal))
+				{
+					TSyncItem existing = m_records.Where(x => x.Item.Id == item.Id).OrderByDescending(x => x.Item.RevisionNumber).Select(x => x.Item).FirstOrDefault();
+					string existingClientId = m_records.Where(x => x.Item == existing).Select(x => x.ClientId).FirstOrDefault();
+
+					if (clientIds.UserId != null && (existing != null ? !UserHasAccess(clientIds.UserId, item.Id) : GetAccessPermission(clientIds.UserId, item.Id) == false))
+					{
+						errors.Add(new SyncError { SubmittedItemId = item.Id, ErrorCode = SyncErrorCode.NoPermission });
+						continue;
+					}
+
+					long? revision = item.RevisionNumber;
+					if (revision == -999 ||
+						(existing == null && revision == null) ||
+						(existing != null && revision == existing.RevisionNumber) ||
+						(existing != null && clientIds.ClientId == existingClientId && item.ModifiedDate >= existing.ModifiedDate))
+					{
+						accepted.Add(item);
+						continue;
+					}
+
+					var conflict = new SyncConflict<TSyncItem>
+					{
+						SubmittedItemId = item.Id,
+						SubmittedItem = item,
+						OriginalItem = revision == null ? null : m_records.Where(x => x.Item.Id == item.Id && x.Item.RevisionNumber == revision).Select(x => (TSyncItem) x.Item.Clone()).FirstOrDefault(),
+						ConflictingItem = existing == null ? null : (TSyncItem) existing.Clone(),
+					};
+					SyncServerUtility.ResolveConflict(conflict);
+					if (conflict.Recommendation == SyncConflictResolution.OverwriteServerItem)
+						accepted.Add(item);
+					else
+						conflicts.Add(conflict);
+				}
+
+				long? newRevisionNumber = null;
+				if (accepted.Count != 0)
+				{
+					newRevisionNumber = m_records.Count + 1;
+					foreach (TSyncItem item in accepted)
+					{
+						var newItem = (TSyncItem) item.Clone();
+						newItem.RevisionNumber = newRevisionNumber;
+						m_records.Add(new Record { Item = newItem, ClientId = clientIds.ClientId, UserId = clientIds.UserId });
+						successfulItemIds.Add(item.Id);
+					}
+				}
+
+				return new SyncSubmitResult<TSyncItem>
+				{
+					NewRevisionNumber = newRevisionNumber,
+					SuccessfulItemIds = successfulItemIds.AsReadOnly().NullIfEmpty(),
+					Errors = errors.AsReadOnly().NullIfEmpty(),
+					Conflicts = conflicts.AsReadOnly().NullIfEmpty(),
+				};
 			}
 		}
 
