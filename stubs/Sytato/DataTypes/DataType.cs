@@ -294,7 +294,7 @@ namespace Sytato.DataTypes
 		/// True if the references intersect once the second is converted to the type of the first (or the first to the
 		/// type of the second).
 		/// </summary>
-		public static bool IntersectsWithConversion(DataTypeReference reference, DataTypeReference other)
+		public static bool IntersectsWithConversion(this DataTypeReference reference, DataTypeReference other)
 		{
 			if (reference == null || other == null)
 				return false;
@@ -305,6 +305,45 @@ namespace Sytato.DataTypes
 			if (reference.CanConvertTo(other.DataType))
 				return reference.ConvertTo(other.DataType).Any(other.Intersects);
 			return false;
+		}
+
+		/// <summary>
+		/// True if any of the references intersects the reference (with conversion).
+		/// </summary>
+		public static bool HasIntersectingReference(this IEnumerable<DataTypeReference> references, DataTypeReference reference)
+		{
+			return references.Any(x => x.IntersectsWithConversion(reference));
+		}
+
+		/// <summary>
+		/// The references converted to the data type; those that can't be converted are left out.
+		/// </summary>
+		public static IEnumerable<DataTypeReference> ConvertToOrOmit(this IEnumerable<DataTypeReference> references, DataType dataType)
+		{
+			return references.Where(x => x.CanConvertTo(dataType)).SelectMany(x => x.ConvertTo(dataType));
+		}
+
+		/// <summary>
+		/// The references, sorted, with those that overlap or adjoin (e.g. consecutive verses) joined into one and
+		/// duplicates dropped.
+		/// </summary>
+		public static IEnumerable<DataTypeReference> Merge(this IEnumerable<DataTypeReference> references)
+		{
+			DataTypeReference pending = null;
+			foreach (DataTypeReference reference in Sort(references))
+			{
+				DataTypeReference merged = pending?.MergeWith(reference);
+				if (merged != null)
+				{
+					pending = merged;
+					continue;
+				}
+				if (pending != null)
+					yield return pending;
+				pending = reference;
+			}
+			if (pending != null)
+				yield return pending;
 		}
 
 		/// <summary>
@@ -326,7 +365,7 @@ namespace Sytato.DataTypes
 		/// <summary>
 		/// The references in order.
 		/// </summary>
-		public static ReadOnlyCollection<DataTypeReference> Sort(IEnumerable<DataTypeReference> references)
+		public static ReadOnlyCollection<DataTypeReference> Sort(this IEnumerable<DataTypeReference> references)
 		{
 			List<DataTypeReference> list = references.ToList();
 			list.Sort();

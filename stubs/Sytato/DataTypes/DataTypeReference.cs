@@ -118,6 +118,15 @@ namespace Sytato.DataTypes
 		}
 
 		/// <summary>
+		/// The one reference that covers this reference and the next (which sorts after it) when they overlap or adjoin;
+		/// null when they don't. Equal references merge into one.
+		/// </summary>
+		protected internal virtual DataTypeReference MergeWith(DataTypeReference next)
+		{
+			return Equals(next) ? this : null;
+		}
+
+		/// <summary>
 		/// True if the reference of the same data type shares any part with this one.
 		/// </summary>
 		protected virtual bool IntersectsCore(DataTypeReference other)

@@ -68,6 +68,11 @@ namespace Sytato.Globalization
 		public IComparer<string> StringComparer => System.StringComparer.Create(FormatCultureInfo, false);
 
 		/// <summary>
+		/// Compares strings in this culture, ignoring case.
+		/// </summary>
+		public System.StringComparer StringComparerIgnoreCase => System.StringComparer.Create(FormatCultureInfo, true);
+
+		/// <summary>
 		/// Formats in this culture.
 		/// </summary>
 		public string Format(string format, params object[] args)

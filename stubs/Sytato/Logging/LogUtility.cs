@@ -12,7 +12,7 @@ namespace Sytato.Utility.Logging
 		/// <summary>
 		/// Logs the message now, and the elapsed time when the result is disposed.
 		/// </summary>
-		public static IDisposable TimedInfo(Logger logger, string format, params object[] args)
+		public static Scope TimedInfo(Logger logger, string format, params object[] args)
 		{
 			return Timed(logger.Info, format, args);
 		}
@@ -20,12 +20,12 @@ namespace Sytato.Utility.Logging
 		/// <summary>
 		/// Logs the message now at debug level, and the elapsed time when the result is disposed.
 		/// </summary>
-		public static IDisposable TimedDebug(Logger logger, string format, params object[] args)
+		public static Scope TimedDebug(Logger logger, string format, params object[] args)
 		{
 			return Timed(logger.Debug, format, args);
 		}
 
-		private static IDisposable Timed(Action<string, object[]> write, string format, object[] args)
+		private static Scope Timed(Action<string, object[]> write, string format, object[] args)
 		{
 			string message = args == null || args.Length == 0 ? format : StringUtility.FormatInvariant(format, args);
 			write(message, null);

@@ -30,6 +30,11 @@ namespace Sytato.Utility.Logging
 		public void Warn(string format, params object[] args) => Write("WARN", format, args);
 		public void Error(string format, params object[] args) => Write("ERROR", format, args);
 
+		/// <summary>
+		/// Logs the message now at debug level, and the elapsed time when the result is disposed.
+		/// </summary>
+		public Scope TimedDebug(string format, params object[] args) => LogUtility.TimedDebug(this, format, args);
+
 		private void Write(string level, string format, object[] args)
 		{
 			if (!LogManager.IsEnabled)

@@ -15,5 +15,15 @@ namespace Sytato.Utility
 		/// Upper and lower case are the same.
 		/// </summary>
 		IgnoreCase,
+
+		/// <summary>
+		/// The same as <see cref="CaseSensitive"/> (the name the guide sections use).
+		/// </summary>
+		Sensitive = CaseSensitive,
+
+		/// <summary>
+		/// The same as <see cref="IgnoreCase"/> (the name the guide sections use).
+		/// </summary>
+		Insensitive = IgnoreCase,
 	}
 }

@@ -33,7 +33,7 @@ namespace Sytato.Utility
 		/// <summary>
 		/// Parses the name of a value, heeding case; null when the text is not a value of the enum.
 		/// </summary>
-		public static T? TryParse<T>(string value)
+		public static T? TryParse<T>(this string value)
 			where T : struct
 		{
 			return value != null && Enum.TryParse(value, false, out T result) ? result : default(T?);

@@ -11,7 +11,7 @@ namespace Sytato.Utility
 		/// <summary>
 		/// Writes the attribute; a null value writes nothing.
 		/// </summary>
-		public static void WriteAttribute(XmlWriter writer, string name, string value)
+		public static void WriteAttribute(this XmlWriter writer, string name, string value)
 		{
 			if (value != null)
 				writer.WriteAttributeString(name, value);

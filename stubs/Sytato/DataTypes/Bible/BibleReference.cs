@@ -264,6 +264,17 @@ namespace Sytato.DataTypes.Bible
 				: new BibleReference((BibleDataType) dataType, m_start, m_end);
 		}
 
+		protected internal override DataTypeReference MergeWith(DataTypeReference next)
+		{
+			var reference = next as BibleReference;
+			if (reference == null || reference.DataType != DataType)
+				return null;
+			BibleReferencePoint verseAfter = NextVerse;
+			if (!Intersects(reference) && (verseAfter == null || verseAfter != reference.FirstVerse))
+				return null;
+			return DataType.CreateReferenceRange(FirstVerse, LastVerse >= reference.LastVerse ? LastVerse : reference.LastVerse);
+		}
+
 		protected override bool IntersectsCore(DataTypeReference other)
 		{
 			return Intersects((BibleReference) other);

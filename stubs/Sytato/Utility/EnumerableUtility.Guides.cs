@@ -1,0 +1,76 @@
+// Stand-in for the maker's utility library: sequence helpers that the guide sections (011) use.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sytato.Utility.Threading;
+
+namespace Sytato.Utility
+{
+	public static partial class EnumerableUtility
+	{
+		/// <summary>
+		/// The items until the work is cancelled: enumeration stops quietly before the first item read after that.
+		/// </summary>
+		public static IEnumerable<T> UntilCanceled<T>(this IEnumerable<T> sequence, IWorkState state)
+		{
+			foreach (T item in sequence)
+			{
+				if (state != null && state.Canceled)
+					yield break;
+				yield return item;
+			}
+		}
+
+		/// <summary>
+		/// The items until the running work (<see cref="AsyncWorkItem.Current"/>) is cancelled.
+		/// </summary>
+		public static IEnumerable<T> UntilCanceled<T>(this IEnumerable<T> sequence)
+		{
+			return UntilCanceled(sequence, TaskUtility.CurrentWorkState);
+		}
+
+		/// <summary>
+		/// Adds the items to the set.
+		/// </summary>
+		public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
+		{
+			foreach (T item in items)
+				set.Add(item);
+		}
+
+		/// <summary>
+		/// True (with the item) if an item matches.
+		/// </summary>
+		public static bool TryFirst<T>(this IEnumerable<T> sequence, Func<T, bool> predicate, out T first)
+		{
+			foreach (T item in sequence)
+			{
+				if (predicate(item))
+				{
+					first = item;
+					return true;
+				}
+			}
+			first = default(T);
+			return false;
+		}
+
+		/// <summary>
+		/// The base type's view of the items.
+		/// </summary>
+		public static IEnumerable<TBase> Upcast<TDerived, TBase>(this IEnumerable<TDerived> sequence)
+			where TDerived : TBase
+		{
+			return sequence.Select(item => (TBase) item);
+		}
+
+		/// <summary>
+		/// The items of the derived type (others are skipped).
+		/// </summary>
+		public static IEnumerable<TDerived> Downcast<TBase, TDerived>(this IEnumerable<TBase> sequence)
+			where TDerived : TBase
+		{
+			return sequence.OfType<TDerived>();
+		}
+	}
+}
