@@ -28,6 +28,7 @@ namespace Lorvinix.Documents.Contracts.Handouts
     {
       Title = source.Title;
       Xml = source.Xml;
+      References = source.References;
     }
 
     [JsonProperty( "title", NullValueHandling = NullValueHandling.Ignore )]

@@ -1,6 +1,5 @@
 using System;
 using Sytato.Utility;
-using Sytato.Utility.Json.Serializers;
 using Sytato.Utility.Json.Web;
 using Sytato.Utility.Net;
 using Sytato.Utility.Threading;

@@ -106,9 +106,9 @@ namespace Lorvinix.Documents.Contracts.PrayerLists
                     {
                         // Dates must be exactly yyyy-MM-dd. An absent attribute leaves the
                         // property null.
-                        prayerSchedule.StartDate = element.Attribute("start-date").IfNotNull(x => XmlStringToDate(x.Value));
+                        prayerSchedule.StartDate = element.Attribute("start-date").IfNotNull<XAttribute, DateTime?>(x => XmlStringToDate(x.Value));
                         prayerSchedule.UseStartDate = element.Attribute("start-date-selected").IfNotNull(x => Boolean.Parse(x.Value));
-                        prayerSchedule.EndDate = element.Attribute("end-date").IfNotNull(x => XmlStringToDate(x.Value));
+                        prayerSchedule.EndDate = element.Attribute("end-date").IfNotNull<XAttribute, DateTime?>(x => XmlStringToDate(x.Value));
                         prayerSchedule.UseEndDate = element.Attribute("end-date-selected").IfNotNull(x => Boolean.Parse(x.Value));
 
                         var limiterXml = element.Element("limiter");

@@ -182,10 +182,10 @@ namespace Lorvinix.Documents.Contracts.ReadingProgress
 
         protected override bool IsEquivalentToCore(SyncItem other)
         {
-            // Direct cast: comparing with another SyncItem type throws instead of returning false.
-            var readingProgressSyncItem = (ReadingProgressSyncItem)other;
+            var readingProgressSyncItem = other as ReadingProgressSyncItem;
 
-            return this.ResourceId == readingProgressSyncItem.ResourceId &&
+            return readingProgressSyncItem != null &&
+                   this.ResourceId == readingProgressSyncItem.ResourceId &&
                    this.ResourceVersion == readingProgressSyncItem.ResourceVersion &&
                    readingProgressSyncItem.Ranges.AreEqual(this.Ranges, new GenericEqualityComparer<ReadingProgressRange>((x, y) => x.IsEquivalentTo(y)));
         }

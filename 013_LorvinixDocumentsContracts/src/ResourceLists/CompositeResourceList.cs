@@ -6,8 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Sytato.Utility;
-using Sytato.Utility.Encoders;
-using Sytato.Utility.Parsers;
 using Lorvinix.Sync;
 using Newtonsoft.Json;
 

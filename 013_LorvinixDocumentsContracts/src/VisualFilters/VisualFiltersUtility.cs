@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Sytato.Utility.Diagnostics;
 using Sytato.Utility.IfNotNull;
-using Sytato.Utility.Parsers;
 using Sytato.Utility;
 
 namespace Lorvinix.Documents.Contracts.VisualFilters

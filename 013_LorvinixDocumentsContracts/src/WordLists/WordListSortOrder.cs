@@ -2,7 +2,6 @@
 #pragma warning disable 114 // new keyword hiding
 using System.ComponentModel;
 using Sytato.Utility;
-using Sytato.Utility.Parsers;
 using Lorvinix.Sync;
 using Newtonsoft.Json;
 

@@ -170,15 +170,15 @@ namespace Lorvinix.Documents.Contracts.WordLists
         {
             var otherItem = other as WordListSyncItem;
 
-            // Equivalence is one-directional over Entries: only this item's keys are checked, so
-            // extra entries on the other item go unnoticed, and both dictionaries must be
-            // non-null.
+            // Entries match when both are null, or both have the same count and every entry of this
+            // item has an equivalent one under the same key in the other.
             return otherItem != null
                    && otherItem.Title == Title
                    && otherItem.ImportId == ImportId
                    && otherItem.CreatedDate == CreatedDate
                    && Equivalence.SequenceEquivalent(otherItem.SortOrder, SortOrder)
-                   && Entries.All(entry => entry.Value.IsEquivalentTo(otherItem.Entries.GetValueOrDefault(entry.Key)));
+                   && (Entries == null ? otherItem.Entries == null : otherItem.Entries != null && otherItem.Entries.Count == Entries.Count
+                       && Entries.All(entry => entry.Value.IsEquivalentTo(otherItem.Entries.GetValueOrDefault(entry.Key))));
         }
 
         /// <summary>

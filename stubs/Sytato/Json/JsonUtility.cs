@@ -1,5 +1,5 @@
 // Stand-in for the maker's JSON library: JSON to and from objects (Newtonsoft.Json underneath), camelCase names for
-// members without a [JsonProperty] name, date strings left to the converters, unknown members an error unless ignored.
+// members without a [JsonProperty] name, enums as camelCase names, date strings left to the converters, unknown members an error unless ignored.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -191,10 +191,14 @@ namespace Sytato.Utility.Json
 				foreach (JsonConverter converter in converters)
 					serializer.Converters.Add(converter);
 			}
+			// enums are written as camelCase names (013's ResourceListJsonConverter reads "kind" as "byDataType", "all"...);
+			// numbers are still read
+			serializer.Converters.Add(s_enumConverter);
 			return serializer;
 		}
 
 		static readonly IContractResolver s_contractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy { OverrideSpecifiedNames = false } };
+		static readonly JsonConverter s_enumConverter = new Newtonsoft.Json.Converters.StringEnumConverter(new CamelCaseNamingStrategy());
 		static readonly Encoding s_encoding = new UTF8Encoding(false);
 	}
 }
