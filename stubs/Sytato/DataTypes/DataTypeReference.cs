@@ -108,6 +108,17 @@ namespace Sytato.DataTypes
 
 		public static bool operator ==(DataTypeReference left, DataTypeReference right) => ReferenceEquals(left, right) || (!ReferenceEquals(left, null) && left.Equals(right));
 		public static bool operator !=(DataTypeReference left, DataTypeReference right) => !(left == right);
+		public static bool operator <(DataTypeReference left, DataTypeReference right) => Compare(left, right) < 0;
+		public static bool operator <=(DataTypeReference left, DataTypeReference right) => Compare(left, right) <= 0;
+		public static bool operator >(DataTypeReference left, DataTypeReference right) => Compare(left, right) > 0;
+		public static bool operator >=(DataTypeReference left, DataTypeReference right) => Compare(left, right) >= 0;
+
+		private static int Compare(DataTypeReference left, DataTypeReference right)
+		{
+			if (ReferenceEquals(left, null))
+				return ReferenceEquals(right, null) ? 0 : -1;
+			return left.CompareTo(right);
+		}
 
 		/// <summary>
 		/// Converts to another data type that <see cref="DataType.CanConvertReferencesTo"/> allows.

@@ -8,9 +8,30 @@ using Sytato.Utility;
 namespace Sytato.RichText
 {
 	/// <summary>
+	/// The base of elements that carry character formatting (font family and size; null to inherit).
+	/// </summary>
+	public abstract class RichTextContent : RichTextElement
+	{
+		public string FontFamily { get; set; }
+
+		public double? FontSize { get; set; }
+	}
+
+	/// <summary>
+	/// The base of block elements (paragraphs, headings, cells...), which align their text.
+	/// </summary>
+	public abstract class RichTextBlock : RichTextContent
+	{
+		/// <summary>
+		/// The alignment of the text; null to inherit.
+		/// </summary>
+		public RichTextAlignment? TextAlignment { get; set; }
+	}
+
+	/// <summary>
 	/// A run of text with one formatting.
 	/// </summary>
-	public class RichTextRun : RichTextElement
+	public class RichTextRun : RichTextContent
 	{
 		public override bool IsStart => false;
 
@@ -75,7 +96,7 @@ namespace Sytato.RichText
 	/// <summary>
 	/// A span of inline content with common formatting.
 	/// </summary>
-	public class RichTextSpan : RichTextElement
+	public class RichTextSpan : RichTextContent
 	{
 		public bool FontBold { get; set; }
 	}
@@ -96,10 +117,8 @@ namespace Sytato.RichText
 	/// <summary>
 	/// A paragraph.
 	/// </summary>
-	public class RichTextParagraph : RichTextElement
+	public class RichTextParagraph : RichTextBlock
 	{
-		public RichTextAlignment? TextAlignment { get; set; }
-
 		public RichTextFlowDirection FlowDirection { get; set; }
 
 		public RichTextFrameThickness? Margin { get; set; }
@@ -127,7 +146,7 @@ namespace Sytato.RichText
 	/// <summary>
 	/// A heading.
 	/// </summary>
-	public class RichTextHeading : RichTextElement
+	public class RichTextHeading : RichTextBlock
 	{
 		/// <summary>
 		/// The level of the heading, 1 the highest.
@@ -148,14 +167,14 @@ namespace Sytato.RichText
 	/// <summary>
 	/// A block quote.
 	/// </summary>
-	public class RichTextBlockQuote : RichTextElement
+	public class RichTextBlockQuote : RichTextBlock
 	{
 	}
 
 	/// <summary>
 	/// A section of blocks with common formatting.
 	/// </summary>
-	public class RichTextSection : RichTextElement
+	public class RichTextSection : RichTextBlock
 	{
 		public Color32? BackgroundColor { get; set; }
 	}
@@ -181,7 +200,7 @@ namespace Sytato.RichText
 	/// <summary>
 	/// A cell of a table row; holds blocks.
 	/// </summary>
-	public class RichTextTableCell : RichTextElement
+	public class RichTextTableCell : RichTextBlock
 	{
 		public RichTextTableCell()
 		{
@@ -196,8 +215,6 @@ namespace Sytato.RichText
 		public RichTextFrameThickness? Padding { get; set; }
 
 		public RichTextFrameThickness? BorderThickness { get; set; }
-
-		public RichTextAlignment? TextAlignment { get; set; }
 
 		public RichTextVerticalAlignment VerticalAlignment { get; set; }
 	}

@@ -30,12 +30,12 @@ namespace Sytato.Utility
 		}
 
 		/// <summary>
-		/// Adds the items to the set.
+		/// Adds the items to the collection (a set keeps one of equal items).
 		/// </summary>
-		public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
+		public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
 		{
 			foreach (T item in items)
-				set.Add(item);
+				collection.Add(item);
 		}
 
 		/// <summary>

@@ -76,56 +76,6 @@ namespace Sytato.DataTypes.Specific
 	}
 
 	/// <summary>
-	/// The data type of the headwords of one dictionary.
-	/// </summary>
-	public class DictionaryDataType : DataType
-	{
-		public DictionaryDataType(string name)
-			: base(name)
-		{
-		}
-
-		public DictionaryReference CreateReference(string headword)
-		{
-			return new DictionaryReference(this, headword);
-		}
-	}
-
-	/// <summary>
-	/// A headword of a dictionary.
-	/// </summary>
-	public class DictionaryReference : DataTypeReference
-	{
-		public DictionaryReference(DictionaryDataType dataType, string headword)
-			: base(dataType)
-		{
-			Headword = headword ?? throw new ArgumentNullException(nameof(headword));
-		}
-
-		public string Headword { get; }
-
-		public override bool Equals(DataTypeReference other)
-		{
-			return other is DictionaryReference reference && reference.DataType == DataType && string.Equals(reference.Headword, Headword, StringComparison.OrdinalIgnoreCase);
-		}
-
-		public override int GetHashCode()
-		{
-			return StringComparer.OrdinalIgnoreCase.GetHashCode(Headword);
-		}
-
-		protected override int CompareToCore(DataTypeReference other)
-		{
-			return string.Compare(Headword, ((DictionaryReference) other).Headword, StringComparison.OrdinalIgnoreCase);
-		}
-
-		protected internal override string Render(DataTypeRenderStyle style, DataTypeReference previous)
-		{
-			return Headword;
-		}
-	}
-
-	/// <summary>
 	/// The data type of the articles of the Bible knowledgebase (people, places, things), named by id.
 	/// </summary>
 	public class BibleKnowledgebaseDataType : DataType
