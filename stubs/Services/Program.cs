@@ -20,6 +20,7 @@ namespace Services
 			return new Service[]
 			{
 				new Accounts.AccountService(),
+				new UserEvents.UserEventService(),
 				new Sync.SyncService(),
 			};
 		}

@@ -285,6 +285,8 @@ namespace Lorvinix.Sync.Client
                         try
                         {
                             var clientResult = client.Sync(purpose, m_workState);
+                            // Only a sync that got through clears the count of connection failures.
+                            m_clientToNumberOfTrysWithWebConnectErrors[client] = 0;
 
                             if (clientResult.ElapsedTime != null)
                             {
@@ -378,9 +380,6 @@ namespace Lorvinix.Sync.Client
                             RaiseExceptionHandled(e, client);
                         }
 
-                        // This runs after every catch as well as after success, so the retry count
-                        // is also cleared after a retry has been scheduled.
-                        m_clientToNumberOfTrysWithWebConnectErrors[client] = 0;
                         this.m_serviceUnavailableClients[client] = false;
 
                         // Cancellation is checked only between clients; a client already in Sync

@@ -1,123 +1,91 @@
 // Stand-in for the remote sync services: the JSON sync routes of 017's JsonSyncService, answered by 017's own
-// SyncServer over an InMemorySyncServerRepository, one store per name.
+// SyncServer over an InMemorySyncServerRepository, one store per item type.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
+using Lorvinix.Preferences;
 using Lorvinix.Sync;
 using Lorvinix.Sync.Server;
 using Lorvinix.Sync.Server.InMemory;
 using Lorvinix.Sync.WebService;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Sytato.Utility.Json;
 
 namespace Services.Sync
 {
 	/// <summary>
 	/// The sync services under /sync/{store}/ (the base URI of a JsonSyncService): GET gives the server id, POST up
-	/// submits items, POST down gets the latest items. Each store is its own in-memory server, made on first use; it
-	/// keeps items of any type as JSON.
+	/// submits items, POST down gets the latest items. Each store is an in-memory server for one item type; the store
+	/// "preferences" holds 015's preferences.
 	/// </summary>
 	public sealed class SyncService : Service
 	{
+		public SyncService()
+		{
+			AddStore<PreferencesSyncItem>("preferences");
+		}
+
 		public override string Prefix => "sync";
 
 		/// <summary>
-		/// The server of the store (made if missing).
+		/// Adds a store for items of type T and returns its server.
+		/// </summary>
+		public SyncServer AddStore<T>(string store) where T : SyncItem, new()
+		{
+			var server = new SyncServer(new InMemorySyncServerRepository<T>());
+			m_stores[store] = new Store { Server = server, InputSettings = SyncJsonUtility.CreateInputSettings<T>() };
+			return server;
+		}
+
+		/// <summary>
+		/// The server of the store.
 		/// </summary>
 		public SyncServer GetServer(string store)
 		{
-			SyncServer server;
-			if (!m_servers.TryGetValue(store, out server))
-			{
-				server = new SyncServer(new InMemorySyncServerRepository<StoredSyncItem>());
-				m_servers.Add(store, server);
-			}
-			return server;
+			return m_stores[store].Server;
 		}
 
 		public override ServiceResult Handle(ServiceRequest r)
 		{
-			if (r.Is("GET", "{store}/") || r.Is("GET", "{store}"))
-				return ServiceResult.Ok(new SyncServerInfoResponse { ServerId = GetServer(r.Args["store"]).ServerId });
-			if (r.Is("POST", "{store}/up"))
+			Store store;
+			if (!(r.Is("GET", "{store}/") || r.Is("GET", "{store}") || r.Is("POST", "{store}/up") || r.Is("POST", "{store}/down")) || !m_stores.TryGetValue(r.Args["store"], out store))
+				return null;
+
+			if (r.Method == "GET")
+				return ServiceResult.Ok(new SyncServerInfoResponse { ServerId = store.Server.ServerId });
+
+			if (r.Path.EndsWith("/up", StringComparison.Ordinal))
 			{
-				SyncSubmitItemsRequest request = ReadRequest<SyncSubmitItemsRequest>(r);
-				IEnumerable<SyncItem> items = request.Items ?? Enumerable.Empty<SyncItem>();
+				SyncSubmitItemsRequest request = ReadRequest<SyncSubmitItemsRequest>(r, store);
 				try
 				{
-					SyncSubmitResult<SyncItem> result = GetServer(r.Args["store"]).SubmitItems(request.ClientIds ?? new SyncClientIds(), items, new SyncSubmitItemsSettings { CanPatch = request.CanPatch });
-					return ServiceResult.Ok(result);
+					return ServiceResult.Ok(store.Server.SubmitItems(request.ClientIds ?? new SyncClientIds(), request.Items ?? Enumerable.Empty<SyncItem>(), new SyncSubmitItemsSettings { CanPatch = request.CanPatch }));
 				}
 				catch (ArgumentException ex)
 				{
 					throw new BadRequestException(ex.Message);
 				}
 			}
-			if (r.Is("POST", "{store}/down"))
-			{
-				SyncGetLatestItemsRequest request = ReadRequest<SyncGetLatestItemsRequest>(r);
-				var milestones = new SyncMilestones { PermissionMilestone = request.PermissionMilestone, ItemMilestone = request.ItemMilestone };
-				var settings = new SyncLatestItemsSettings { CanPatch = request.CanPatch, RequestedItemIds = request.RequestedItemIds, UploadedItemIds = request.UploadedItemIds };
-				return ServiceResult.Ok(GetServer(r.Args["store"]).GetLatestItems(request.ClientIds ?? new SyncClientIds(), milestones, settings));
-			}
-			return null;
+
+			SyncGetLatestItemsRequest down = ReadRequest<SyncGetLatestItemsRequest>(r, store);
+			var milestones = new SyncMilestones { PermissionMilestone = down.PermissionMilestone, ItemMilestone = down.ItemMilestone };
+			var settings = new SyncLatestItemsSettings { CanPatch = down.CanPatch, RequestedItemIds = down.RequestedItemIds, UploadedItemIds = down.UploadedItemIds };
+			return ServiceResult.Ok(store.Server.GetLatestItems(down.ClientIds ?? new SyncClientIds(), milestones, settings));
 		}
 
-		private static T ReadRequest<T>(ServiceRequest r)
+		private static T ReadRequest<T>(ServiceRequest r, Store store)
 		{
-			T request = r.ReadJson<T>(SyncJsonUtility.CreateInputSettings<StoredSyncItem>());
+			T request = r.ReadJson<T>(store.InputSettings);
 			if (request == null)
 				throw new BadRequestException("The request has no body.");
 			return request;
 		}
 
-		readonly Dictionary<string, SyncServer> m_servers = new Dictionary<string, SyncServer>(StringComparer.Ordinal);
-	}
-
-	/// <summary>
-	/// An item of any type, kept as the JSON properties it came with besides id, del, rev and mod.
-	/// </summary>
-	public sealed class StoredSyncItem : SyncItem
-	{
-		public StoredSyncItem()
+		sealed class Store
 		{
+			public SyncServer Server { get; set; }
+			public JsonInputSettings InputSettings { get; set; }
 		}
 
-		private StoredSyncItem(StoredSyncItem item)
-			: base(item)
-		{
-			Content = item.Content == null ? null : item.Content.ToDictionary(x => x.Key, x => x.Value.DeepClone());
-		}
-
-		/// <summary>
-		/// The item's other JSON properties.
-		/// </summary>
-		[JsonExtensionData]
-		public IDictionary<string, JToken> Content { get; set; }
-
-		protected override bool IsEquivalentToCore(SyncItem other)
-		{
-			var item = other as StoredSyncItem;
-			return item != null && JsonUtility.JTokenEqualityComparer.Equals(ToJObject(Content), ToJObject(item.Content));
-		}
-
-		protected override SyncItem CloneCore()
-		{
-			return new StoredSyncItem(this);
-		}
-
-		protected override void ValidateCore()
-		{
-		}
-
-		private static JObject ToJObject(IDictionary<string, JToken> content)
-		{
-			var jObject = new JObject();
-			foreach (KeyValuePair<string, JToken> property in content ?? new Dictionary<string, JToken>())
-				jObject[property.Key] = property.Value;
-			return jObject;
-		}
+		readonly Dictionary<string, Store> m_stores = new Dictionary<string, Store>(StringComparer.Ordinal);
 	}
 }
