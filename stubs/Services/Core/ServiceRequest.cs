@@ -60,6 +60,22 @@ namespace Services
 		public string BodyText => Encoding.UTF8.GetString(Body);
 
 		/// <summary>
+		/// The user name of the request's Basic Authorization header; null if it has none.
+		/// </summary>
+		public string UserName
+		{
+			get
+			{
+				string authorization = Headers["Authorization"];
+				if (authorization == null || !authorization.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+					return null;
+				string credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6).Trim()));
+				int colon = credentials.IndexOf(':');
+				return colon < 0 ? credentials : credentials.Substring(0, colon);
+			}
+		}
+
+		/// <summary>
 		/// The values of the {name} segments of the route last matched by <see cref="Is"/> (unescaped).
 		/// </summary>
 		public Dictionary<string, string> Args { get; }

@@ -1,6 +1,8 @@
 // Stand-in for the remote web services: the answer of a service (status, headers, body).
+using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using Sytato.Utility.Json;
 
@@ -81,6 +83,15 @@ namespace Services
 		public static ServiceResult Bytes(HttpStatusCode status, string contentType, byte[] body)
 		{
 			return new ServiceResult(status, body, contentType);
+		}
+
+		/// <summary>
+		/// An entity tag (quoted) of the value's JSON: the same value gives the same tag.
+		/// </summary>
+		public static string CreateETag(object value)
+		{
+			using (SHA1 sha1 = SHA1.Create())
+				return "\"" + BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(JsonUtility.ToJson(value)))).Replace("-", "").Substring(0, 16).ToLowerInvariant() + "\"";
 		}
 
 		/// <summary>

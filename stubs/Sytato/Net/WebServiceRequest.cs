@@ -89,6 +89,10 @@ namespace Sytato.Utility.Net
 				{
 					request.Credentials = Settings.Credentials;
 					request.PreAuthenticate = true;
+					// basic credentials go with the first request, without waiting for a challenge
+					NetworkCredential basic = Settings.Credentials.GetCredential(RequestUri, "Basic");
+					if (basic != null)
+						request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(basic.UserName + ":" + basic.Password));
 				}
 			}
 

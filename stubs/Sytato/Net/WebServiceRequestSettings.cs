@@ -14,7 +14,7 @@ namespace Sytato.Utility.Net
 		public string ConnectionGroupName { get; set; }
 
 		/// <summary>
-		/// The credentials of the request; null for none.
+		/// The credentials of the request; null for none. Basic credentials are sent with the first request.
 		/// </summary>
 		public ICredentials Credentials { get; set; }
 	}
