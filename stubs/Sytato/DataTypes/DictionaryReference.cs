@@ -1,5 +1,5 @@
 // Stand-in for the maker's data types library (Sytato.DataTypes): a reference to an article of a dictionary resource
-// by its headword. Only what the guide sections (011) use.
+// (the resource and the saved position of the article). Only what the guide sections (011) use.
 using System;
 
 namespace Sytato.DataTypes
@@ -15,24 +15,24 @@ namespace Sytato.DataTypes
 		}
 
 		/// <summary>
-		/// The reference to the article of the headword in the resource.
+		/// The reference to the article at the saved position in the resource.
 		/// </summary>
-		public DictionaryReference CreateReference(string resourceId, string headword)
+		public DictionaryReference CreateReference(string resourceId, string resourcePosition)
 		{
-			return new DictionaryReference(this, resourceId, headword);
+			return new DictionaryReference(this, resourceId, resourcePosition);
 		}
 	}
 
 	/// <summary>
-	/// An article of a dictionary resource, named by its headword.
+	/// An article of a dictionary resource, named by the resource and the saved position of the article.
 	/// </summary>
 	public class DictionaryReference : DataTypeReference
 	{
-		internal DictionaryReference(DictionaryDataType dataType, string resourceId, string headword)
+		internal DictionaryReference(DictionaryDataType dataType, string resourceId, string resourcePosition)
 			: base(dataType)
 		{
 			ResourceId = resourceId ?? throw new ArgumentNullException(nameof(resourceId));
-			Headword = headword ?? throw new ArgumentNullException(nameof(headword));
+			ResourcePosition = resourcePosition ?? throw new ArgumentNullException(nameof(resourcePosition));
 		}
 
 		/// <summary>
@@ -40,29 +40,32 @@ namespace Sytato.DataTypes
 		/// </summary>
 		public string ResourceId { get; }
 
-		public string Headword { get; }
+		/// <summary>
+		/// The position of the article in the resource, as saved (the resource loads it back).
+		/// </summary>
+		public string ResourcePosition { get; }
 
 		public override bool Equals(DataTypeReference other)
 		{
 			return other is DictionaryReference reference && reference.DataType == DataType && reference.ResourceId == ResourceId &&
-				string.Equals(reference.Headword, Headword, StringComparison.OrdinalIgnoreCase);
+				reference.ResourcePosition == ResourcePosition;
 		}
 
 		public override int GetHashCode()
 		{
-			return StringComparer.Ordinal.GetHashCode(ResourceId) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(Headword);
+			return StringComparer.Ordinal.GetHashCode(ResourceId) ^ StringComparer.Ordinal.GetHashCode(ResourcePosition);
 		}
 
 		protected override int CompareToCore(DataTypeReference other)
 		{
 			var reference = (DictionaryReference) other;
 			int nCompare = string.CompareOrdinal(ResourceId, reference.ResourceId);
-			return nCompare != 0 ? nCompare : string.Compare(Headword, reference.Headword, StringComparison.OrdinalIgnoreCase);
+			return nCompare != 0 ? nCompare : string.CompareOrdinal(ResourcePosition, reference.ResourcePosition);
 		}
 
 		protected internal override string Render(DataTypeRenderStyle style, DataTypeReference previous)
 		{
-			return Headword;
+			return ResourceId + ":" + ResourcePosition;
 		}
 	}
 }
