@@ -22,6 +22,9 @@ namespace Services
 				new Accounts.AccountService(),
 				new UserEvents.UserEventService(),
 				new Sync.SyncService(),
+				new ReadingPlans.ReadingPlansService(),
+				new Devices.DeviceService(),
+				new DocumentSharing.DocumentSharingService(),
 			};
 		}
 
