@@ -1,5 +1,6 @@
 // Stand-in for the maker's utility library: sequence helpers that the guide sections (011) use.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Sytato.Utility.Threading;
@@ -27,6 +28,14 @@ namespace Sytato.Utility
 		public static IEnumerable<T> UntilCanceled<T>(this IEnumerable<T> sequence)
 		{
 			return UntilCanceled(sequence, TaskUtility.CurrentWorkState);
+		}
+
+		/// <summary>
+		/// The sequence, or an empty one for null (for untyped sequences such as NotifyCollectionChangedEventArgs.NewItems).
+		/// </summary>
+		public static IEnumerable EmptyIfNull(this IEnumerable sequence)
+		{
+			return sequence ?? new object[0];
 		}
 
 		/// <summary>
