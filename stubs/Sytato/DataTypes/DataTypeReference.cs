@@ -51,6 +51,18 @@ namespace Sytato.DataTypes
 		}
 
 		/// <summary>
+		/// How this reference lies against the other (of the same data type), as ranges.
+		/// </summary>
+		public DataTypeReferenceRangeComparison CompareToRange(DataTypeReference other)
+		{
+			if (other == null)
+				throw new ArgumentNullException(nameof(other));
+			if (other.m_dataType != m_dataType)
+				throw new ArgumentException("The references are of different data types.", nameof(other));
+			return CompareToRangeCore(other);
+		}
+
+		/// <summary>
 		/// The reference as text in the current culture.
 		/// </summary>
 		public string RenderCurrentCulture(DataTypeRenderStyle style)
@@ -146,6 +158,15 @@ namespace Sytato.DataTypes
 		}
 
 		/// <summary>
+		/// How this reference lies against the other of the same data type; by default each reference is one point.
+		/// </summary>
+		protected virtual DataTypeReferenceRangeComparison CompareToRangeCore(DataTypeReference other)
+		{
+			int nCompare = CompareToCore(other);
+			return new DataTypeReferenceRangeComparison(nCompare, nCompare, IntersectsCore(other));
+		}
+
+		/// <summary>
 		/// Orders references of the same data type.
 		/// </summary>
 		protected abstract int CompareToCore(DataTypeReference other);
@@ -157,5 +178,33 @@ namespace Sytato.DataTypes
 		protected internal abstract string Render(DataTypeRenderStyle style, DataTypeReference previous);
 
 		readonly DataType m_dataType;
+	}
+
+	/// <summary>
+	/// How one reference lies against another, as ranges.
+	/// </summary>
+	public struct DataTypeReferenceRangeComparison
+	{
+		public DataTypeReferenceRangeComparison(int startToStart, int endToEnd, bool intersects)
+		{
+			StartToStart = startToStart;
+			EndToEnd = endToEnd;
+			Intersects = intersects;
+		}
+
+		/// <summary>
+		/// Negative, zero or positive as this reference starts before, with or after the other.
+		/// </summary>
+		public int StartToStart { get; }
+
+		/// <summary>
+		/// Negative, zero or positive as this reference ends before, with or after the other.
+		/// </summary>
+		public int EndToEnd { get; }
+
+		/// <summary>
+		/// True if the references share any part.
+		/// </summary>
+		public bool Intersects { get; }
 	}
 }

@@ -275,6 +275,13 @@ namespace Sytato.DataTypes.Bible
 			return DataType.CreateReferenceRange(FirstVerse, LastVerse >= reference.LastVerse ? LastVerse : reference.LastVerse);
 		}
 
+		protected override DataTypeReferenceRangeComparison CompareToRangeCore(DataTypeReference other)
+		{
+			var reference = (BibleReference) other;
+			return new DataTypeReferenceRangeComparison(Math.Sign(FirstVerse.m_start.CompareTo(reference.FirstVerse.m_start)),
+				Math.Sign(LastVerse.m_start.CompareTo(reference.LastVerse.m_start)), Intersects(reference));
+		}
+
 		protected override bool IntersectsCore(DataTypeReference other)
 		{
 			return Intersects((BibleReference) other);
