@@ -20,11 +20,15 @@ namespace Services
 			return new Service[]
 			{
 				new Accounts.AccountService(),
+				new Community.CommunityService(),
 				new UserEvents.UserEventService(),
 				new Sync.SyncService(),
 				new ReadingPlans.ReadingPlansService(),
 				new Devices.DeviceService(),
 				new DocumentSharing.DocumentSharingService(),
+				new Documents.ItemRevisionService("documents/notes", System.Net.HttpStatusCode.OK),
+				new Documents.ItemRevisionService("documents/clippings", System.Net.HttpStatusCode.NoContent),
+				new Documents.ItemRevisionService("documents/bibliography", System.Net.HttpStatusCode.NoContent),
 			};
 		}
 
