@@ -17,14 +17,16 @@ namespace Services
 		/// </summary>
 		public static IEnumerable<Service> CreateServices()
 		{
+			// the account services answer their users' devices and registrations from the device services
+			Devices.DeviceService deviceService = new Devices.DeviceService();
 			return new Service[]
 			{
-				new Accounts.AccountService(),
+				new Accounts.AccountService(deviceService),
 				new Community.CommunityService(),
 				new UserEvents.UserEventService(),
 				new Sync.SyncService(),
 				new ReadingPlans.ReadingPlansService(),
-				new Devices.DeviceService(),
+				deviceService,
 				new DocumentSharing.DocumentSharingService(),
 				new Documents.ItemRevisionService("documents/notes", System.Net.HttpStatusCode.OK),
 				new Documents.ItemRevisionService("documents/clippings", System.Net.HttpStatusCode.NoContent),

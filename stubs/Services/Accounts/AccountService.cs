@@ -23,10 +23,19 @@ namespace Services.Accounts
 {
 	/// <summary>
 	/// The account services under /accounts/. Users and groups are accounts and share one id sequence. The current
-	/// user is the one who last signed in (users/signin).
+	/// user is the one who last signed in (users/signin); the devices and registrations are the device services'.
 	/// </summary>
 	public sealed class AccountService : Service
 	{
+		/// <summary>
+		/// Creates the account services; the devices and registrations of their users are those of the device services
+		/// (null for none).
+		/// </summary>
+		public AccountService(Service deviceService = null)
+		{
+			m_deviceService = deviceService;
+		}
+
 		public override string Prefix => "accounts";
 
 		/// <summary>
@@ -672,8 +681,7 @@ namespace Services.Accounts
 			}
 			if (r.Is("GET", "devices") || r.Is("GET", "registrations"))
 			{
-				// the devices and registrations are the device services' data; no user has any here
-				return ServiceResult.NotFound();
+				return m_deviceService == null ? ServiceResult.NotFound() : m_deviceService.Handle(r);
 			}
 			return null;
 		}
@@ -843,5 +851,6 @@ namespace Services.Accounts
 		int m_nextAccountId = 1;
 		int m_nextId = 1;
 		int? m_currentUserId;
+		readonly Service m_deviceService;
 	}
 }
