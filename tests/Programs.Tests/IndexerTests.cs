@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BRIVIVEX.Indexer;
+using Sytato.DigitalLibrary;
+using Sytato.DigitalLibrary.Utility;
+using Sytato.Utility.Threading;
+using Xunit;
+
+namespace Programs.Tests
+{
+	public class IndexerTests
+	{
+		[Fact]
+		public void RunDownloadsIndexesAndEnds()
+		{
+			Host host = new Host("u1");
+			host.Resource("NIV", "3\nAnd God said");
+			host.Resource("ESV", "1\nIn the beginning");
+			host.Offer("ResourceExisting", "ESV", "2", "2\nIn the beginning was the Word");
+
+			Assert.True(new IndexerRun("/user:u1", "/lang:en-US").WaitForExit());
+
+			Assert.Equal("Installed", host.Update("ESV"));
+			Assert.Equal("ESV|2|7\nNIV|3|4", host.Read("Index/Library.txt").Replace("\r", ""));
+			Assert.StartsWith("Downloading 1 KB: 100% done|", File.ReadAllText(Path.Combine(Path.GetTempPath(), "DownloadProgress-u1.db")));
+
+			// another user's indexer ends at once and does nothing
+			host.Resource("KJV", "1\nThe");
+			Assert.True(new IndexerRun("/user:u2").WaitForExit());
+			Assert.DoesNotContain("KJV", host.Read("Index/Library.txt"));
+		}
+
+		[Fact]
+		public void TrayPausesResumesAndInstallsTheUpdate()
+		{
+			Host host = new Host("u2");
+			host.Resource("A", "1\nalpha beta");
+			string blocking = Path.Combine(host.User, "Resources", "B.txt");
+			Assert.Equal(0, Wait.Run("mkfifo", blocking));
+			string marker = Path.Combine(host.Root, "installed");
+			host.Offer("Application", "Lorvinix4", "9.0", "#!/bin/sh\ntouch '" + marker + "'\n", "Lorvinix4Setup.exe");
+			IndexerRun run = new IndexerRun("/user:u2");
+
+			// the update downloads, then discovery waits on the FIFO
+			Assert.True(Wait.For(() => run.Menu().Contains("Pause indexing")));
+			Assert.Equal(new[] { "Install update", "Pause indexing" }, run.Menu());
+			run.Click("Pause indexing");
+			Assert.Equal(new[] { "Install update", "Resume indexing" }, run.Menu());
+			File.WriteAllText(blocking, "1\ngamma");
+			File.Delete(blocking);
+			File.WriteAllText(blocking, "1\ngamma");
+			Assert.False(Wait.For(() => host.Read("Index/Library.txt") != null, 2));
+
+			run.Click("Resume indexing");
+			Assert.True(Wait.For(() => host.Read("Index/Library.txt") == "A|1|3\nB|1|2"));
+			Assert.False(run.WaitForExit(1));
+
+			Assert.Equal(0, Wait.Run("chmod", "+x " + Path.Combine(host.User, "Downloads", "Application-Lorvinix4-9.0", "Lorvinix4Setup.exe")));
+			run.Click("Install update");
+			Assert.True(run.WaitForExit());
+			Assert.True(Wait.For(() => File.Exists(marker)));
+		}
+
+		[Fact]
+		public void IndexerProcessStartsCommandsAndWatchesTheIndexer()
+		{
+			Host host = new Host("u3");
+			host.Resource("A", "1\nalpha");
+			File.WriteAllText(Path.Combine(host.User, "Revision.txt"), "1");
+			int hour = (DateTime.Now.Hour + 2) % 24;
+			Directory.CreateDirectory(Path.Combine(host.User, "Preferences"));
+			File.WriteAllText(Path.Combine(host.User, "Preferences", "UpdateManagerPreferences.xml"),
+				string.Format("<UpdateManagerPreferences StartDownloadHour='{0}' StopDownloadHour='{1}'/>", hour, (hour + 1) % 24));
+			host.Offer("ResourceNew", "B", "1", "1\nbeta");
+
+			User user = new User("u3");
+			using (DigitalLibraryServices services = DigitalLibraryServices.CreateForUser(user))
+			using (IndexerProcess process = new IndexerProcess(user, services))
+			{
+				// the download waits for its hour; the command starts it
+				Assert.True(Wait.For(() => process.Status == IndexerStatus.WaitingToDownload));
+				process.IgnoreDownloadTime();
+				Assert.True(Wait.For(() => process.Status == IndexerStatus.NotRunning));
+			}
+			Assert.Equal("Installed", host.Update("B"));
+			Assert.Equal("A|1|2\nB|1|2", host.Read("Index/Library.txt").Replace("\r", ""));
+		}
+
+		[Fact]
+		public void CommandsQueueInTheSharedMemory()
+		{
+			new Host("u4");
+			User user = new User("u4");
+			using (DigitalLibraryServices services = DigitalLibraryServices.CreateForUser(user))
+			using (IndexerProcess process = new IndexerProcess(user, services, Enumerable.Empty<IndexerProcessCommand>(), false))
+			using (CrossProcessMemory memory = new CrossProcessMemory("BRIVIVEX.Indexer.Command:u4", 8))
+			{
+				Assert.Empty(memory.GetBytes());
+				process.SetDownloadOnlyMode();
+				process.IgnoreDownloadTime();
+				Assert.Equal(new byte[] { 1, 0, 0, 0, 3, 0, 0, 0 }, memory.GetBytes());
+			}
+		}
+
+		[Fact]
+		public void CommandLineIsReadUpToTheFirstBadCommand()
+		{
+			WindowsIndexerProgram program = new WindowsIndexerProgram(new[] { "/USER:u5", "/commands:3,0,1" });
+			try
+			{
+				Assert.Equal("u5", Get(program, "CommandLineUserId"));
+				Assert.Equal(new[] { IndexerProcessCommand.IgnoreDownloadTime }, ((IEnumerable<IndexerProcessCommand>) Get(program, "CommandLineCommands")).ToArray());
+			}
+			finally
+			{
+				typeof(WindowsIndexerProgram).GetMethod("RemoveStartupHandler", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(program, null);
+				program.Dispose();
+			}
+		}
+
+		private static object Get(IndexerProgram program, string name)
+		{
+			return typeof(IndexerProgram).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(program);
+		}
+	}
+}
