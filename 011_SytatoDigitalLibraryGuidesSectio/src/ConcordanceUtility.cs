@@ -249,7 +249,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         /// for each container whose translation line is a single word, and containers without one
         /// are skipped entirely.
         /// </summary>
-        public static IEnumerable<RichTextElement> GetTranslatedRichTextForReference(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks, Func<string, RichTextRun> fnCreateHit, Func<string, RichTextRun> fnCreateMark, Func<string, RichTextRun> fnCreateNone)
+        public static IEnumerable<RichTextElement> GetTranslatedRichTextForReference(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks, Func<string, RichTextRun> fnCreateHit, Func<string, RichTextRun> fnCreateMark, Func<string, RichTextRun> fnCreateNone = null)
         {
             if (seqHits != null && fnCreateHit == null)
             {
@@ -297,7 +297,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             }
         }
 
-        public static IEnumerable<RichTextElement> GetOriginalRichTextForReference(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks, Func<string, RichTextRun> fnCreateHit, Func<string, RichTextRun> fnCreateMark, Func<string, RichTextRun> fnCreateNone)
+        public static IEnumerable<RichTextElement> GetOriginalRichTextForReference(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks, Func<string, RichTextRun> fnCreateHit, Func<string, RichTextRun> fnCreateMark, Func<string, RichTextRun> fnCreateNone = null)
         {
             if (seqHits != null && fnCreateHit == null)
             {

@@ -30,17 +30,17 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 
         public override string Title
         {
-			get { return Sytato.DigitalLibrary.Resources.OurResources.GuidePanelOriginalLanguageTranslationSectionTitle; }
+			get { return OurResources.GuidePanelOriginalLanguageTranslationSectionTitle; }
         }
 
         public override string Description
         {
-			get { return Sytato.DigitalLibrary.Resources.OurResources.GuidePanelOriginalLanguageTranslationSectionDescription; }
+			get { return OurResources.GuidePanelOriginalLanguageTranslationSectionDescription; }
         }
 
 		public override string SortTitle
 		{
-			get { return Sytato.DigitalLibrary.Resources.OurResources.GuidePanelOriginalLanguageTranslationSectionTitle; }
+			get { return OurResources.GuidePanelOriginalLanguageTranslationSectionTitle; }
 		}
 
 		public override bool HasSettings

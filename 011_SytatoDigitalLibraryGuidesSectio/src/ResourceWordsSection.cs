@@ -64,7 +64,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		ReadOnlyCollection<WeightedWord> m_words;
 		ReadOnlyCollection<WeightedWord> m_cloudViewWords;
 		ReadOnlyCollection<ResourceWordsSectionTreeViewWordItem> m_treeViewWords;
-		ReadOnlyDictionary<string, ResourceLinkCollection> m_resourceWords;
+		Sytato.Utility.ReadOnlyDictionary<string, ResourceLinkCollection> m_resourceWords;
 
 		GenericViewModelWithBitmap m_cloudGenericViewModelWithBitmap;
 		/// <summary>
@@ -241,7 +241,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		/// Gets the Resource words dictionary (name to resource id)
 		/// Only valid after <see cref="GuideSection.Load"/> has been called
 		/// </summary>
-		protected ReadOnlyDictionary<string, ResourceLinkCollection> ResourceWords
+		protected Sytato.Utility.ReadOnlyDictionary<string, ResourceLinkCollection> ResourceWords
 		{
 			get { return m_resourceWords; }
 			set { m_resourceWords = value; }

@@ -541,7 +541,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections {
 
                 #region step10 - create generic resource words
 
-                section.ResourceWords = lstAllTopicsSectionTopics.ToDictionary( r => r.Topic.Topic, r => r.Topic.ResourceWordCollection ).AsReadOnly();
+                section.ResourceWords = lstAllTopicsSectionTopics.ToDictionary( r => r.Topic.Topic, r => new ResourceLinkCollection( r.ResourceLinks.Select( link => link.ToResourceLink() ) ) ).AsReadOnly();
 
                 #endregion
                 #region finish

@@ -23,7 +23,7 @@ using Sytato.Utility;
 using Sytato.Utility.Threading;
 using Sytato.Utility.Windows;
 using Sytato.Utility.Windows.Threading;
-using OurResources = Sytato.DigitalLibrary.Resources.Resources;
+using OurResources = Sytato.DigitalLibrary.Guides.Sections.OurResources;
 
 #endregion
 

@@ -40,7 +40,7 @@ namespace Sytato.DigitalLibrary.Utility
 		public KeyLinkManager KeyLinkManager { get; }
 		public ReverseInterlinearManager ReverseInterlinearManager { get; }
 		public LibraryIndex BibleIndex { get; }
-		public LibraryIndex PersonalBookIndex { get; }
+		public PersonalBookIndex PersonalBookIndex { get; }
 		public LibraryIndex LibraryIndex { get; }
 		public DownloadManager DownloadManager { get; }
 		public UpdateManager UpdateManager { get; }

@@ -11,7 +11,7 @@ namespace Sytato.DigitalLibrary.Utility
 		KeyLinkManager KeyLinkManager { get; }
 		ReverseInterlinearManager ReverseInterlinearManager { get; }
 		LibraryIndex BibleIndex { get; }
-		LibraryIndex PersonalBookIndex { get; }
+		PersonalBookIndex PersonalBookIndex { get; }
 		LibraryIndex LibraryIndex { get; }
 		DownloadManager DownloadManager { get; }
 		UpdateManager UpdateManager { get; }

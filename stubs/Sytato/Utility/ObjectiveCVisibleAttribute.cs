@@ -9,5 +9,9 @@ namespace Sytato.Utility
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class ObjectiveCVisibleAttribute : Attribute
 	{
+		/// <summary>
+		/// The name of the Objective-C wrapper, where it differs from the type's.
+		/// </summary>
+		public string WrapperName { get; set; }
 	}
 }
