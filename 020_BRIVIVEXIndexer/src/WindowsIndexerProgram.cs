@@ -817,9 +817,9 @@ namespace BRIVIVEX.Indexer
 
 			// Keep signaling event until we're sure Garderel has seen it.
 			bool fAlreadyExists;
-			// The loop ends only once the event already exists when opened; until then it raises
-			// the event and waits 100 ms, then tries again. If no other process ever holds the
-			// event, this never ends.
+			// The out flag is true when no other process holds the event. While the desktop program
+			// holds it, the event is raised and the loop waits 100 ms and tries again; it ends once
+			// the program has let go of the event.
 			do
 			{
 				using (var eventShutDown = new CrossProcessEvent("BRIVIVEX.ShutDown", out fAlreadyExists))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using BRIVIVEX.Indexer;
 using Sytato.DigitalLibrary;
 using Sytato.DigitalLibrary.Utility;
@@ -49,9 +50,12 @@ namespace Programs.Tests
 			Assert.Equal(new[] { "Install update", "Pause indexing" }, run.Menu());
 			run.Click("Pause indexing");
 			Assert.Equal(new[] { "Install update", "Resume indexing" }, run.Menu());
-			File.WriteAllText(blocking, "1\ngamma");
-			File.Delete(blocking);
-			File.WriteAllText(blocking, "1\ngamma");
+			Task.Run(() =>
+			{
+				File.WriteAllText(blocking, "1\ngamma");
+				File.Delete(blocking);
+				File.WriteAllText(blocking, "1\ngamma");
+			});
 			Assert.False(Wait.For(() => host.Read("Index/Library.txt") != null, 2));
 
 			run.Click("Resume indexing");
