@@ -69,6 +69,29 @@ namespace Programs.Tests
 		}
 
 		[Fact]
+		public void TrayRestartsTheRunningDesktopProgramForNewResources()
+		{
+			Host host = new Host("u6");
+			File.WriteAllText(Path.Combine(host.User, "Revision.txt"), "1");
+			host.Offer("ResourceNew", "C", "1", "1\ngamma");
+			string marker = Path.Combine(host.Root, "restarted");
+			string desktop = Path.Combine(host.Root, "Lorvinix4", "Garderel.exe");
+			File.WriteAllText(desktop, "#!/bin/sh\ntouch '" + marker + "'\n");
+			Assert.Equal(0, Wait.Run("chmod", "+x " + desktop));
+
+			// the running desktop program holds the shut-down event and lets go when it is raised
+			CrossProcessEvent shutDown = new CrossProcessEvent("BRIVIVEX.ShutDown");
+			shutDown.EventRaised += (s, e) => shutDown.Dispose();
+			IndexerRun run = new IndexerRun("/user:u6");
+
+			Assert.True(Wait.For(() => run.Menu().SequenceEqual(new[] { "Restart Lorvinix 4" })));
+			Assert.Equal("WaitingToInstall", host.Update("C"));
+			run.Click("Restart Lorvinix 4");
+			Assert.True(run.WaitForExit());
+			Assert.True(Wait.For(() => File.Exists(marker)));
+		}
+
+		[Fact]
 		public void IndexerProcessStartsCommandsAndWatchesTheIndexer()
 		{
 			Host host = new Host("u3");
