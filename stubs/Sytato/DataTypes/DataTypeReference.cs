@@ -71,6 +71,15 @@ namespace Sytato.DataTypes
 		}
 
 		/// <summary>
+		/// The reference as text in the current culture, shortened after the previous reference (null for none) where
+		/// they share a part.
+		/// </summary>
+		public string RenderCurrentCulture(DataTypeRenderStyle style, DataTypeReference previous)
+		{
+			return Render(style, previous);
+		}
+
+		/// <summary>
 		/// The reference as rich text (a link to it) in the current culture.
 		/// </summary>
 		public IEnumerable<RichTextElement> RenderRichTextCurrentCulture(DataTypeRenderStyle style)

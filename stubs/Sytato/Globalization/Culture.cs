@@ -65,7 +65,7 @@ namespace Sytato.Globalization
 		/// <summary>
 		/// Compares strings in this culture.
 		/// </summary>
-		public IComparer<string> StringComparer => System.StringComparer.Create(FormatCultureInfo, false);
+		public System.StringComparer StringComparer => System.StringComparer.Create(FormatCultureInfo, false);
 
 		/// <summary>
 		/// Compares strings in this culture, ignoring case.

@@ -194,7 +194,7 @@ namespace Sytato.RichText
 		/// <summary>
 		/// Keeps the row on one page.
 		/// </summary>
-		public bool KeepRowsTogether { get; set; }
+		public bool? KeepRowsTogether { get; set; }
 	}
 
 	/// <summary>

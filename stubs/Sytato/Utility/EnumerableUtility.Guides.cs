@@ -65,6 +65,52 @@ namespace Sytato.Utility
 		}
 
 		/// <summary>
+		/// The first item, or the default value for an empty sequence.
+		/// </summary>
+		public static T FirstOrDefault<T>(this IEnumerable<T> sequence, T defaultValue)
+		{
+			foreach (T item in sequence)
+				return item;
+			return defaultValue;
+		}
+
+		/// <summary>
+		/// A sequence of the one item.
+		/// </summary>
+		public static IEnumerable<T> Enumerate<T>(this T item)
+		{
+			yield return item;
+		}
+
+		/// <summary>
+		/// The items without those at the end that match (e.g. trailing stop words).
+		/// </summary>
+		public static IEnumerable<T> TrimEndWhere<T>(this IEnumerable<T> sequence, Func<T, bool> predicate)
+		{
+			var listPending = new List<T>();
+			foreach (T item in sequence)
+			{
+				if (predicate(item))
+				{
+					listPending.Add(item);
+					continue;
+				}
+				foreach (T pending in listPending)
+					yield return pending;
+				listPending.Clear();
+				yield return item;
+			}
+		}
+
+		/// <summary>
+		/// The value, or null for an empty string (for callers that name this class).
+		/// </summary>
+		public static string NullIfEmpty(string value)
+		{
+			return string.IsNullOrEmpty(value) ? null : value;
+		}
+
+		/// <summary>
 		/// The base type's view of the items.
 		/// </summary>
 		public static IEnumerable<TBase> Upcast<TDerived, TBase>(this IEnumerable<TDerived> sequence)

@@ -18,6 +18,15 @@ namespace Sytato.Utility
 		}
 
 		/// <summary>
+		/// The function of the value, or the default when the value is null.
+		/// </summary>
+		public static TResult IfNotNull<T, TResult>(this T value, Func<T, TResult> func, TResult defaultValue)
+			where T : class
+		{
+			return value == null ? defaultValue : func(value);
+		}
+
+		/// <summary>
 		/// Calls the action with the value when it is not null.
 		/// </summary>
 		public static void IfNotNull<T>(this T value, Action<T> action)

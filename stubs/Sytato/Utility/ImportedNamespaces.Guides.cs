@@ -10,7 +10,6 @@ namespace Sytato.Utility.Linq { internal static class NamespaceMarker { } }
 namespace Sytato.Utility.Parameters { internal static class NamespaceMarker { } }
 namespace Sytato.Utility.Parsing { internal static class NamespaceMarker { } }
 namespace Sytato.Utility.Serialization { internal static class NamespaceMarker { } }
-namespace Sytato.Utility.With { internal static class NamespaceMarker { } }
 namespace Sytato.Utility.Xml { internal static class NamespaceMarker { } }
 namespace Sytato.Utility.Windows.ComponentModel { internal static class NamespaceMarker { } }
 namespace Sytato.Utility.Windows.Controls { internal static class NamespaceMarker { } }

@@ -10,7 +10,7 @@ namespace Sytato.Utility
 		/// <summary>
 		/// A read-only view of the list.
 		/// </summary>
-		public static ReadOnlyCollection<T> AsReadOnly<T>(IList<T> list)
+		public static ReadOnlyCollection<T> AsReadOnly<T>(this IList<T> list)
 		{
 			return new ReadOnlyCollection<T>(list);
 		}
