@@ -35,14 +35,49 @@ namespace Sytato.DigitalLibrary.Utility
 			LocalUserPreferences = new LocalUserPreferences(Path.Combine(userFolder, "Preferences"));
 		}
 
+		/// <summary>
+		/// The user's resources.
+		/// </summary>
 		public ResourceManager ResourceManager { get; }
+
+		/// <summary>
+		/// The catalog of the user's resources.
+		/// </summary>
 		public LibraryCatalog LibraryCatalog { get; }
+
+		/// <summary>
+		/// The keylink tables.
+		/// </summary>
 		public KeyLinkManager KeyLinkManager { get; }
+
+		/// <summary>
+		/// The reverse interlinear tables.
+		/// </summary>
 		public ReverseInterlinearManager ReverseInterlinearManager { get; }
+
+		/// <summary>
+		/// The index of the Bibles.
+		/// </summary>
 		public LibraryIndex BibleIndex { get; }
+
+		/// <summary>
+		/// The index of the personal books.
+		/// </summary>
 		public PersonalBookIndex PersonalBookIndex { get; }
+
+		/// <summary>
+		/// The index of the library.
+		/// </summary>
 		public LibraryIndex LibraryIndex { get; }
+
+		/// <summary>
+		/// The download jobs.
+		/// </summary>
 		public DownloadManager DownloadManager { get; }
+
+		/// <summary>
+		/// The updates offered to the user.
+		/// </summary>
 		public UpdateManager UpdateManager { get; }
 
 		/// <summary>

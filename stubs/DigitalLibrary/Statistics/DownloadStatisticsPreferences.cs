@@ -10,12 +10,39 @@ namespace Sytato.DigitalLibrary.Statistics
 	/// </summary>
 	public sealed class DownloadStatisticsPreferences : PreferencesBase
 	{
+		/// <summary>
+		/// The DownloadFailureCount counter.
+		/// </summary>
 		public int DownloadFailureCount { get; set; }
+
+		/// <summary>
+		/// The NewResourceDownloadSuccessCount counter.
+		/// </summary>
 		public int NewResourceDownloadSuccessCount { get; set; }
+
+		/// <summary>
+		/// The ExistingResourceDownloadSuccessCount counter.
+		/// </summary>
 		public int ExistingResourceDownloadSuccessCount { get; set; }
+
+		/// <summary>
+		/// The ExistingResourcePatchSuccessCount counter.
+		/// </summary>
 		public int ExistingResourcePatchSuccessCount { get; set; }
+
+		/// <summary>
+		/// The ExistingResourcePatchFailureCount counter.
+		/// </summary>
 		public int ExistingResourcePatchFailureCount { get; set; }
+
+		/// <summary>
+		/// The NewResourcePatchSuccessCount counter.
+		/// </summary>
 		public int NewResourcePatchSuccessCount { get; set; }
+
+		/// <summary>
+		/// The NewResourcePatchFailureCount counter.
+		/// </summary>
 		public int NewResourcePatchFailureCount { get; set; }
 
 		protected override void OnLoad(XmlReader reader)
