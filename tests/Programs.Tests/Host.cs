@@ -41,6 +41,18 @@ namespace Programs.Tests
 			File.AppendAllText(Path.Combine(User, "Updates.txt"), string.Join("|", type, id, version, "Queued", path) + "\n");
 		}
 
+		/// <summary>
+		/// A download window that opens two hours from now, and a past discovery, so that downloads wait.
+		/// </summary>
+		public void CloseDownloadWindow()
+		{
+			File.WriteAllText(Path.Combine(User, "Revision.txt"), "1");
+			int hour = (DateTime.Now.Hour + 2) % 24;
+			Directory.CreateDirectory(Path.Combine(User, "Preferences"));
+			File.WriteAllText(Path.Combine(User, "Preferences", "UpdateManagerPreferences.xml"),
+				string.Format("<UpdateManagerPreferences StartDownloadHour='{0}' StopDownloadHour='{1}'/>", hour, (hour + 1) % 24));
+		}
+
 		public string Read(string relativePath)
 		{
 			string path = Path.Combine(User, relativePath);

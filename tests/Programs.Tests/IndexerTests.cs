@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using BRIVIVEX.Indexer;
@@ -69,10 +71,10 @@ namespace Programs.Tests
 		}
 
 		[Fact]
-		public void TrayRestartsTheRunningDesktopProgramForNewResources()
+		public void TrayDownloadsNowAndRestartsTheRunningDesktopProgram()
 		{
 			Host host = new Host("u6");
-			File.WriteAllText(Path.Combine(host.User, "Revision.txt"), "1");
+			host.CloseDownloadWindow();
 			host.Offer("ResourceNew", "C", "1", "1\ngamma");
 			string marker = Path.Combine(host.Root, "restarted");
 			string desktop = Path.Combine(host.Root, "Lorvinix4", "Garderel.exe");
@@ -84,6 +86,8 @@ namespace Programs.Tests
 			shutDown.EventRaised += (s, e) => shutDown.Dispose();
 			IndexerRun run = new IndexerRun("/user:u6");
 
+			Assert.True(Wait.For(() => run.Menu().SequenceEqual(new[] { "Download now" })));
+			run.Click("Download now");
 			Assert.True(Wait.For(() => run.Menu().SequenceEqual(new[] { "Restart Lorvinix 4" })));
 			Assert.Equal("WaitingToInstall", host.Update("C"));
 			run.Click("Restart Lorvinix 4");
@@ -92,15 +96,47 @@ namespace Programs.Tests
 		}
 
 		[Fact]
+		public void TrayCancelsTheDownload()
+		{
+			Host host = new Host("u7");
+			host.CloseDownloadWindow();
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint) probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+
+			// a download that never ends: the server sends the first bytes and stalls
+			HttpListener server = new HttpListener();
+			server.Prefixes.Add(url);
+			server.Start();
+			Task.Run(() =>
+			{
+				while (true)
+				{
+					HttpListenerContext context = server.GetContext();
+					context.Response.ContentLength64 = 1000000;
+					if (context.Request.HttpMethod == "HEAD")
+						context.Response.Close();
+					else
+						context.Response.OutputStream.Write(new byte[1000], 0, 1000);
+				}
+			});
+			File.WriteAllText(Path.Combine(host.User, "Updates.txt"), "ResourceNew|D|1|Queued|" + url + "D.txt\n");
+			IndexerRun run = new IndexerRun("/user:u7", "/commands:3");
+
+			Assert.True(Wait.For(() => run.Menu().Contains("Cancel download")));
+			run.Click("Cancel download");
+			Assert.True(run.WaitForExit());
+			Assert.Equal("Available", host.Update("D"));
+			server.Close();
+		}
+
+		[Fact]
 		public void IndexerProcessStartsCommandsAndWatchesTheIndexer()
 		{
 			Host host = new Host("u3");
 			host.Resource("A", "1\nalpha");
-			File.WriteAllText(Path.Combine(host.User, "Revision.txt"), "1");
-			int hour = (DateTime.Now.Hour + 2) % 24;
-			Directory.CreateDirectory(Path.Combine(host.User, "Preferences"));
-			File.WriteAllText(Path.Combine(host.User, "Preferences", "UpdateManagerPreferences.xml"),
-				string.Format("<UpdateManagerPreferences StartDownloadHour='{0}' StopDownloadHour='{1}'/>", hour, (hour + 1) % 24));
+			host.CloseDownloadWindow();
 			host.Offer("ResourceNew", "B", "1", "1\nbeta");
 
 			User user = new User("u3");

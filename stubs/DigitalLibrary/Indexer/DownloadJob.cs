@@ -81,7 +81,7 @@ namespace Sytato.DigitalLibrary
 				}
 				m_status = m_bCanceled ? DownloadStatus.Failed : DownloadStatus.Finished;
 			}
-			catch (Exception x) when (x is IOException || x is WebException || x is UnauthorizedAccessException || x is UriFormatException)
+			catch (Exception x)
 			{
 				Log.Warn("Download of '{0}' failed: {1}", Source, x.Message);
 				m_status = DownloadStatus.Failed;
