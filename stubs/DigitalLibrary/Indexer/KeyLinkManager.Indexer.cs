@@ -23,7 +23,7 @@ namespace Sytato.DigitalLibrary
 			HostFiles.WriteLines(TablePath, HostFiles.ReadLines(Catalog.CatalogPath));
 		}
 
-		internal LibraryCatalog Catalog { get; set; }
+		public LibraryCatalog Catalog { get; set; }
 
 		private string TablePath
 		{

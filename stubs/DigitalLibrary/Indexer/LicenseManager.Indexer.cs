@@ -7,7 +7,7 @@ namespace Sytato.DigitalLibrary
 		/// <summary>
 		/// True if a licence allows the resource file to be opened; the stand-in holds none.
 		/// </summary>
-		public bool HasResourceLicense(string resourcePath)
+		internal bool HasResourceLicense(string resourcePath)
 		{
 			return false;
 		}

@@ -30,14 +30,6 @@ namespace Sytato.DigitalLibrary.Utility
 		}
 
 		/// <summary>
-		/// The user the application runs for.
-		/// </summary>
-		public static User CurrentUser
-		{
-			get { return s_currentUser; }
-		}
-
-		/// <summary>
 		/// The product version of the application.
 		/// </summary>
 		public static string ProductVersion

@@ -125,10 +125,14 @@ namespace Sytato.DigitalLibrary
 		}
 
 		/// <summary>
-		/// Opens the discovered resource (null if there is none); dispose the result to close it.
+		/// Opens the resource added in memory (see AddResource), else the discovered one (null if there is none);
+		/// dispose the result to close it.
 		/// </summary>
 		public Scope OpenResource(string resourceId, out Resource resource)
 		{
+			resource = OpenResource(resourceId);
+			if (resource != null || UserFolder == null)
+				return Scope.Empty;
 			string[] found = GetDiscoveredResources().FirstOrDefault(x => x[0] == resourceId);
 			resource = found == null ? null : new Resource { Version = found[1] };
 			return Scope.Empty;

@@ -13,20 +13,11 @@ namespace Sytato.Utility.Threading
 	public sealed class CrossProcessMemory : IDisposable
 	{
 		/// <summary>
-		/// Opens the named memory.
+		/// Opens the named memory; the size is not a limit (the content is what was last set).
 		/// </summary>
 		public CrossProcessMemory(string name, int size)
 		{
 			m_name = new CrossProcessName("Memory", name, out bool createdNew, folder => File.Delete(Path.Combine(folder, c_dataName)));
-			m_size = size;
-		}
-
-		/// <summary>
-		/// The size the memory was opened with.
-		/// </summary>
-		public int Size
-		{
-			get { return m_size; }
 		}
 
 		/// <summary>
@@ -86,7 +77,6 @@ namespace Sytato.Utility.Threading
 
 		const string c_dataName = "data";
 
-		readonly int m_size;
 		CrossProcessName m_name;
 	}
 }
