@@ -358,6 +358,11 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         {
             using (section.StartWorking())
             {
+                // A new run (after a new key or a restore) starts an empty link collection; a run
+                // that finds more keeps adding to the one it has.
+                if (section.ResourceLinkCollection == null)
+                    section.ResourceLinkCollection = new ResourceLinkCollection();
+
                 // Get the saved links
                 if (section.m_savedRanges != null)
                 {
@@ -365,8 +370,6 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                     yield return AsyncActions.Execute(RatedRange.DoCreateResourceLinksWork(section.m_savedRanges, section.m_libraryCatalog, section.m_resourceManager), out awiResources);
                     awiResources.Verify();
                     yield return AsyncActions.SwitchToSyncContext;
-                    // Assumes ResourceLinkCollection was assigned before work starts; this class
-                    // never assigns it a non-null value.
                     section.ResourceLinkCollection.AddRange(awiResources.Result);
                     section.m_savedRanges = null;
                 }

@@ -1,5 +1,6 @@
 namespace Sytato.DigitalLibrary.Guides.Sections
 {
+	using System;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 	using System.Linq;
@@ -52,14 +53,14 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		}
 
 		/// <summary>
-		/// Turns saved links back into links, on the thread pool; the result is the work item's result. Links whose
-		/// resource can't be opened are left out.
+		/// Turns saved links back into links: the resources are read on the thread pool and the links made on the
+		/// sync context; the result is the work item's result. Links whose resource can't be opened are left out.
 		/// </summary>
 		public static IEnumerable<AsyncAction> DoCreateResourceLinksWork(ReadOnlyCollection<RatedRange> ranges, LibraryCatalog libraryCatalog, ResourceManager resourceManager)
 		{
 			yield return AsyncActions.SwitchToThreadPool;
 
-			var listLinks = new List<ResourceLink>();
+			var listLoaded = new List<Tuple<RatedRange, string, ResourcePosition, ResourcePosition>>();
 			foreach (RatedRange range in ranges)
 			{
 				yield return AsyncActions.AllowCancel;
@@ -69,13 +70,16 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 					continue;
 
 				ResourceInfo? info = libraryCatalog.GetResourceInfo(range.ResourceId, ResourceFieldSet.Title);
-				string strTitle = info.HasValue ? info.Value.Title : range.ResourceId;
-				ResourcePosition positionStart = resource.LoadPosition(range.Start);
-				if (range.End != null)
-					listLinks.Add(ResourceLink.Create(new ResourceMilestoneRange(positionStart, resource.LoadPosition(range.End)), strTitle, range.IsStarred));
-				else
-					listLinks.Add(ResourceLink.Create(strTitle, range.ResourceId, positionStart, range.IsStarred));
+				listLoaded.Add(Tuple.Create(range, info.HasValue ? info.Value.Title : range.ResourceId, resource.LoadPosition(range.Start),
+					range.End == null ? null : resource.LoadPosition(range.End)));
 			}
+
+			// Links belong to the thread that shows them, so they are made on the sync context.
+			yield return AsyncActions.SwitchToSyncContext;
+
+			var listLinks = listLoaded.Select(item => item.Item4 != null
+				? ResourceLink.Create(new ResourceMilestoneRange(item.Item3, item.Item4), item.Item2, item.Item1.IsStarred)
+				: ResourceLink.Create(item.Item2, item.Item1.ResourceId, item.Item3, item.Item1.IsStarred)).ToList();
 
 			yield return AsyncActions.Return(listLinks.AsReadOnly());
 		}

@@ -11,12 +11,14 @@ namespace Sytato.DigitalLibrary.GuideTransactions
 	/// <summary>
 	/// Which kind of guide a key (and a section) belongs to. The sections name the passage kind and the word kind in
 	/// several ways; each of those names is the same value here, so that the sections of one guide stay together.
+	/// None is named only by the collection and commentary sections, which read a Bible reference key: it is the
+	/// passage kind too.
 	/// </summary>
 	public enum GuideKeyKind
 	{
-		None,
 		BibleReference,
 		Word,
+		None = BibleReference,
 		Scripture = BibleReference,
 		Bible = BibleReference,
 		Default = BibleReference,

@@ -283,11 +283,14 @@ namespace Sytato.DigitalLibrary.Guides
 		}
 
 		/// <summary>
-		/// Restores the section from a reader placed before the element that Save wrote.
+		/// Restores the section from the element that Save wrote (the reader is on it, or before it): the section
+		/// reads that element alone.
 		/// </summary>
 		public void Load(XmlReader reader)
 		{
-			InitializeFromXml(reader);
+			reader.MoveToContent();
+			using (XmlReader readerSection = reader.ReadSubtree())
+				InitializeFromXml(readerSection);
 		}
 
 		/// <summary>

@@ -284,10 +284,10 @@ namespace Sytato.DigitalLibrary.Resources.ReverseInterlinear
 	/// </summary>
 	public sealed class Lemma
 	{
-		public Lemma(LemmaReference reference, string glosses, IEnumerable<string> roots)
+		public Lemma(LemmaReference reference, IEnumerable<string> glosses, IEnumerable<string> roots)
 		{
 			Reference = reference;
-			Glosses = glosses;
+			Glosses = (glosses ?? Enumerable.Empty<string>()).ToList().AsReadOnly();
 			Roots = (roots ?? Enumerable.Empty<string>()).ToList().AsReadOnly();
 		}
 
@@ -295,7 +295,7 @@ namespace Sytato.DigitalLibrary.Resources.ReverseInterlinear
 
 		public string LemmaText => Reference.Text;
 
-		public string Glosses { get; }
+		public ReadOnlyCollection<string> Glosses { get; }
 
 		public ReadOnlyCollection<string> Roots { get; }
 	}

@@ -97,7 +97,11 @@ namespace Sytato.DigitalLibrary.RichText
 	/// </summary>
 	public class RichTextBitmap : RichTextElement
 	{
-		public System.Windows.Media.Imaging.BitmapSource Bitmap { get; set; }
+		public System.Windows.Media.Imaging.BitmapSource Bitmap
+		{
+			get { return (System.Windows.Media.Imaging.BitmapSource) m_bitmap; }
+			set { m_bitmap = value; }
+		}
 
 		public string AltText { get; set; }
 
@@ -106,6 +110,9 @@ namespace Sytato.DigitalLibrary.RichText
 		public double? Height { get; set; }
 
 		public override bool IsStart => false;
+
+		// Held as an object so that the class loads where WPF is missing (Mono); only the bitmap's users need WPF.
+		object m_bitmap;
 	}
 
 	/// <summary>
@@ -171,11 +178,11 @@ namespace Sytato.DigitalLibrary.RichText
 		/// <summary>
 		/// The rich text of the child nodes of the element the reader is on.
 		/// </summary>
-		public IEnumerable<RichTextElement> ReadRichTextFromXmlChildNodes(XmlReader reader)
+		public System.Collections.ObjectModel.ReadOnlyCollection<RichTextElement> ReadRichTextFromXmlChildNodes(XmlReader reader)
 		{
 			var list = new List<RichTextElement>();
 			if (reader.IsEmptyElement)
-				return list;
+				return list.AsReadOnly();
 			int depth = reader.Depth;
 			reader.Read();
 			while (!reader.EOF && reader.Depth > depth)
@@ -220,7 +227,7 @@ namespace Sytato.DigitalLibrary.RichText
 					reader.Read();
 				}
 			}
-			return list;
+			return list.AsReadOnly();
 		}
 
 		static int Depth(List<RichTextElement> list)
@@ -240,7 +247,7 @@ namespace Sytato.DigitalLibrary.RichText
 
 		static bool IsLeaf(RichTextElement element)
 		{
-			return element is RichTextRun || element is RichTextTab || element is RichTextBitmap || element is RichTextUriMedia;
+			return !element.IsStart;
 		}
 
 		static string GetName(Type type)

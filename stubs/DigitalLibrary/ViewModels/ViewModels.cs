@@ -25,12 +25,19 @@ namespace Sytato.DigitalLibrary.ViewModels
 		/// <summary>
 		/// The bitmap the view drew, or null.
 		/// </summary>
-		public BitmapSource Bitmap { get; set; }
+		public BitmapSource Bitmap
+		{
+			get { return (BitmapSource) m_bitmap; }
+			set { m_bitmap = value; }
+		}
 
 		public BitmapSource GetBitmap()
 		{
 			return Bitmap;
 		}
+
+		// Held as an object so that the class loads where WPF is missing (Mono); only the bitmap's users need WPF.
+		object m_bitmap;
 	}
 
 	/// <summary>

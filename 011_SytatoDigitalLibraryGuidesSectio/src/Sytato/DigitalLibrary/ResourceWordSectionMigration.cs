@@ -66,7 +66,7 @@ namespace Sytato.DigitalLibrary
         {
             // only migrate if the passed in preference name matches the string representation of
             // the preference type we're converting.
-            if (preferenceName == "")
+            if (preferenceName == GetSyncV1PreferenceTypeNameFromName(m_name))
             {
                 // create a ResourceWordSectionPreferences object that will use the current migrationData
                 ResourceWordSectionPreferences resourceWordSectionPreferences = new ResourceWordSectionPreferences(m_preferencesSource, m_name);

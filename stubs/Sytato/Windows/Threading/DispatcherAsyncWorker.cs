@@ -67,7 +67,14 @@ namespace Sytato.Utility.Windows.Threading
 			if (dispatcher == null || dispatcher.CheckAccess())
 				action();
 			else
-				dispatcher.Invoke(action);
+				InvokeOnDispatcherThread(dispatcher, action);
+		}
+
+		// A method of its own so that Invoke compiles where the dispatcher lacks Invoke(Action) (Mono's WindowsBase).
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static void InvokeOnDispatcherThread(Dispatcher dispatcher, Action action)
+		{
+			dispatcher.Invoke(action);
 		}
 	}
 }
