@@ -12,8 +12,12 @@ namespace Programs.Tests
 	/// </summary>
 	sealed class Host
 	{
+		/// <summary>
+		/// Sets up the user (the ID gets a suffix of its own, so that runs of the tests don't share names).
+		/// </summary>
 		public Host(string userId)
 		{
+			userId += "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			Root = Path.Combine(Path.GetTempPath(), "programs-tests-" + Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
 			UserId = userId;

@@ -24,15 +24,15 @@ namespace Programs.Tests
 			host.Resource("ESV", "1\nIn the beginning");
 			host.Offer("ResourceExisting", "ESV", "2", "2\nIn the beginning was the Word");
 
-			Assert.True(new IndexerRun("/user:u1", "/lang:en-US").WaitForExit());
+			Assert.True(new IndexerRun("/user:" + host.UserId, "/lang:en-US").WaitForExit());
 
 			Assert.Equal("Installed", host.Update("ESV"));
 			Assert.Equal("ESV|2|7\nNIV|3|4", host.Read("Index/Library.txt").Replace("\r", ""));
-			Assert.StartsWith("Downloading 1 KB: 100% done|", File.ReadAllText(Path.Combine(Path.GetTempPath(), "DownloadProgress-u1.db")));
+			Assert.StartsWith("Downloading 1 KB: 100% done|", File.ReadAllText(Path.Combine(Path.GetTempPath(), "DownloadProgress-" + host.UserId + ".db")));
 
 			// another user's indexer ends at once and does nothing
 			host.Resource("KJV", "1\nThe");
-			Assert.True(new IndexerRun("/user:u2").WaitForExit());
+			Assert.True(new IndexerRun("/user:other").WaitForExit());
 			Assert.DoesNotContain("KJV", host.Read("Index/Library.txt"));
 		}
 
@@ -45,7 +45,7 @@ namespace Programs.Tests
 			Assert.Equal(0, Wait.Run("mkfifo", blocking));
 			string marker = Path.Combine(host.Root, "installed");
 			host.Offer("Application", "Lorvinix4", "9.0", "#!/bin/sh\ntouch '" + marker + "'\n", "Lorvinix4Setup.exe");
-			IndexerRun run = new IndexerRun("/user:u2");
+			IndexerRun run = new IndexerRun("/user:" + host.UserId);
 
 			// the update downloads, then discovery waits on the FIFO
 			Assert.True(Wait.For(() => run.Menu().Contains("Pause indexing")));
@@ -84,7 +84,7 @@ namespace Programs.Tests
 			// the running desktop program holds the shut-down event and lets go when it is raised
 			CrossProcessEvent shutDown = new CrossProcessEvent("BRIVIVEX.ShutDown");
 			shutDown.EventRaised += (s, e) => shutDown.Dispose();
-			IndexerRun run = new IndexerRun("/user:u6");
+			IndexerRun run = new IndexerRun("/user:" + host.UserId);
 
 			Assert.True(Wait.For(() => run.Menu().SequenceEqual(new[] { "Download now" })));
 			run.Click("Download now");
@@ -122,7 +122,7 @@ namespace Programs.Tests
 				}
 			});
 			File.WriteAllText(Path.Combine(host.User, "Updates.txt"), "ResourceNew|D|1|Queued|" + url + "D.txt\n");
-			IndexerRun run = new IndexerRun("/user:u7", "/commands:3");
+			IndexerRun run = new IndexerRun("/user:" + host.UserId, "/commands:3");
 
 			Assert.True(Wait.For(() => run.Menu().Contains("Cancel download")));
 			run.Click("Cancel download");
@@ -139,7 +139,7 @@ namespace Programs.Tests
 			host.CloseDownloadWindow();
 			host.Offer("ResourceNew", "B", "1", "1\nbeta");
 
-			User user = new User("u3");
+			User user = new User(host.UserId);
 			using (DigitalLibraryServices services = DigitalLibraryServices.CreateForUser(user))
 			using (IndexerProcess process = new IndexerProcess(user, services))
 			{
@@ -155,11 +155,11 @@ namespace Programs.Tests
 		[Fact]
 		public void CommandsQueueInTheSharedMemory()
 		{
-			new Host("u4");
-			User user = new User("u4");
+			Host host = new Host("u4");
+			User user = new User(host.UserId);
 			using (DigitalLibraryServices services = DigitalLibraryServices.CreateForUser(user))
 			using (IndexerProcess process = new IndexerProcess(user, services, Enumerable.Empty<IndexerProcessCommand>(), false))
-			using (CrossProcessMemory memory = new CrossProcessMemory("BRIVIVEX.Indexer.Command:u4", 8))
+			using (CrossProcessMemory memory = new CrossProcessMemory("BRIVIVEX.Indexer.Command:" + host.UserId, 8))
 			{
 				Assert.Empty(memory.GetBytes());
 				process.SetDownloadOnlyMode();
