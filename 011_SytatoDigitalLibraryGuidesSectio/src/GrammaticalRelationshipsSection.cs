@@ -659,7 +659,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                             {
                                 // Original text uses the hit's own flow direction, so
                                 // right-to-left languages keep their reading order.
-                                using (RichTextUtility.AddScopedElement(richTextElements, new RichTextParagraph { Margin = new RichTextFrameThickness(5), FlowDirection = hitPresent.OriginalTextFlowDirection }))
+                                using (RichTextUtility.AddScopedElement(richTextElements, new RichTextParagraph { Margin = new RichTextFrameThickness(5), FlowDirection = (RichTextFlowDirection) hitPresent.OriginalTextFlowDirection }))
                                 {
                                     using (RichTextUtility.AddScopedElement(richTextElements, new RichTextResourceLink { ResourceId = hitPresent.Reference.ResourceId, Reference = hitPresent.Reference.BibleReference, HasUnderline = false, FontColor = GuideSectionExportUtility.GrayColor }))
                                     {

@@ -367,7 +367,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 											using (RichTextUtility.AddScopedElement(listElements, new RichTextParagraph
 											{
 												Margin = new RichTextFrameThickness(5),
-												FlowDirection = currentHit.OriginalTextFlowDirection
+												FlowDirection = (RichTextFlowDirection) currentHit.OriginalTextFlowDirection
 											}))
 											{
 												if (currentHit.OriginalText != null)

@@ -77,11 +77,26 @@ namespace Guides.Tests
 		/// <summary>
 		/// Puts the section into a new guide for the key and runs its work there.
 		/// </summary>
-		public static T Run<T>(T section, GuideKey key) where T : GuideSection
+		public static T Run<T>(T section, GuideKey key, string saved = null) where T : GuideSection
 		{
-			section.AddTo(new GuideDocument("guide", key, new AsyncWorkGroup()));
-			section.StartWork(section.Parent.WorkGroup);
+			var guide = new GuideDocument("guide", key, new AsyncWorkGroup());
+			if (saved == null)
+				section.AddTo(guide);
+			else
+				section.AddTo(guide, System.Xml.XmlReader.Create(new System.IO.StringReader(saved)));
+			section.StartWork(guide.WorkGroup);
 			return section;
+		}
+
+		/// <summary>
+		/// The section as the host saves it into a guide.
+		/// </summary>
+		public static string Save(GuideSection section, GuideSectionXmlOptions options)
+		{
+			var xml = new System.IO.StringWriter();
+			using (var writer = System.Xml.XmlWriter.Create(xml))
+				section.Save(writer, options);
+			return xml.ToString();
 		}
 
 		int m_records;

@@ -74,13 +74,7 @@ namespace Guides.Tests
 			Assert.True(section.HasContent);
 			Assert.Equal(new[] { "CMT2", "CMT1" }, section.ResourceLinkCollection.Items.Select(l => l.ResourceId));
 
-			var xml = new StringWriter();
-			using (var writer = XmlWriter.Create(xml))
-				section.Save(writer, GuideSectionXmlOptions.IncludeResults);
-			var copy = section.Copy(GuideSectionXmlOptions.None);
-			copy.Load(XmlReader.Create(new StringReader(xml.ToString())));
-			copy.AddTo(section.Parent);
-			copy.StartContinuationWork(section.Parent.WorkGroup);
+			var copy = GuideHost.Run(section.Copy(GuideSectionXmlOptions.None), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.IncludeResults));
 
 			Assert.Equal(new[] { "CMT2", "CMT1" }, ((CommentariesSection) copy).ResourceLinkCollection.Items.Select(l => l.ResourceId));
 			var exported = copy.ExportToRichText(new Size(600, 800)).OfType<RichTextResourceLink>().Select(l => l.ResourceId);

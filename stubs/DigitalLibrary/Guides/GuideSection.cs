@@ -25,7 +25,11 @@ namespace Sytato.DigitalLibrary.Guides
 		protected GuideSection()
 		{
 			Dispatcher = Dispatcher.CurrentDispatcher;
-			RefreshBehavior = new Behavior(() => StartWork(Parent.WorkGroup));
+			RefreshBehavior = new Behavior(() =>
+			{
+				Clear();
+				StartWork(Parent.WorkGroup);
+			});
 			CancelBehavior = new Behavior(() => m_workToken?.Cancel());
 		}
 
@@ -216,7 +220,7 @@ namespace Sytato.DigitalLibrary.Guides
 		}
 
 		/// <summary>
-		/// Puts the section into a guide: sets its parent and key and lets it initialize from the key.
+		/// Puts a new section into a guide: sets its parent and key and lets it initialize from the key.
 		/// </summary>
 		public void AddTo(GuideDocument parent)
 		{
@@ -224,6 +228,18 @@ namespace Sytato.DigitalLibrary.Guides
 			Key = parent.Key;
 			OnAddedCore();
 			InitializeFromKey(Key);
+		}
+
+		/// <summary>
+		/// Puts a saved section back into its guide: sets its parent and key and restores it from the element that
+		/// Save wrote (the reader is on it, or before it).
+		/// </summary>
+		public void AddTo(GuideDocument parent, XmlReader saved)
+		{
+			Parent = parent;
+			Key = parent.Key;
+			OnAddedCore();
+			Load(saved);
 		}
 
 		/// <summary>
@@ -236,20 +252,19 @@ namespace Sytato.DigitalLibrary.Guides
 		}
 
 		/// <summary>
-		/// Clears the section and starts its work in the group.
+		/// Starts the section's work in the group (the refresh behavior clears the section first).
 		/// </summary>
 		public void StartWork(AsyncWorkGroup workGroup)
 		{
-			Clear();
-			StartContinuationWork(workGroup);
+			DispatcherAsyncWorker.Start(workGroup, OnStartWork(), ref m_workToken);
 		}
 
 		/// <summary>
-		/// Starts the section's work in the group without clearing what it has found.
+		/// Starts the section's work again to find more, keeping what it has found.
 		/// </summary>
 		public void StartContinuationWork(AsyncWorkGroup workGroup)
 		{
-			DispatcherAsyncWorker.Start(workGroup, OnStartWork(), ref m_workToken);
+			StartWork(workGroup);
 		}
 
 		/// <summary>
@@ -286,7 +301,7 @@ namespace Sytato.DigitalLibrary.Guides
 		/// Restores the section from the element that Save wrote (the reader is on it, or before it): the section
 		/// reads that element alone.
 		/// </summary>
-		public void Load(XmlReader reader)
+		private void Load(XmlReader reader)
 		{
 			reader.MoveToContent();
 			using (XmlReader readerSection = reader.ReadSubtree())

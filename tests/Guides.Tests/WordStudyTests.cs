@@ -1,0 +1,77 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Sytato.DataTypes;
+using Sytato.DataTypes.Bible;
+using Sytato.DataTypes.Specific;
+using Sytato.DigitalLibrary;
+using Sytato.DigitalLibrary.Guides;
+using Sytato.DigitalLibrary.Guides.Sections;
+using Sytato.DigitalLibrary.GuideTransactions;
+using Sytato.DigitalLibrary.Resources.ReverseInterlinear;
+using Sytato.Utility;
+using Xunit;
+
+namespace Guides.Tests
+{
+	public class WordStudyTests
+	{
+		static readonly BibleReference s_john1_1 = GuideHost.Ref("John 1:1");
+		static readonly LanguageName s_greek = new LanguageName("el");
+		static readonly LemmaDataType s_lemmas = new LemmaDataType("Lemma");
+		static readonly StringDataType s_wordNumbers = new StringDataType("WordNumber");
+
+		/// <summary>
+		/// A host with a reverse interlinear of John 1:1 ("In the beginning was the Word") aligned to the LEB.
+		/// </summary>
+		static GuideHost CreateHost()
+		{
+			var host = new GuideHost();
+			var interlinear = new ReverseInterlinearResource("RI-LEB", "LEB", new LanguageName("en"), new[] { s_greek }) { DataType = CommonDataTypes.Bible };
+			interlinear.Analyses[s_greek] = "default";
+			string[][] words = { new[] { "In", "Ἐν", "ἐν" }, new[] { "beginning", "ἀρχῇ", "ἀρχή" }, new[] { "was", "ἦν", "εἰμί" }, new[] { "Word", "λόγος", "λόγος" } };
+			interlinear.AddVerse(s_john1_1, words.Select((word, i) => new TextAlignmentContainer(i, new[]
+			{
+				new TextAlignmentOriginalWord(word[1], " ", i, new[] { s_lemmas.CreateReference(s_greek, word[2], "default") }, null, s_wordNumbers.CreateReference("w" + i))
+			}, new TextAlignmentTranslationWord(word[0]))));
+			host.Add(new Resource("LEB"), "Lexham English Bible", "text.monograph.bible");
+			host.Add(interlinear, "LEB Reverse Interlinear", "text.monograph.reverse-interlinear");
+			host.ResourceLists.ReverseInterlinears.Add(host.LibraryCatalog.GetResourceInfo("RI-LEB", ResourceFieldSet.None).Value);
+			host.ResourceLists.PreferredReverseInterlinears[s_greek] = interlinear;
+			host.ReverseInterlinearManager.AddReverseInterlinear(interlinear);
+			host.ResourceLists.Glosses["λόγος"] = new[] { "word", "saying" };
+			return host;
+		}
+
+		[Fact]
+		public void WordByWordShowsTheOriginalWordsAndRestoresTheirState()
+		{
+			var host = CreateHost();
+			var section = GuideHost.Run(new WordByWordSection(new GuideServices(host)), new BibleReferenceGuideKey(s_john1_1));
+
+			var verse = section.VerseModels.Single();
+			Assert.Equal(new[] { "Ἐν", "ἀρχῇ", "ἦν", "λόγος" }, verse.OriginalWords.Select(w => w.Text));
+			Assert.Equal("word; saying", ((WordDisplaySingle) verse.OriginalWords[3]).WordModel.Glosses);
+
+			verse.OriginalWords[3].IsExpanded = true;
+			verse.OriginalWords[3].Notes = GuideHost.Text("the Word is Christ");
+			Assert.True(section.NeedsSaving);
+			var copy = GuideHost.Run((WordByWordSection) section.Copy(GuideSectionXmlOptions.None), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.InternalStorage));
+
+			var words = copy.VerseModels.Single().OriginalWords;
+			Assert.Equal(new[] { false, false, false, true }, words.Select(w => w.IsExpanded));
+			Assert.Equal("the Word is Christ", string.Concat(words[3].Notes.OfType<Sytato.RichText.RichTextRun>().Select(r => r.Text)));
+		}
+
+		[Fact]
+		public void HebrewAndGreekWordsRingTheLemmasTheTranslationWordStandsFor()
+		{
+			var host = CreateHost();
+			var section = GuideHost.Run(new GreekWordsSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)),
+				new WordGuideKey { Word = "Word", WordLanguage = new LanguageName("en"), SourceResourceId = "LEB" });
+
+			Assert.True(section.HasContent);
+			Assert.Equal(1, section.TotalHitCount);
+		}
+	}
+}
