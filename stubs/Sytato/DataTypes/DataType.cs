@@ -159,24 +159,12 @@ namespace Sytato.DataTypes
 	/// </summary>
 	public sealed class ParsedReference
 	{
-		public ParsedReference(DataTypeReference reference, int index, int length)
+		public ParsedReference(DataTypeReference reference)
 		{
 			Reference = reference;
-			Index = index;
-			Length = length;
 		}
 
 		public DataTypeReference Reference { get; }
-
-		/// <summary>
-		/// Where in the text the reference starts.
-		/// </summary>
-		public int Index { get; }
-
-		/// <summary>
-		/// How many characters of the text the reference took.
-		/// </summary>
-		public int Length { get; }
 	}
 
 	/// <summary>

@@ -172,7 +172,7 @@ namespace Sytato.DataTypes
 		protected virtual DataTypeReferenceRangeComparison CompareToRangeCore(DataTypeReference other)
 		{
 			int nCompare = CompareToCore(other);
-			return new DataTypeReferenceRangeComparison(nCompare, nCompare, IntersectsCore(other));
+			return new DataTypeReferenceRangeComparison(nCompare, IntersectsCore(other));
 		}
 
 		/// <summary>
@@ -194,10 +194,9 @@ namespace Sytato.DataTypes
 	/// </summary>
 	public struct DataTypeReferenceRangeComparison
 	{
-		public DataTypeReferenceRangeComparison(int startToStart, int endToEnd, bool intersects)
+		public DataTypeReferenceRangeComparison(int startToStart, bool intersects)
 		{
 			StartToStart = startToStart;
-			EndToEnd = endToEnd;
 			Intersects = intersects;
 		}
 
@@ -205,11 +204,6 @@ namespace Sytato.DataTypes
 		/// Negative, zero or positive as this reference starts before, with or after the other.
 		/// </summary>
 		public int StartToStart { get; }
-
-		/// <summary>
-		/// Negative, zero or positive as this reference ends before, with or after the other.
-		/// </summary>
-		public int EndToEnd { get; }
 
 		/// <summary>
 		/// True if the references share any part.

@@ -69,11 +69,6 @@ namespace Sytato.Utility.Threading
 		public bool Canceled => m_canceled || (m_parent != null && m_parent.Canceled) || (Group != null && Group.Canceled);
 
 		/// <summary>
-		/// True once the coroutine has ended (run to its end, stopped at a cancellation point, or failed).
-		/// </summary>
-		public bool IsCompleted { get; private set; }
-
-		/// <summary>
 		/// The exception the coroutine ended with; null for none.
 		/// </summary>
 		public Exception Exception { get; private set; }
@@ -123,7 +118,6 @@ namespace Sytato.Utility.Threading
 			}
 			finally
 			{
-				IsCompleted = true;
 				s_current = previous;
 			}
 		}
@@ -306,10 +300,7 @@ namespace Sytato.Utility.Threading
 			m_end = end;
 		}
 
-		/// <summary>
-		/// True once the method has ended.
-		/// </summary>
-		public bool IsCompleted { get; private set; }
+		bool IsCompleted { get; set; }
 
 		/// <summary>
 		/// The result of the method; rethrows its exception.

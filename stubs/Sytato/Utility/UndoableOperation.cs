@@ -1,5 +1,5 @@
 // Stand-in for the maker's utility library: an operation that the host's undo stack can do and undo. The guide
-// sections (011) only pass it on to the host.
+// sections (011) only pass a callback that takes one on to the host, so nothing of it is used here.
 namespace Sytato.Utility
 {
 	/// <summary>
@@ -7,14 +7,5 @@ namespace Sytato.Utility
 	/// </summary>
 	public abstract class UndoableOperation
 	{
-		/// <summary>
-		/// Does (or redoes) the operation.
-		/// </summary>
-		public abstract void Execute();
-
-		/// <summary>
-		/// Undoes the operation.
-		/// </summary>
-		public abstract void Undo();
 	}
 }

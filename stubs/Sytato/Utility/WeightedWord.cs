@@ -44,8 +44,8 @@ namespace Sytato.Utility
 		/// </summary>
 		public WeightedWord(IEnumerable<WordVariant> variants, double weight)
 		{
-			Variants = variants.ToList().AsReadOnly();
-			if (Variants.Count == 0)
+			m_variants = variants.ToList().AsReadOnly();
+			if (m_variants.Count == 0)
 				throw new ArgumentException("A word needs a variant.", nameof(variants));
 			Weight = weight;
 		}
@@ -64,14 +64,9 @@ namespace Sytato.Utility
 		}
 
 		/// <summary>
-		/// The spellings of the word.
-		/// </summary>
-		public ReadOnlyCollection<WordVariant> Variants { get; }
-
-		/// <summary>
 		/// The text shown for the word: its most frequent spelling (the first of equals).
 		/// </summary>
-		public string Content => Variants.OrderByDescending(x => x.Count).First().Text;
+		public string Content => m_variants.OrderByDescending(x => x.Count).First().Text;
 
 		public double Weight { get; }
 
@@ -79,5 +74,7 @@ namespace Sytato.Utility
 		{
 			return Content;
 		}
+
+		readonly ReadOnlyCollection<WordVariant> m_variants;
 	}
 }

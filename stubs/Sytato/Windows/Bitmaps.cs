@@ -80,7 +80,7 @@ namespace Sytato.Utility.Windows
 		/// <summary>
 		/// The size that a bitmap of the size takes under the constraint (before any crop).
 		/// </summary>
-		public Size GetScaledSize(Size size)
+		internal Size GetScaledSize(Size size)
 		{
 			if (size.Width <= 0 || size.Height <= 0 || Width <= 0 || Height <= 0)
 				return size;

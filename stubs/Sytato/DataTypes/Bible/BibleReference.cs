@@ -278,8 +278,7 @@ namespace Sytato.DataTypes.Bible
 		protected override DataTypeReferenceRangeComparison CompareToRangeCore(DataTypeReference other)
 		{
 			var reference = (BibleReference) other;
-			return new DataTypeReferenceRangeComparison(Math.Sign(FirstVerse.m_start.CompareTo(reference.FirstVerse.m_start)),
-				Math.Sign(LastVerse.m_start.CompareTo(reference.LastVerse.m_start)), Intersects(reference));
+			return new DataTypeReferenceRangeComparison(Math.Sign(FirstVerse.m_start.CompareTo(reference.FirstVerse.m_start)), Intersects(reference));
 		}
 
 		protected override bool IntersectsCore(DataTypeReference other)

@@ -43,7 +43,7 @@ namespace Sytato.DataTypes.Bible
 					BibleReference reference = start.Value.Equals(end.Value) && start.Value.Verse != 0
 						? new BibleReferencePoint(dataType, start.Value)
 						: new BibleReference(dataType, start.Value, end.Value);
-					list.Add(new ParsedReference(reference, match.Index, match.Length));
+					list.Add(new ParsedReference(reference));
 					nCovered += CountNonSpace(match.Value);
 					nBook = end.Value.Book;
 					nChapter = end.Value.Chapter;
