@@ -1,6 +1,6 @@
-// Stand-in for the maker's globalization library: words of text, word breaks, stop lists and stemming. Only what the
-// guide sections (011) use: words are runs of letters, digits, marks and inner apostrophes; stop lists and stemming
-// are for English only (other languages have no stop list and do not stem).
+// Stand-in for the maker's globalization library: words of text, word breaks and stemming. Only what the guide
+// sections (011) use: words are runs of letters, digits, marks and inner apostrophes; stemming is for English only
+// (words of other languages are only lower-cased).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
