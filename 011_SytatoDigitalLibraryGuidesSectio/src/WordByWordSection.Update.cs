@@ -55,7 +55,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         /// <summary>
         /// Builds the verse models from a reverse interlinear: the words of each verse of the
         /// passage (at most c_nMaxVerseCount) come from its alignment, and the verse is found in the
-        /// translation the interlinear aligns.
+        /// interlinear and in the translation it aligns.
         /// </summary>
         private static IEnumerable<AsyncAction> DoUpdateTextReverseInterlinear(WordByWordSection section)
         {
@@ -79,6 +79,10 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 
                         var dictTagData = new Dictionary<string, TupleStruct<string, int>>();
                         var collUnits = CreateRichTextContentUnits(resourceInterlinear.GetTextAlignment(AsyncWorkItem.Current, verse), dictTagData, culture);
+                        var rangeOriginal = guideServices.KeyLinkManager.GetPrimaryKeyLinkDestination(AsyncWorkItem.Current, new KeyLinkQuery(verse)
+                        {
+                            OverrideResourceIds = ListUtility.CreateReadOnlyCollection(resource.ResourceId)
+                        });
                         var rangeTranslated = guideServices.KeyLinkManager.GetPrimaryKeyLinkDestination(AsyncWorkItem.Current, new KeyLinkQuery(verse)
                         {
                             OverrideResourceIds = ListUtility.CreateReadOnlyCollection(resource.AssociatedResourceId)
@@ -87,6 +91,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                         {
                             Verse = verse,
                             Units = collUnits,
+                            RangeOriginal = rangeOriginal,
                             RangeTranslated = rangeTranslated,
                             TranslatedName = infoTranslated.HasValue ? infoTranslated.Value.Title : resource.AssociatedResourceId,
                             TagData = dictTagData

@@ -9,6 +9,7 @@ using Sytato.DigitalLibrary.Guides;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.GuideTransactions;
 using Sytato.DigitalLibrary.Resources.ReverseInterlinear;
+using Sytato.RichText.Conversions;
 using Sytato.Utility;
 using Xunit;
 
@@ -35,7 +36,8 @@ namespace Guides.Tests
 				new TextAlignmentOriginalWord(word[1], " ", i, new[] { s_lemmas.CreateReference(s_greek, word[2], "default") }, null, s_wordNumbers.CreateReference("w" + i))
 			}, new TextAlignmentTranslationWord(word[0]))));
 			host.Add(new Resource("LEB"), "Lexham English Bible", "text.monograph.bible");
-			host.Add(interlinear, "LEB Reverse Interlinear", "text.monograph.reverse-interlinear");
+			host.Add(interlinear, "LEB Reverse Interlinear", "lbx.reverse-interlinear");
+			host.Link(s_john1_1, interlinear.AddArticle("jn1.1", "John 1:1", GuideHost.Text("Ἐν ἀρχῇ ἦν ὁ λόγος"), s_john1_1));
 			host.ResourceLists.ReverseInterlinears.Add(host.LibraryCatalog.GetResourceInfo("RI-LEB", ResourceFieldSet.None).Value);
 			host.ResourceLists.PreferredReverseInterlinears[s_greek] = interlinear;
 			host.ReverseInterlinearManager.AddReverseInterlinear(interlinear);
@@ -50,6 +52,7 @@ namespace Guides.Tests
 			var section = GuideHost.Run(new WordByWordSection(new GuideServices(host)), new BibleReferenceGuideKey(s_john1_1));
 
 			var verse = section.VerseModels.Single();
+			Assert.Contains("Ἐν ἀρχῇ ἦν λόγος", RichTextToPlainText.Convert(section.ExportToRichText(new System.Windows.Size(600, 800))));
 			Assert.Equal(new[] { "Ἐν", "ἀρχῇ", "ἦν", "λόγος" }, verse.OriginalWords.Select(w => w.Text));
 			Assert.Equal("word; saying", ((WordDisplaySingle) verse.OriginalWords[3]).WordModel.Glosses);
 

@@ -21,7 +21,8 @@ namespace Sytato.DigitalLibrary
 	}
 
 	/// <summary>
-	/// A marked stretch of a resource: where it is, and the headwords and references it carries.
+	/// A marked stretch of a resource: where it is, and the headwords and references it carries (by default the
+	/// references of the article it is in).
 	/// </summary>
 	public sealed class ResourceMilestone
 	{
@@ -29,7 +30,7 @@ namespace Sytato.DigitalLibrary
 		{
 			TextRange = textRange;
 			Headwords = (headwords ?? Enumerable.Empty<string>()).ToList().AsReadOnly();
-			References = (references ?? Enumerable.Empty<DataTypeReference>()).ToList().AsReadOnly();
+			References = (references ?? textRange.Start.DisplayArticle?.References ?? Enumerable.Empty<DataTypeReference>()).ToList().AsReadOnly();
 		}
 
 		/// <summary>
@@ -106,14 +107,6 @@ namespace Sytato.DigitalLibrary.Utility
 		/// The references of the milestones.
 		/// </summary>
 		public ReadOnlyCollection<DataTypeReference> References => this.SelectMany(m => m.References).Distinct().ToList().AsReadOnly();
-
-		/// <summary>
-		/// Each milestone as a range of its own.
-		/// </summary>
-		public IEnumerable<ResourceMilestoneRange> Enumerate()
-		{
-			return this.Select(m => m.Range);
-		}
 
 		public IEnumerator<ResourceMilestone> GetEnumerator()
 		{
