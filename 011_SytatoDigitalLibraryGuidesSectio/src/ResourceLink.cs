@@ -68,8 +68,8 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             return new ResourceLink(strResourceTitle, 
                 				    strDescription, 
                 				    strResourceId, 
-                				    articlePosition, 
                 				    position, 
+                				    articlePosition, 
                 				    null,
                                     bIsStarred);
         }

@@ -2,6 +2,8 @@ using System.Linq;
 using Sytato.DataTypes.Bible;
 using Sytato.DigitalLibrary;
 using Sytato.DigitalLibrary.Guides.Sections;
+using Sytato.DigitalLibrary.Resources;
+using Sytato.DigitalLibrary.Resources.PreachingThemes;
 using Sytato.DigitalLibrary.GuideTransactions;
 using Sytato.DigitalLibrary.Utility;
 using Xunit;
@@ -40,6 +42,45 @@ namespace Guides.Tests
 			Assert.Equal(new[] { "Light", "Word, The" }, section.Words.Select(w => w.Content));
 			Assert.Equal("Word, The", section.SelectedResourceWordTitle);
 			Assert.Equal(new[] { "LLS:23.0.2", "LLS:23.0.3" }, section.SelectedResourceWord.Items.Select(l => l.ResourceId).OrderBy(id => id));
+		}
+
+		[Fact]
+		public void PreachingThemesLinkTheAvailablePrimaryArticlesOfTheThemesOnThePassage()
+		{
+			var host = new GuideHost();
+			var themes = host.ResourceLists.PreachingThemes = host.Add(new PreachingThemesResource("PT"), "Preaching Themes", "zenmevio.preachingthemes");
+			var sermons = host.Add(new Resource("SERMONS"), "Sermons", "text.monograph.sermons");
+			var word = new PreachingTheme("The Word made flesh", new[] { GuideHost.Ref("John 1:1-14") });
+			var faith = new PreachingTheme("Faith", new[] { GuideHost.Ref("Romans 1:17") });
+			themes.Themes.AddRange(new[] { word, faith });
+			foreach (string article in new[] { "s1", "s2", "s3" })
+			{
+				sermons.AddArticle(article, article, GuideHost.Text("Sermon " + article));
+				(article == "s3" ? faith : word).Resources.Add(new PreachingThemeResourceReference("SERMONS", article, article == "s2" ? ResourceRelevance.Secondary : ResourceRelevance.Primary));
+			}
+
+			var section = GuideHost.Run(new PreachingThemesSection(host.ResourceManager, host.LibraryCatalog, host.ResourceLists, host.UserPreferencesManager.UserPreferences), new BibleReferenceGuideKey(s_john1_1));
+
+			Assert.Equal(new[] { "The Word made flesh" }, section.Words.Select(w => w.Content));
+			Assert.Equal("The Word made flesh", section.SelectedResourceWordTitle);
+			Assert.Equal(sermons.GetDisplayArticle("s1").Position, section.SelectedResourceWord.Items.Single().ResourcePosition);
+		}
+
+		[Fact]
+		public void IllustrationsAreFoundUnderTheTopicalBibleHeadwordsOfThePassage()
+		{
+			var host = new GuideHost();
+			var bible = AddHeadwords(host, "TB", "text.monograph.topical", ("Light", "John 1:4-5"), ("Grace", "Romans 1:7"));
+			host.ResourceLists.TopicalBibles.Add(host.LibraryCatalog.GetResourceInfo("TB", ResourceFieldSet.None).Value);
+			var illustrations = host.Add(new Resource("ILL"), "Illustrations", "text.monograph.illustrations");
+			foreach (string title in new[] { "A light in the dark", "Grace abounding", "The light of the world" })
+				illustrations.AddArticle(title, title, GuideHost.Text("Once upon a time"));
+			host.ResourceLists.SermonIllustrations.Add(host.LibraryCatalog.GetResourceInfo("ILL", ResourceFieldSet.None).Value);
+
+			var section = GuideHost.Run(new IllustrationsSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.PersonalBookIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences), new BibleReferenceGuideKey(GuideHost.Ref("John 1:5")));
+
+			Assert.Equal(new[] { "Light" }, section.Words.Select(w => w.Content));
+			Assert.Equal(new[] { illustrations.Articles[0].Position, illustrations.Articles[2].Position }, section.SelectedResourceWord.Items.Select(l => l.ResourcePosition));
 		}
 	}
 }

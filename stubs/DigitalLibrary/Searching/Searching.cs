@@ -329,6 +329,9 @@ namespace Sytato.DigitalLibrary.Searching
 	{
 		public Query BuildQuery(string text, QueryRange range, ViewModels.TextMatchSettings settings)
 		{
+			// A Bible reference in angle brackets looks for the articles on the reference.
+			if (text.StartsWith("<") && text.EndsWith(">"))
+				return new Query(text, new TermQueryNode(QueryTerm.CreateForConvertedReferences((BibleReference) CommonDataTypes.Bible.CurrentCultureFormatInfo.ParseReferences(text.Substring(1, text.Length - 2))[0].Reference, DataTypeReferenceMatch.Similar)), range);
 			return new Query(text, Sytato.SearchEngine.Parser.QueryParser.ParseWords(text), range);
 		}
 	}
