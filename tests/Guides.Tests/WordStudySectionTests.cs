@@ -1,20 +1,53 @@
 using System.Linq;
 using System.Windows;
+using Sytato.DataTypes;
+using Sytato.DataTypes.Specific;
 using Sytato.DigitalLibrary;
 using Sytato.DigitalLibrary.Guides;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.GuideTransactions;
+using Sytato.DigitalLibrary.Resources.ReverseInterlinear;
 using Sytato.DigitalLibrary.RichText;
 using Sytato.DigitalLibrary.Utility;
 using Sytato.DigitalLibrary.ViewModels.ResourceList;
 using Sytato.Globalization;
 using Sytato.RichText;
+using Sytato.Utility;
 using Xunit;
 
 namespace Guides.Tests
 {
 	public class WordStudySectionTests
 	{
+		static readonly LanguageName s_greek = new LanguageName("el");
+		static readonly LanguageName s_hebrew = new LanguageName("he");
+		static readonly LemmaDataType s_lemmas = new LemmaDataType("Lemma");
+
+		static LemmaReference Lemma(LanguageName language, string text)
+		{
+			return s_lemmas.CreateReference(language, text, "default");
+		}
+
+		/// <summary>
+		/// Adds a reverse interlinear of the Bible: each verse a list of (translation word, original lemma) pairs.
+		/// </summary>
+		static ReverseInterlinearResource AddInterlinear(GuideHost host, string bibleId, LanguageName translation, LanguageName original, params object[] verses)
+		{
+			var interlinear = new ReverseInterlinearResource("RI-" + bibleId, bibleId, translation, new[] { original }) { DataType = CommonDataTypes.Bible };
+			interlinear.Analyses[original] = "default";
+			for (int i = 0; i < verses.Length; i += 2)
+			{
+				var words = (string[]) verses[i + 1];
+				interlinear.AddVerse(GuideHost.Ref((string) verses[i]), Enumerable.Range(0, words.Length / 2).Select(n => new TextAlignmentContainer(n,
+					new[] { new TextAlignmentOriginalWord(words[2 * n + 1], " ", n, new[] { Lemma(original, words[2 * n + 1]) }, null, null) }, new TextAlignmentTranslationWord(words[2 * n]))));
+			}
+			host.Add(new Resource(bibleId) { DataType = CommonDataTypes.Bible }, bibleId, "text.monograph.bible", bibleId == "LXX" ? "septuagint" : "bible");
+			host.Add(interlinear, bibleId + " Reverse Interlinear", "lbx.reverse-interlinear");
+			host.ReverseInterlinearManager.AddReverseInterlinear(interlinear);
+			if (!host.ResourceLists.PreferredReverseInterlinears.ContainsKey(original))
+				host.ResourceLists.PreferredReverseInterlinears[original] = interlinear;
+			return interlinear;
+		}
 		static string Plain(System.Collections.Generic.IEnumerable<RichTextElement> text)
 		{
 			return string.Concat(text.OfType<RichTextRun>().Select(r => r.Text));
@@ -53,6 +86,58 @@ namespace Guides.Tests
 			Assert.Equal("Mine", copy.SelectedCollectionTitle);
 			Assert.Equal("Dictionary D1", copy.ResourceTitle);
 			Assert.Empty(copy.ResourceLinkCollection.Items);
+		}
+
+		[Fact]
+		public void SeptuagintTranslationRingsTheHebrewWordsTheGreekLemmaTranslates()
+		{
+			var host = new GuideHost();
+			AddInterlinear(host, "LXX", s_greek, s_hebrew,
+				"Genesis 15:1", new[] { "ῥῆμα", "דָּבָר" },
+				"1 Samuel 3:1", new[] { "λόγος", "דָּבָר" },
+				"Psalm 19:3", new[] { "λόγος", "אֹמֶר" },
+				"Isaiah 1:1", new[] { "ὅρασις", "חָזוֹן" },
+				"Hosea 1:1", new[] { "λόγος", "דָּבָר" });
+			var key = new WordGuideKey { Lemma = Lemma(s_greek, "λόγος"), WordLanguage = s_greek };
+
+			var section = GuideHost.Run(new SeptuagintTranslationSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)), key);
+
+			Assert.True(section.HasContent);
+			Assert.Equal(3, section.TotalHitCount);
+			Assert.Equal("LXX", section.Subtitle);
+			Assert.Equal(new[] { 2, 1 }, section.RingModel.DataPoints.Select(p => p.Count));
+			section.IsCenterSelected = true;
+			Assert.Equal(new[] { "1 Samuel 3:1", "Hosea 1:1" }, section.AllConcordances[0].ReferenceHits.Select(h => h.Reference.ToString()));
+			Assert.False(section.SupportsKey(new WordGuideKey { Lemma = Lemma(s_hebrew, "דָּבָר"), WordLanguage = s_hebrew }));
+		}
+
+		[Fact]
+		public void OriginalLanguageTranslationRingsTheTranslationsOfTheLemmaInTheChosenBible()
+		{
+			var host = new GuideHost();
+			AddInterlinear(host, "LEB", new LanguageName("en"), s_greek,
+				"John 1:1", new[] { "beginning", "ἀρχή", "Word", "λόγος" },
+				"Luke 8:11", new[] { "word", "λόγος" },
+				"Acts 10:36", new[] { "message", "λόγος" });
+			AddInterlinear(host, "ESV", new LanguageName("en"), s_greek, "Mark 4:14", new[] { "sower", "σπείρω", "word", "λόγος" });
+			var key = new WordGuideKey { Lemma = Lemma(s_greek, "λόγος"), WordLanguage = s_greek };
+
+			var section = GuideHost.Run(new OriginalLanguageTranslationSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)), key);
+
+			Assert.Equal(3, section.TotalHitCount);
+			Assert.Equal("LEB", section.Subtitle);
+			Assert.Equal(new[] { "word", "message" }, section.RingModel.DataPoints.Select(p => p.Title.ToLowerInvariant()));
+
+			section.SettingsOpen = true;
+			section.ResourceSelector.RefreshResourceListProviders();
+			section.ResourceSelector.SelectedItem = section.ResourceSelector.ResourceListProviders.Single(p => p.Title == "ESV");
+			section.SettingsOpen = false;
+			Assert.Equal(1, section.TotalHitCount);
+
+			var copy = GuideHost.Run(new OriginalLanguageTranslationSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)), key, GuideHost.Save(section, GuideSectionXmlOptions.SettingsOnly));
+			Assert.Equal("ESV", copy.SelectedResourceTitle);
+			Assert.Equal("Mark 4:14", copy.RingModel.DataPoints.Single().Data is CombinedTranslationResult result ? result.References.Single().ToString() : null);
+			Assert.False(section.SupportsKey(WordGuideKey.Create("word", new LanguageName("en"))));
 		}
 	}
 }
