@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Sytato.DataTypes;
@@ -6,6 +7,7 @@ using Sytato.DigitalLibrary;
 using Sytato.DigitalLibrary.Guides;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.GuideTransactions;
+using Sytato.DigitalLibrary.Resources.GrammaticalRelationships;
 using Sytato.DigitalLibrary.Resources.ReverseInterlinear;
 using Sytato.DigitalLibrary.RichText;
 using Sytato.DigitalLibrary.Utility;
@@ -138,6 +140,38 @@ namespace Guides.Tests
 			Assert.Equal("ESV", copy.SelectedResourceTitle);
 			Assert.Equal("Mark 4:14", copy.RingModel.DataPoints.Single().Data is CombinedTranslationResult result ? result.References.Single().ToString() : null);
 			Assert.False(section.SupportsKey(WordGuideKey.Create("word", new LanguageName("en"))));
+		}
+
+		[Fact]
+		public void GrammaticalRelationshipsListTheRelatedWordsByRelationAndKeepTheChosenView()
+		{
+			var host = new GuideHost();
+			AddInterlinear(host, "LEB", new LanguageName("en"), s_greek, "John 1:1", new[] { "Word", "λόγος", "God", "θεός" });
+			var grammar = host.Add(new GrammaticalRelationshipsResource("GR", "LEB", "default"), "Grammar", "lbx.grammar");
+			host.ResourceLists.PreferredGrammaticalRelationships[s_greek] = host.LibraryCatalog.GetResourceInfo("GR", ResourceFieldSet.None).Value;
+			var hit = new GrammaticalHit("Nominative", new DataTypeReference[0], new DataTypeReference[0], new[] { GuideHost.Ref("John 1:1") });
+			grammar.Constituents["λόγος"] = new List<GrammaticalConstituent>
+			{
+				new GrammaticalConstituent("Subject", new[] { new GrammaticalRelatedWord(Lemma(s_greek, "θεός"), new[] { hit, hit }) }),
+				new GrammaticalConstituent("WithVerb", "εἰμί γίνομαι ἔρχομαι λέγω ποιέω ἀκούω".Split(' ').Select(verb => new GrammaticalRelatedWord(Lemma(s_greek, verb), new[] { hit }))),
+			};
+			host.ResourceLists.Glosses["θεός"] = new[] { "God", "god" };
+			var key = new WordGuideKey { Lemma = Lemma(s_greek, "λόγος"), WordLanguage = s_greek };
+
+			var section = GuideHost.Run(new GrammaticalRelationshipsSection(host.ResourceManager, host.LibraryCatalog, host.ResourceLists, host.ReverseInterlinearManager, host.TransliterationManager), key);
+
+			Assert.Equal(new[] { "WithVerb", "Subject" }, section.GrammaticalConstituents.Select(c => c.DisplayText));
+			Assert.Equal(new[] { true, false }, section.GrammaticalConstituents.Select(c => c.MoreItemsAvailable));
+			var god = section.GrammaticalConstituents[1].RelatedWords.Single();
+			Assert.Equal("God; god", god.Glosses);
+			Assert.Equal(2, god.HitCount);
+			Assert.Equal(new[] { "Grammatical Relationships", "WithVerb", "Subject" }, section.ExportToRichText(new Size(600, 800)).OfType<RichTextRun>().Where(r => r.FontBold == true).Select(r => r.Text));
+
+			section.SelectedDisplayOption = section.AvailableDisplayOptions[1];
+			var copy = GuideHost.Run(new GrammaticalRelationshipsSection(host.ResourceManager, host.LibraryCatalog, host.ResourceLists, host.ReverseInterlinearManager, host.TransliterationManager), key, GuideHost.Save(section, GuideSectionXmlOptions.None));
+			Assert.Equal("verses", copy.SelectedDisplayOption.Name);
+			Assert.Null(copy.GrammaticalConstituents);
+			Assert.False(section.SupportsKey(WordGuideKey.Create("λόγος", s_greek)));
 		}
 	}
 }
