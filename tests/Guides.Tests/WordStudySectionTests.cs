@@ -8,6 +8,7 @@ using Sytato.DigitalLibrary.Guides;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.GuideTransactions;
 using Sytato.DigitalLibrary.Resources.GrammaticalRelationships;
+using Sytato.DigitalLibrary.Resources.PericopeSets;
 using Sytato.DigitalLibrary.Resources.ReverseInterlinear;
 using Sytato.DigitalLibrary.RichText;
 using Sytato.DigitalLibrary.Utility;
@@ -172,6 +173,33 @@ namespace Guides.Tests
 			Assert.Equal("verses", copy.SelectedDisplayOption.Name);
 			Assert.Null(copy.GrammaticalConstituents);
 			Assert.False(section.SupportsKey(WordGuideKey.Create("λόγος", s_greek)));
+		}
+
+		[Fact]
+		public void ImportantWordsWeighTheLemmasOfThePassageAgainstTheNearbyPericopes()
+		{
+			var host = new GuideHost();
+			LanguageName english = Culture.Current.LanguageName;
+			var bible = host.Add(new Resource("LEB") { DataType = CommonDataTypes.Bible }, "Lexham English Bible", "text.monograph.bible");
+			var units = new Dictionary<string, string[]> { { "John 1:1", new[] { "Word λόγος", "Word λόγος", "God θεός", "God θεός", "beginning ἀρχή" } }, { "John 1:19", new[] { "God θεός" } }, { "John 1:29", new[] { "God θεός" } } };
+			foreach (var verse in units)
+			{
+				var article = bible.AddArticle(verse.Key, verse.Key, GuideHost.Text("text of " + verse.Key), GuideHost.Ref(verse.Key));
+				host.Link(GuideHost.Ref(verse.Key), article);
+				host.RichTextContentExtractor.AddUnits("LEB", GuideHost.Ref(verse.Key), verse.Value.Select(unit => unit.Split(' ')).Select(unit =>
+					new RichTextContentUnit(new[] { "bible" }, english, new[] { unit[0] }, new[] { new RichTextContentPart(Lemma(s_greek, unit[1])) })));
+			}
+			host.ResourceLists.PericopeSets = new PericopeSetsResource("PERICOPES");
+			host.ResourceLists.PericopeSets.AllPericopeSets.Add(new PericopeSet(CommonDataTypes.Bible, "LEB", english, new[] { "John 1:1-18", "John 1:19-28", "John 1:29-34" }.Select(r => new Pericope(GuideHost.Ref(r)))));
+
+			var section = GuideHost.Run(new ImportantWordsSection(host.ResourceManager, host.ResourceLists, host.LibraryCatalog, host.LibraryIndex, host.KeyLinkManager, host.ReverseInterlinearManager, host.RichTextContentExtractor), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
+
+			Assert.True(section.HasContent);
+			Assert.Equal("Lexham English Bible", section.Subtitle);
+			Assert.Equal(new[] { "λόγος", "ἀρχή", "θεός" }, section.Words.Select(w => w.Lemma.Text));
+			Assert.Equal(new[] { "Word", "beginning", "God" }, section.Words.Select(w => w.Word));
+			Assert.Contains(section.ExportToRichText(new Size(600, 800)).OfType<RichTextRun>(), r => r.Text == "λόγος, ἀρχή, θεός");
+			Assert.False(section.SupportsKey(WordGuideKey.Create("Word", english)));
 		}
 	}
 }
