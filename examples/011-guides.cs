@@ -30,7 +30,14 @@ Func<Resource, string, string, Resource> add = (resource, title, type) => {
 };
 Func<string, List<RichTextElement>> text = s => new List<RichTextElement> { new RichTextRun { Text = s } };
 var bible = add(new Resource("LEB") { DataType = CommonDataTypes.Bible }, "Lexham English Bible", "text.monograph.bible");
-var verse = bible.AddArticle("jn1.1", "John 1:1", text("In the beginning was the Word, and the Word was with God."), john);
+// John 1:1 with a cross-reference footnote to Genesis 1:1
+var genesis = (BibleReference) CommonDataTypes.Bible.CurrentCultureFormatInfo.ParseReferences("Genesis 1:1")[0].Reference;
+bible.MilestoneIndexes.Add(new ResourceMilestoneIndex(ResourceMilestoneKind.DataType, CommonDataTypes.Bible));
+var verseGenesis = bible.AddArticle("gn1.1", "Genesis 1:1", new List<RichTextElement> { new RichTextField("bible"), new RichTextRun { Text = "In the beginning God created the heavens and the earth." }, new RichTextEndElement() }, genesis);
+services.KeyLinkManager.AddKeyLink(genesis, new ResourceMilestoneRange(verseGenesis.Position, verseGenesis.TextRange.End));
+var note = bible.AddArticle("note-a", "Note", new List<RichTextElement> { new RichTextReference { Reference = genesis }, new RichTextRun { Text = "Ge 1:1" }, new RichTextEndElement() });
+var verse = bible.AddArticle("jn1.1", "John 1:1", new List<RichTextElement> { new RichTextField("bible"), new RichTextRun { Text = "In the beginning was the Word, and the Word was with God." }, new RichTextRun { Text = " " }, new RichTextEndElement(),
+	new RichTextField("crossref"), new Sytato.DigitalLibrary.RichText.RichTextResourcePopupLink { ResourceId = "LEB", Position = note.Position.SaveToString() }, new RichTextRun { Text = "a" }, new RichTextEndElement(), new RichTextEndElement() }, john);
 services.KeyLinkManager.AddKeyLink(john, new ResourceMilestoneRange(verse.Position, verse.TextRange.End));
 foreach (var id in new[] { "NICNT", "WBC" }) {
 	var article = add(new Resource(id), id + " on John", "text.monograph.commentary.bible").AddArticle("1", "John 1:1", text("On the Word (" + id + ")"), john);
@@ -49,7 +56,11 @@ services.KeyLinkManager.AddKeyLink(john, new ResourceMilestoneRange(verseOrigina
 var infoInterlinear = services.LibraryCatalog.GetResourceInfo("RI-LEB", ResourceFieldSet.None).Value;
 infoInterlinear.Languages = new[] { greek };
 services.ResourceLists.ReverseInterlinears.Add(infoInterlinear);
-services.ResourceLists.MorphResources.Add(infoInterlinear);
+// a Greek New Testament with morphology makes the word-by-word section available
+var greekBible = add(new Resource("SBLGNT"), "SBL Greek New Testament", "text.monograph.bible");
+var infoGreek = services.LibraryCatalog.GetResourceInfo("SBLGNT", ResourceFieldSet.None).Value;
+infoGreek.Languages = new[] { greek };
+services.ResourceLists.MorphResources.Add(infoGreek);
 services.ResourceLists.PreferredReverseInterlinears[greek] = interlinear;
 services.ReverseInterlinearManager.AddReverseInterlinear(interlinear);
 

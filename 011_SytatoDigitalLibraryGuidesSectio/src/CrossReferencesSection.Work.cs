@@ -5,6 +5,7 @@ using Sytato.DataTypes.Bible;
 using Sytato.DigitalLibrary.GuideTransactions;
 using Sytato.DigitalLibrary.Utility;
 using Sytato.RichText;
+using Sytato.Utility;
 using Sytato.Utility.Threading;
 
 namespace Sytato.DigitalLibrary.Guides.Sections
@@ -12,8 +13,13 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 	public sealed partial class CrossReferencesSection
 	{
 		/// <summary>
+		/// The type of the resources whose footnotes are read.
+		/// </summary>
+		private const string c_strBibleResourceType = "text.monograph.bible";
+
+		/// <summary>
 		/// Finds the cross references of the passage in the footnotes of the Bibles that have it. The Bibles are the
-		/// key-link destinations of the passage, or the links restored from a saved section. Each verse a footnote
+		/// key-link destinations of the passage among the user's Bibles, or the links restored from a saved section. Each verse a footnote
 		/// cites is counted once per citation; the section shows every cited verse (the most cited in bold) and the
 		/// text of the most cited ones, and links to the Bibles it read.
 		/// </summary>
@@ -25,6 +31,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 				ResourceManager resourceManager = section.m_resourceManager;
 				LibraryCatalog libraryCatalog = section.m_libraryCatalog;
 				KeyLinkManager keyLinkManager = section.m_keyLinkManager;
+				ResourceLists resourceLists = section.m_resourceLists;
 				ReadOnlyCollection<RatedRange> savedRanges = section.m_savedRanges;
 
 				ReadOnlyCollection<ResourceLink> collLinks;
@@ -39,7 +46,11 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 				{
 					yield return AsyncActions.SwitchToThreadPool;
 
-					var listRanges = keyLinkManager.GetKeyLinkDestinations(AsyncWorkItem.Current, new KeyLinkQuery(reference))
+					var query = new KeyLinkQuery(reference)
+					{
+						ResourceLimit = resourceLists.GetFilterForResourceTypesAndTraits(ListUtility.CreateReadOnlyCollection(c_strBibleResourceType), ListUtility.CreateReadOnlyCollection<string>())
+					};
+					var listRanges = keyLinkManager.GetKeyLinkDestinations(AsyncWorkItem.Current, query)
 						.Select(range => new { Range = range, Info = libraryCatalog.GetResourceInfo(range.Resource.ResourceId, ResourceFieldSet.Title) })
 						.ToList();
 
