@@ -8,6 +8,7 @@ using Sytato.DigitalLibrary.Guides;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.GuideTransactions;
 using Sytato.DigitalLibrary.Resources.GrammaticalRelationships;
+using Sytato.DigitalLibrary.Resources.Media;
 using Sytato.DigitalLibrary.Resources.PericopeSets;
 using Sytato.DigitalLibrary.Resources.ReverseInterlinear;
 using Sytato.DigitalLibrary.RichText;
@@ -200,6 +201,27 @@ namespace Guides.Tests
 			Assert.Equal(new[] { "Word", "beginning", "God" }, section.Words.Select(w => w.Word));
 			Assert.Contains(section.ExportToRichText(new Size(600, 800)).OfType<RichTextRun>(), r => r.Text == "λόγος, ἀρχή, θεός");
 			Assert.False(section.SupportsKey(WordGuideKey.Create("Word", english)));
+		}
+
+		[Fact]
+		public void MusicListsTheSongsOfMusicResourcesMostTiedToThePassageFirst()
+		{
+			var host = new GuideHost();
+			var hymns = host.Add(new MediaResource("HYMNS"), "Hymns", "media.music");
+			hymns.Media.Add(new MediaMetadata("grace", "In the Beginning", new[] { GuideHost.Ref("John 1:1") }, new string[0]));
+			hymns.Media.Add(new MediaMetadata("word", "Thy Word", new[] { GuideHost.Ref("John 1:1"), GuideHost.Ref("John 1:1-2") }, new string[0]));
+			hymns.Media.Add(new MediaMetadata("flesh", "Word Made Flesh", new[] { GuideHost.Ref("John 1:14") }, new string[0]));
+			hymns.Media[1].Descriptions.Add(new LocalizedRichText(Culture.Current.LanguageName, GuideHost.Text("A psalm of the word")));
+			host.Add(new MediaResource("PICTURES"), "Pictures", "media.image").Media.Add(new MediaMetadata("scroll", "A Scroll", new[] { GuideHost.Ref("John 1:1") }, new string[0]));
+
+			var section = GuideHost.Run(new MusicSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
+
+			Assert.True(section.HasContent);
+			Assert.Equal(new[] { "Thy Word", "In the Beginning" }, section.Items.Select(i => Plain(i.RichTextTitle)));
+			Assert.Equal(new[] { 2.0, 1.0 }, section.Items.Select(i => i.Rank));
+			Assert.Equal("A psalm of the word", Plain(section.Items[0].RichTextDescription));
+			Assert.Equal(new[] { "HYMNS", "HYMNS" }, section.ExportToRichText(new Size(600, 800)).OfType<RichTextResourceLink>().Select(l => l.ResourceId));
+			Assert.False(section.SupportsKey(WordGuideKey.Create("hymn", Culture.Current.LanguageName)));
 		}
 	}
 }
