@@ -1,11 +1,15 @@
+using System.Collections.Generic;
 using System.Linq;
 using Sytato.DataTypes.Bible;
 using Sytato.DigitalLibrary;
+using Sytato.DigitalLibrary.Documents.Handout;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.Resources;
+using Sytato.DigitalLibrary.Resources.Excerpts;
 using Sytato.DigitalLibrary.Resources.PreachingThemes;
 using Sytato.DigitalLibrary.GuideTransactions;
 using Sytato.DigitalLibrary.Utility;
+using Sytato.RichText;
 using Xunit;
 
 namespace Guides.Tests
@@ -81,6 +85,26 @@ namespace Guides.Tests
 
 			Assert.Equal(new[] { "Light" }, section.Words.Select(w => w.Content));
 			Assert.Equal(new[] { illustrations.Articles[0].Position, illustrations.Articles[2].Position }, section.SelectedResourceWord.Items.Select(l => l.ResourcePosition));
+		}
+
+		[Fact]
+		public void HandoutDraftsTheTextAndExcerptsOfThePassageBesideTheSavedHandouts()
+		{
+			var host = new GuideHost();
+			host.ResourceLists.PrimaryBible = host.Add(new Resource("BIBLE"), "Bible", "text.monograph.bible");
+			host.ResourceLists.PrimaryBible.AddArticle("j1", "John 1:1", new RichTextElement[] { new RichTextRun { Text = "1 " }, new RichTextField("bible"), new RichTextRun { Text = "In the beginning was the Word" }, new RichTextEndElement() }, s_john1_1);
+			host.ResourceLists.PrimaryBible.AddArticle("j2", "John 1:2", GuideHost.Text("He was in the beginning"), GuideHost.Ref("John 1:2"));
+			var excerpts = host.ResourceLists.Excerpts = host.Add(new ExcerptsResource("EXC"), "Excerpts", "excerpts");
+			excerpts.Excerpts.Add(new Excerpt("e1", GuideHost.Text("Logos"), GuideHost.Text("On the Word"), GuideHost.Text("Some book"), GuideHost.Ref("John 1:1-3")));
+			excerpts.Excerpts.Add(new Excerpt("e2", GuideHost.Text("Faith"), GuideHost.Text("On faith"), GuideHost.Text("Some book"), GuideHost.Ref("Romans 1:17")));
+			foreach (string reference in new[] { "John 1", "Romans 1" })
+				host.DocumentManager.AddDocument(new HandoutDocument(reference, new HandoutData(reference, reference, null, null, System.DateTime.Today, new List<HandoutItem>().AsReadOnly(), HandoutPrintSettings.Default, new[] { GuideHost.Ref(reference) })));
+
+			var section = GuideHost.Run(new HandoutSection(host.DocumentManager, host.LicenseManager, host.ResourceManager, host.LibraryIndex, host.LibraryCatalog, host.ResourceLists, host.UserPreferencesManager.UserPreferences), new BibleReferenceGuideKey(s_john1_1));
+
+			Assert.Equal(new[] { "John 1" }, section.Handouts.Select(h => h.DocumentId));
+			var items = section.NewHandout.Items.Cast<TextExcerptHandoutItem>().Select(i => string.Concat(i.Content.OfType<RichTextRun>().Select(r => r.Text)));
+			Assert.Equal(new[] { "In the beginning was the Word", "On the Word" }, items);
 		}
 	}
 }

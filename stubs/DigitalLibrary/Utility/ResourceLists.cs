@@ -154,7 +154,8 @@ namespace Sytato.DigitalLibrary.Utility
 			var ranges = PrimaryBible?.CreateTextRangesFromReference(reference).ToList();
 			if (ranges == null || ranges.Count == 0)
 				return null;
-			return new ResourceMilestoneRange(new ResourceMilestone(ranges[0]), new ResourceMilestone(ranges[ranges.Count - 1]));
+			var first = new ResourceMilestone(ranges[0]);
+			return new ResourceMilestoneRange(first, ranges.Count == 1 ? first : new ResourceMilestone(ranges[ranges.Count - 1]));
 		}
 
 		/// <summary>
