@@ -223,5 +223,19 @@ namespace Guides.Tests
 			Assert.Equal(new[] { "HYMNS", "HYMNS" }, section.ExportToRichText(new Size(600, 800)).OfType<RichTextResourceLink>().Select(l => l.ResourceId));
 			Assert.False(section.SupportsKey(WordGuideKey.Create("hymn", Culture.Current.LanguageName)));
 		}
+
+		[Fact]
+		public void LemmaSectionsTakeOnlyKeysWithALemma()
+		{
+			var host = new GuideHost();
+			var sections = new GuideSection[]
+			{
+				new UsageSummarySection(host.ResourceManager, host.LibraryCatalog, host.ResourceLists, host.ReverseInterlinearManager),
+				new PrepositionUsageSection(host.ResourceManager, host.LibraryCatalog, host.ResourceLists, host.ReverseInterlinearManager, host.TransliterationManager, host.UserPreferencesManager.UserPreferences),
+			};
+			Assert.All(sections, section => Assert.False(section.SupportsKey(WordGuideKey.Create("λόγος", s_greek))));
+			Assert.All(sections, section => Assert.True(section.SupportsKey(new WordGuideKey { Lemma = Lemma(s_greek, "λόγος"), WordLanguage = s_greek })));
+			Assert.All(sections, section => Assert.False(section.SupportsKey(new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")))));
+		}
 	}
 }
