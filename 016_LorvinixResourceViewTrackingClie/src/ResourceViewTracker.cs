@@ -297,12 +297,13 @@ namespace Lorvinix.ResourceViewTracking.Client
 							Log.Debug("Submitting {0} records to service.", recordsToSubmit.Records.Count);
 							m_service.SubmitRecords(recordsToSubmit.Records);
 							// Records are marked as submitted only after the service accepts them;
-							// after a web service error they stay saved and the loop moves on.
+							// after a web service error they stay saved for the next pass.
 							recordsToSubmit.Submitted();
 						}
 						catch (WebServiceException ex)
 						{
 							Log.Error("Error submitting records to web service: " + ex);
+							break;
 						}
 					}
 				} while (recordsToSubmit.IsPartial);

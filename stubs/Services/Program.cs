@@ -25,6 +25,7 @@ namespace Services
 				new Community.CommunityService(),
 				new UserEvents.UserEventService(),
 				new Sync.SyncService(),
+				new Tracking.ResourceViewTrackingService(),
 				new ReadingPlans.ReadingPlansService(),
 				deviceService,
 				new DocumentSharing.DocumentSharingService(),
