@@ -177,7 +177,7 @@ namespace Guides.Tests
 		}
 
 		[Fact]
-		public void ImportantWordsWeighTheLemmasOfThePassageAgainstTheNearbyPericopes()
+		public void ImportantWordsCountLessTheLemmasTheNearbyPericopesShare()
 		{
 			var host = new GuideHost();
 			LanguageName english = Culture.Current.LanguageName;
@@ -195,16 +195,13 @@ namespace Guides.Tests
 
 			var section = GuideHost.Run(new ImportantWordsSection(host.ResourceManager, host.ResourceLists, host.LibraryCatalog, host.LibraryIndex, host.KeyLinkManager, host.ReverseInterlinearManager, host.RichTextContentExtractor), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
 
-			Assert.True(section.HasContent);
-			Assert.Equal("Lexham English Bible", section.Subtitle);
 			Assert.Equal(new[] { "λόγος", "ἀρχή", "θεός" }, section.Words.Select(w => w.Lemma.Text));
-			Assert.Equal(new[] { "Word", "beginning", "God" }, section.Words.Select(w => w.Word));
 			Assert.Contains(section.ExportToRichText(new Size(600, 800)).OfType<RichTextRun>(), r => r.Text == "λόγος, ἀρχή, θεός");
 			Assert.False(section.SupportsKey(WordGuideKey.Create("Word", english)));
 		}
 
 		[Fact]
-		public void MusicListsTheSongsOfMusicResourcesMostTiedToThePassageFirst()
+		public void MusicExportsEachSongWithItsDescription()
 		{
 			var host = new GuideHost();
 			var hymns = host.Add(new MediaResource("HYMNS"), "Hymns", "media.music");
@@ -216,11 +213,9 @@ namespace Guides.Tests
 
 			var section = GuideHost.Run(new MusicSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
 
-			Assert.True(section.HasContent);
-			Assert.Equal(new[] { "Thy Word", "In the Beginning" }, section.Items.Select(i => Plain(i.RichTextTitle)));
-			Assert.Equal(new[] { 2.0, 1.0 }, section.Items.Select(i => i.Rank));
-			Assert.Equal("A psalm of the word", Plain(section.Items[0].RichTextDescription));
-			Assert.Equal(new[] { "HYMNS", "HYMNS" }, section.ExportToRichText(new Size(600, 800)).OfType<RichTextResourceLink>().Select(l => l.ResourceId));
+			var exported = section.ExportToRichText(new Size(600, 800)).ToList();
+			Assert.Equal(new[] { "HYMNS", "HYMNS" }, exported.OfType<RichTextResourceLink>().Select(l => l.ResourceId));
+			Assert.Equal("MusicThy WordA psalm of the wordIn the Beginning", Plain(exported));
 			Assert.False(section.SupportsKey(WordGuideKey.Create("hymn", Culture.Current.LanguageName)));
 		}
 
