@@ -7,6 +7,7 @@ using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.Resources;
 using Sytato.DigitalLibrary.Resources.Excerpts;
 using Sytato.DigitalLibrary.Resources.PreachingThemes;
+using Sytato.DigitalLibrary.Resources.Things;
 using Sytato.DigitalLibrary.GuideTransactions;
 using Sytato.DigitalLibrary.Utility;
 using Sytato.RichText;
@@ -105,6 +106,23 @@ namespace Guides.Tests
 			Assert.Equal(new[] { "John 1" }, section.Handouts.Select(h => h.DocumentId));
 			var items = section.NewHandout.Items.Cast<TextExcerptHandoutItem>().Select(i => string.Concat(i.Content.OfType<RichTextRun>().Select(r => r.Text)));
 			Assert.Equal(new[] { "In the beginning was the Word", "On the Word" }, items);
+		}
+
+		[Fact]
+		public void BiblicalThingsRankTheThingsOfThePassageAndShowTheFirstThree()
+		{
+			var host = new GuideHost();
+			var things = host.ResourceLists.BiblicalThings = host.Add(new ThingsResource("THINGS"), "Biblical Things", "lbx.biblicalthings");
+			things.Objects.Add(new Realia("light", "Light", new[] { s_john1_1, GuideHost.Ref("John 1:4"), GuideHost.Ref("Genesis 1:3") }));
+			things.Objects.Add(new Realia("word", "Word", new[] { s_john1_1, GuideHost.Ref("John 1:1") }));
+			foreach (string label in new[] { "Darkness", "Beginning", "Bread" })
+				things.Objects.Add(new Realia(label.ToLowerInvariant(), label, new[] { label == "Bread" ? GuideHost.Ref("John 6:35") : s_john1_1 }));
+
+			var section = GuideHost.Run(new BiblicalThingsSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences), new BibleReferenceGuideKey(s_john1_1));
+
+			Assert.Equal(new[] { "Word", "Beginning", "Darkness" }, section.PrimaryItems.Select(i => i.Realia.PrimaryLabel));
+			Assert.Equal("Light", section.AdditionalItems.Single().Realia.PrimaryLabel);
+			Assert.True(section.PrimaryItems.All(i => i.IsLoaded && i.Info.OfType<RichTextRun>().First().Text == i.Realia.PrimaryLabel));
 		}
 	}
 }
