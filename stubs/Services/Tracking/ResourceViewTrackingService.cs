@@ -5,7 +5,8 @@ using Lorvinix.ResourceViewTracking.Contracts;
 namespace Services.Tracking
 {
 	/// <summary>
-	/// The resource view tracking service under /tracking/: POST submit takes a TrackedSourcesDto and answers 204.
+	/// The resource view tracking service under /tracking/: POST submit takes a TrackedSourcesDto and answers 204;
+	/// GET submitted (the stand-in's own route) gives what was submitted so far.
 	/// </summary>
 	public sealed class ResourceViewTrackingService : Service
 	{
@@ -26,6 +27,8 @@ namespace Services.Tracking
 				m_submitted.Add(sources);
 				return ServiceResult.NoContent();
 			}
+			if (r.Is("GET", "submitted"))
+				return ServiceResult.Ok(m_submitted);
 			return null;
 		}
 
