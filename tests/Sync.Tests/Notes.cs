@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Lorvinix.Sync;
 using Lorvinix.Sync.Client;
+using Lorvinix.Sync.Client.Database;
 using Lorvinix.Sync.Client.Sqlite;
 using Lorvinix.Sync.Patch;
 using Lorvinix.Sync.Server;
@@ -75,6 +76,18 @@ namespace Sync.Tests
 				c.ExecuteNonQuery("insert or replace into Notes values (@Id, @Title, @Body, @Modified, 0, 1, (select SyncRevision from Notes where Id = @Id))", "Id", id, "Title", title, "Body", body, "Modified", DateTimeOffset.Now.ToIso8601());
 			RaiseItemModified();
 		}
+
+		public void Delete(string id)
+		{
+			using (IConnector c = m_database.CreateConnector())
+			using (c.OpenConnection())
+				c.ExecuteNonQuery("update Notes set IsDeleted = 1, SyncState = 1, Modified = @Modified where Id = @Id", "Id", id, "Modified", DateTimeOffset.Now.ToIso8601());
+			RaiseItemModified();
+		}
+
+		public List<string> Changes { get; } = new List<string>();
+
+		protected override void ReportChangedItems(System.Collections.ObjectModel.ReadOnlyCollection<SyncItemChange> changes) => Changes.AddRange(changes.Select(x => x.ItemId + ":" + x.Kind));
 
 		public NoteItem Get(string id) => (NoteItem) ((ISyncClientRepository) this).GetSyncItem(id);
 

@@ -30,12 +30,15 @@ namespace Sync.Tests
 
 			repository = new NoteRepository(folder);
 			other.Save("n2", "second", "two, edited");
+			other.Delete("n1");
 			otherClient.Sync();
 			SyncClientSyncResult result = Client(repository, server, "a").Sync();
 
 			Assert.Equal(1, result.UploadSuccessCount);
-			Assert.Equal(1, result.DownloadSuccessCount);
+			Assert.Equal(2, result.DownloadSuccessCount);
 			Assert.Equal("two, edited", repository.Get("n2").Body);
+			Assert.Null(repository.Get("n1"));
+			Assert.Equal(new[] { "n1:Delete", "n2:Update" }, repository.Changes.OrderBy(x => x));
 			Assert.Equal(SyncClientItemState.Synced, ((ISyncClientRepository) repository).GetSyncItemState("n3"));
 		}
 
