@@ -232,5 +232,56 @@ namespace Guides.Tests
 			Assert.All(sections, section => Assert.True(section.SupportsKey(new WordGuideKey { Lemma = Lemma(s_greek, "λόγος"), WordLanguage = s_greek })));
 			Assert.All(sections, section => Assert.False(section.SupportsKey(new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")))));
 		}
+
+		/// <summary>
+		/// A host whose library holds three books on John 1 (one of them the user's own) and one on John 3.
+		/// </summary>
+		static GuideHost CreateLibraryHost()
+		{
+			var host = new GuideHost();
+			foreach (string[] book in new[] { new[] { "MON1", "text.monograph", "John 1:5" }, new[] { "GRAM", "text.monograph.grammar", "John 1:14" }, new[] { "MON3", "text.monograph", "John 3:16" } })
+				host.Add(new Resource(book[0]), "Book " + book[0], book[1]).AddArticle("a", "On " + book[2], GuideHost.Text("About " + book[2]), GuideHost.Ref(book[2]));
+			var personal = new Resource("PB");
+			personal.AddArticle("a", "Notes", GuideHost.Text("My notes on John 1"));
+			host.LibraryCatalog.AddResource(new ResourceInfo { ResourceId = "PB", RecordId = 99, Title = "My Book", Type = "text.monograph", IsAvailable = true });
+			host.ResourceManager.AddResource(personal);
+			host.PersonalBookIndex.IndexedResources.Add(personal);
+			host.LibraryCatalog.GuideSearcherReference = GuideHost.Ref("John 1:1");
+			return host;
+		}
+
+		[Fact]
+		public void CollectionsFindTheBooksOnTheChapterAndKeepTheChosenCollection()
+		{
+			var host = CreateLibraryHost();
+			host.ResourceCollectionManager.AddResourceCollection(new ResourceCollectionInfo("mine", "Mine", new long[] { 99, host.LibraryCatalog.GetResourceInfo("MON3", ResourceFieldSet.None).Value.RecordId }));
+
+			var section = GuideHost.Run(new CollectionsSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.PersonalBookIndex, host.ResourceCollectionManager), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
+
+			Assert.Equal(new[] { "GRAM", "MON1" }, section.ResourceLinkCollection.Items.Select(l => l.ResourceId).OrderBy(id => id));
+			Assert.Equal(2, section.ExportToRichText(new Size(600, 800)).OfType<RichTextTab>().Count());
+
+			section.SettingsOpen = true;
+			section.CollectionSelector.RefreshResourceListProviders();
+			section.CollectionSelector.SelectedItem = section.CollectionSelector.ResourceListProviders.Single(p => p.Title == "Mine");
+			section.SettingsOpen = false;
+			Assert.Equal("PB", section.ResourceLinkCollection.Items.Single().ResourceId);
+
+			var copy = GuideHost.Run(new CollectionsSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.PersonalBookIndex, host.ResourceCollectionManager), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.None));
+			Assert.Equal("Mine", copy.Subtitle);
+			Assert.Equal("PB", copy.ResourceLinkCollection.Items.Single().ResourceId);
+			Assert.False(section.SupportsKey(WordGuideKey.Create("word", Culture.Current.LanguageName)));
+		}
+
+		[Fact]
+		public void GrammarsFindOnlyTheGrammarsOnTheChapter()
+		{
+			var host = CreateLibraryHost();
+
+			var section = GuideHost.Run(new GrammarsSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.PersonalBookIndex, host.ResourceCollectionManager), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
+
+			Assert.Equal("GRAM", section.ResourceLinkCollection.Items.Single().ResourceId);
+			Assert.Equal("Book GRAM", section.ResourceLinkCollection.Items.Single().ResourceTitle);
+		}
 	}
 }

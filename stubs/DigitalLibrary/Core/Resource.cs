@@ -183,7 +183,7 @@ namespace Sytato.DigitalLibrary
 	/// <summary>
 	/// A place in a resource's text.
 	/// </summary>
-	public sealed class ResourcePosition : IEquatable<ResourcePosition>
+	public sealed class ResourcePosition : IEquatable<ResourcePosition>, IComparable<ResourcePosition>
 	{
 		public ResourcePosition(Resource resource, int offset)
 		{
@@ -270,6 +270,14 @@ namespace Sytato.DigitalLibrary
 		public override int GetHashCode()
 		{
 			return Offset;
+		}
+
+		/// <summary>
+		/// Orders positions by their offset, as the comparison operators do.
+		/// </summary>
+		public int CompareTo(ResourcePosition other)
+		{
+			return Offset.CompareTo(other.Offset);
 		}
 
 		public override string ToString()
