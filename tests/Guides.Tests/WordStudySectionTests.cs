@@ -283,5 +283,57 @@ namespace Guides.Tests
 			Assert.Equal("GRAM", section.ResourceLinkCollection.Items.Single().ResourceId);
 			Assert.Equal("Book GRAM", section.ResourceLinkCollection.Items.Single().ResourceTitle);
 		}
+
+		/// <summary>
+		/// The section as RegisterSections makes it for the name: apparatus by resource type, visualizations by trait.
+		/// </summary>
+		static CommentariesSection CreateCommentariesVariant(GuideHost host, string name)
+		{
+			var types = name == "Apparatus" ? ListUtility.CreateReadOnlyCollection("text.monograph.critical-apparatus.bible") : ListUtility.CreateReadOnlyCollection<string>();
+			var traits = name == "Visualizations" ? ListUtility.CreateReadOnlyCollection("visualization") : ListUtility.CreateReadOnlyCollection<string>();
+			return new CommentariesSection(host.ResourceCollectionManager, host.ResourceManager, host.LibraryCatalog, host.KeyLinkManager, host.ResourceLists, name, name, name, name, types, traits);
+		}
+
+		static void AddLinked(GuideHost host, string id, string type, params string[] traits)
+		{
+			host.Link(GuideHost.Ref("John 1:1"), host.Add(new Resource(id), "Title " + id, type, traits).AddArticle("a", "John 1:1", GuideHost.Text("On John 1:1 in " + id), GuideHost.Ref("John 1:1")));
+		}
+
+		[Fact]
+		public void ApparatusShowsAPageOfApparatusesThenTheRestAndKeepsRemovedOnesOut()
+		{
+			var host = new GuideHost();
+			AddLinked(host, "CMT", "text.monograph.commentary.bible");
+			foreach (int n in Enumerable.Range(1, 8))
+				AddLinked(host, "APP" + n, "text.monograph.critical-apparatus.bible");
+
+			var section = GuideHost.Run(CreateCommentariesVariant(host, "Apparatus"), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
+
+			Assert.Equal(6, section.ResourceLinkCollection.Items.Count);
+			Assert.True(section.CanContinue);
+			section.ContinueWork();
+			Assert.Equal(Enumerable.Range(1, 8).Select(n => "APP" + n), section.ResourceLinkCollection.Items.Select(l => l.ResourceId));
+			Assert.False(section.CanContinue);
+
+			section.RemoveSelectedResultsBehavior.Execute(section.ResourceLinkCollection.Items[2]);
+			Assert.True(section.NeedsSaving);
+			var copy = GuideHost.Run(CreateCommentariesVariant(host, "Apparatus"), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.IncludeResults));
+			copy.RefreshBehavior.Execute(null);
+			Assert.Equal(new[] { "APP1", "APP2", "APP4", "APP5", "APP6", "APP7", "APP8" }, copy.ResourceLinkCollection.Items.Select(l => l.ResourceId));
+		}
+
+		[Fact]
+		public void VisualizationsShowOnlyTheResourcesWithTheVisualizationTrait()
+		{
+			var host = new GuideHost();
+			AddLinked(host, "CMT", "text.monograph.commentary.bible");
+			AddLinked(host, "VIS", "text.monograph", "visualization");
+			AddLinked(host, "APP", "text.monograph.critical-apparatus.bible");
+
+			var section = GuideHost.Run(CreateCommentariesVariant(host, "Visualizations"), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
+
+			Assert.Equal("VIS", section.ResourceLinkCollection.Items.Single().ResourceId);
+			Assert.Equal(new[] { "VIS" }, section.ExportToRichText(new Size(600, 800)).OfType<RichTextResourceLink>().Select(l => l.ResourceId));
+		}
 	}
 }
