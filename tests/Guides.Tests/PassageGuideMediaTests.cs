@@ -6,6 +6,8 @@ using Sytato.DigitalLibrary.Documents.Handout;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.Resources;
 using Sytato.DigitalLibrary.Resources.Excerpts;
+using Sytato.DigitalLibrary.Resources.Places;
+using Sytato.DigitalLibrary.Resources.SemanticDataResources;
 using Sytato.DigitalLibrary.Resources.PreachingThemes;
 using Sytato.DigitalLibrary.Resources.Things;
 using Sytato.DigitalLibrary.GuideTransactions;
@@ -123,6 +125,28 @@ namespace Guides.Tests
 			Assert.Equal(new[] { "Word", "Beginning", "Darkness" }, section.PrimaryItems.Select(i => i.Realia.PrimaryLabel));
 			Assert.Equal("Light", section.AdditionalItems.Single().Realia.PrimaryLabel);
 			Assert.True(section.PrimaryItems.All(i => i.IsLoaded && i.Info.OfType<RichTextRun>().First().Text == i.Realia.PrimaryLabel));
+		}
+
+		[Fact]
+		public void BiblicalPlacesRankThePlacesOfThePassageAndShareTheirMapsOut()
+		{
+			var host = new GuideHost();
+			var places = host.ResourceLists.BiblicalPlaces = host.Add(new PlacesResource("PLACES"), "Biblical Places", "lbx.biblicalplaces");
+			var maps = host.Add(new MapsResource("MAPS"), "Maps", "lbx.biblicalplacesmaps");
+			host.ResourceLists.BiblicalPlacesMaps.Add(maps);
+			var passage = GuideHost.Ref("John 1:28");
+			maps.Maps.Add(new Map("both", "Beyond the Jordan", new[] { "jordan", "bethany" }, new[] { passage }));
+			maps.Maps.Add(new Map("river", "The Jordan", new[] { "jordan" }, new[] { GuideHost.Ref("Joshua 3:1") }));
+			foreach (string label in new[] { "Jordan", "Bethany", "Jerusalem" })
+				places.Objects.Add(new Place(label.ToLowerInvariant(), label, label == "Jerusalem" ? new[] { GuideHost.Ref("John 1:19") } : label == "Jordan" ? new[] { passage, GuideHost.Ref("John 3:26") } : new[] { passage }));
+			var section = new BiblicalPlacesSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences);
+
+			// Loading each place's maps names BitmapSource, which Mono lacks: that last step fails there, after the places and maps are chosen.
+			var error = Record.Exception(() => GuideHost.Run(section, new BibleReferenceGuideKey(passage)));
+
+			Assert.True(error == null || error is System.TypeLoadException, error?.ToString());
+			Assert.Equal(new[] { "Bethany", "Jordan" }, section.PrimaryItems.Select(i => i.Place.PrimaryLabel));
+			Assert.Equal(new[] { "both", "river" }, section.PrimaryItems.Select(i => ((BiblicalPlacesMapReference) i.Media.Single().Reference).MapId));
 		}
 	}
 }

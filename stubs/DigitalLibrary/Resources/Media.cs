@@ -32,8 +32,15 @@ namespace Sytato.DigitalLibrary.Resources
 
 		public bool Equals(MediaReference other)
 		{
-			return other != null && other.GetType() == GetType() && other.Key == Key;
+			return !ReferenceEquals(other, null) && other.GetType() == GetType() && other.Key == Key;
 		}
+
+		/// <summary>
+		/// True if both are null or refer to the same media.
+		/// </summary>
+		public static bool operator ==(MediaReference a, MediaReference b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
+
+		public static bool operator !=(MediaReference a, MediaReference b) => !(a == b);
 
 		public override bool Equals(object obj)
 		{
