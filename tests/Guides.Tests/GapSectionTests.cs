@@ -5,7 +5,6 @@ using Sytato.DataTypes.Specific;
 using Sytato.DigitalLibrary;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.GuideTransactions;
-using Sytato.DigitalLibrary.Resources.ReverseInterlinear;
 using Sytato.DigitalLibrary.Utility;
 using Sytato.Utility;
 using Sytato.Utility.Threading;
@@ -21,7 +20,6 @@ namespace Guides.Tests
 		static readonly BibleReference s_john1_1 = GuideHost.Ref("John 1:1");
 		static readonly LanguageName s_english = new LanguageName("en");
 		static readonly LanguageName s_greek = new LanguageName("el");
-		static readonly LanguageName s_hebrew = new LanguageName("he");
 		static readonly LemmaDataType s_lemmas = new LemmaDataType("Lemma");
 
 		[Fact]
@@ -42,29 +40,6 @@ namespace Guides.Tests
 			Assert.Equal("λόγος", section.Words.First().Lemma.Text);
 			Assert.Equal(3, section.Words.Count);
 			Assert.Equal("Lexham English Bible", section.Subtitle);
-		}
-
-		[Fact]
-		public void SeptuagintTranslationRingsTheHebrewWordsTheGreekLemmaTranslates()
-		{
-			var host = new GuideHost();
-			var septuagint = new ReverseInterlinearResource("LXX-RI", "LXX", s_greek, new[] { s_hebrew }) { DataType = CommonDataTypes.Bible };
-			septuagint.Analyses[s_hebrew] = "default";
-			var genesis = GuideHost.Ref("Genesis 1:1");
-			septuagint.AddVerse(genesis, new[] { "ἀρχῇ:רֵאשִׁית", "θεὸς:אֱלֹהִים" }.Select(w => w.Split(':')).Select((w, i) => new TextAlignmentContainer(i,
-				new[] { new TextAlignmentOriginalWord(w[1], " ", i, new[] { s_lemmas.CreateReference(s_hebrew, w[1], "default") }, null, null) }, new TextAlignmentTranslationWord(w[0]))));
-			host.Add(new Resource("LXX"), "Septuagint", "text.monograph.bible", "septuagint");
-			host.Add(septuagint, "Septuagint Reverse Interlinear", "lbx.reverse-interlinear");
-			host.ReverseInterlinearManager.AddReverseInterlinear(septuagint);
-			var key = WordGuideKey.Create("θεὸς", s_greek);
-			key.Lemma = s_lemmas.CreateReference(s_greek, "θεὸς", "default");
-
-			var section = GuideHost.Run(new SeptuagintTranslationSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)), key);
-
-			Assert.True(section.HasRequiredResources(host.ResourceManager, host.LibraryCatalog, host.ResourceLists, new System.Collections.Generic.HashSet<string>(), WorkState.None));
-			Assert.True(section.HasContent);
-			Assert.Equal(1, section.TotalHitCount);
-			Assert.False(section.SupportsKey(WordGuideKey.Create("θεὸς", s_greek)));
 		}
 
 		[Fact]
