@@ -163,8 +163,9 @@ namespace Sytato.DigitalLibrary.Guides
 		public GuideSectionMediaRank Rank { get; }
 
 		/// <summary>
-		/// Locks the shared set until the returned data is disposed; the action waits for nothing, the set being held
-		/// in memory.
+		/// Locks the shared set until the returned data is disposed. The action waits for nothing: the stand-in runs
+		/// the sections one after another, so a section of a lower rank has claimed its media when it was started
+		/// first.
 		/// </summary>
 		public LockedData<HashSet<MediaReference>> Lock(out AsyncAction action)
 		{
