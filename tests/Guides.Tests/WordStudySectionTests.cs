@@ -52,7 +52,8 @@ namespace Guides.Tests
 				host.ResourceLists.PreferredReverseInterlinears[original] = interlinear;
 			return interlinear;
 		}
-		static string Plain(System.Collections.Generic.IEnumerable<RichTextElement> text)
+
+		static string Plain(IEnumerable<RichTextElement> text)
 		{
 			return string.Concat(text.OfType<RichTextRun>().Select(r => r.Text));
 		}
