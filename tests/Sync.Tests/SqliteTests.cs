@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Lorvinix.Documents.Contracts.CodeDocs;
 using Lorvinix.Sync;
 using Lorvinix.Sync.Client;
 using Lorvinix.Sync.Client.InMemory;
@@ -13,62 +14,65 @@ namespace Sync.Tests
 {
 	public sealed class SqliteTests
 	{
+		static readonly string s_first = CodeDocumentSyncItem.ConvertGuidToId(Guid.NewGuid());
+		static readonly string s_second = CodeDocumentSyncItem.ConvertGuidToId(Guid.NewGuid());
+		static readonly string s_third = CodeDocumentSyncItem.ConvertGuidToId(Guid.NewGuid());
+
 		[Fact]
 		public void SqliteRepositoryKeepsItemsAndMilestonesAcrossARestart()
 		{
-			var server = new SyncServer(new InMemorySyncServerRepository<NoteItem>());
+			var server = new SyncServer(new InMemorySyncServerRepository<CodeDocumentSyncItem>());
 			string folder = CreateFolder();
-			var other = new NoteRepository(CreateFolder());
+			var other = new CodeRepository(CreateFolder());
 			SyncClient otherClient = Client(other, server, "other");
-			other.Save("n1", "first", "one");
-			other.Save("n2", "second", "two");
+			other.Save(s_first, "first", "one");
+			other.Save(s_second, "second", "two");
 			otherClient.Sync();
 
-			var repository = new NoteRepository(folder);
+			var repository = new CodeRepository(folder);
 			Assert.Equal(2, Client(repository, server, "a").Sync().DownloadSuccessCount);
-			repository.Save("n3", "third", "three");
+			repository.Save(s_third, "third", "three");
 
-			repository = new NoteRepository(folder);
-			other.Save("n2", "second", "two, edited");
-			other.Delete("n1");
+			repository = new CodeRepository(folder);
+			other.Save(s_second, "second", "two", "edited");
+			other.Delete(s_first);
 			otherClient.Sync();
 			SyncClientSyncResult result = Client(repository, server, "a").Sync();
 
 			Assert.Equal(1, result.UploadSuccessCount);
 			Assert.Equal(2, result.DownloadSuccessCount);
-			Assert.Equal("two, edited", repository.Get("n2").Body);
-			Assert.Null(repository.Get("n1"));
-			Assert.Equal(new[] { "n1:Delete", "n2:Update" }, repository.Changes.OrderBy(x => x));
-			Assert.Equal(SyncClientItemState.Synced, ((ISyncClientRepository) repository).GetSyncItemState("n3"));
+			Assert.Equal(new[] { "two", "edited" }, repository.Get(s_second).Code);
+			Assert.Null(repository.Get(s_first));
+			Assert.Equal(new[] { s_first + ":Delete", s_second + ":Update" }.OrderBy(x => x), repository.Changes.OrderBy(x => x));
+			Assert.Equal(SyncClientItemState.Synced, ((ISyncClientRepository) repository).GetSyncItemState(s_third));
 		}
 
 		[Fact]
 		public void LargeItemEditsTravelAsPatchesAndABadPatchCheckIsRefused()
 		{
 			var server = new SyncServer(new PatchingServerRepository());
-			var a = new NoteRepository(CreateFolder());
-			var b = new NoteRepository(CreateFolder());
+			var a = new CodeRepository(CreateFolder());
+			var b = new CodeRepository(CreateFolder());
 			var serviceA = new RecordingSyncService(new InMemorySyncService(server) { ClientId = "a" });
 			var serviceB = new RecordingSyncService(new InMemorySyncService(server) { ClientId = "b" });
 			var clientA = new SyncClient(a, serviceA);
 			var clientB = new SyncClient(b, serviceB);
-			string body = string.Concat(Enumerable.Range(0, 400).Select(x => "line " + x + ";"));
-			a.Save("n1", "Sermon", body);
+			string[] lines = Enumerable.Range(0, 200).Select(x => "int line" + x + " = " + x + ";").ToArray();
+			a.Save(s_first, "Counter", lines);
 			clientA.Sync();
 			clientB.Sync();
 
-			a.Save("n1", "Sermon notes", body);
+			a.Save(s_first, "Counter, renamed", lines);
 			clientA.Sync();
 			clientB.Sync();
 
-			var up = (NoteItem) serviceA.Uploaded.Last();
-			Assert.True(up.IsPatch());
-			Assert.True(((NoteItem) serviceB.Downloaded.Last()).IsPatch());
-			Assert.Equal("Sermon notes", b.Get("n1").Title);
-			Assert.Equal(body, b.Get("n1").Body);
+			Assert.True(((CodeDocumentSyncItem) serviceA.Uploaded.Last()).IsPatch());
+			Assert.True(((CodeDocumentSyncItem) serviceB.Downloaded.Last()).IsPatch());
+			Assert.Equal("Counter, renamed", b.Get(s_first).Title);
+			Assert.Equal(lines, b.Get(s_first).Code);
 
-			a.Save("n1", "Sermon notes, final", body);
-			NoteItem badPatch = ((IPatchableSyncItem) a.Get("n1")).CreatePatchFrom(b.Get("n1")) as NoteItem;
+			a.Save(s_first, "Counter, final", lines);
+			var badPatch = (CodeDocumentSyncItem) ((IPatchableSyncItem) a.Get(s_first)).CreatePatchFrom(b.Get(s_first));
 			badPatch.PatchCheck = "00000000";
 			SyncSubmitResult<SyncItem> result = server.SubmitItems(new SyncClientIds { ServerId = server.ServerId, ClientId = "a" }, new SyncItem[] { badPatch }, new SyncSubmitItemsSettings { CanPatch = true });
 			Assert.Equal(SyncErrorCode.UnableToApplyPatch, result.Errors.Single().ErrorCode);

@@ -10,7 +10,9 @@ using Lorvinix.Sync.Client.Sqlite;
 using Lorvinix.Sync.Patch;
 using Lorvinix.Sync.Server;
 using Lorvinix.Sync.Server.Database;
-using Newtonsoft.Json;
+using System.Collections.ObjectModel;
+using Lorvinix.Documents.Contracts.CodeDocs;
+using Sytato.Utility.Json;
 using Sytato.Utility;
 using Sytato.Utility.Data;
 using Sytato.Utility.Threading;
@@ -18,62 +20,25 @@ using Sytato.Utility.Threading;
 namespace Sync.Tests
 {
 	/// <summary>
-	/// A patchable test item: a short title and a long body.
+	/// A SQLite client repository of 013's code documents that patches.
 	/// </summary>
-	public sealed class NoteItem : JsonPatchableSyncItem<NoteItem>
+	sealed class CodeRepository : SqliteSyncClientRepository<CodeDocumentSyncItem>
 	{
-		public NoteItem()
+		public CodeRepository(string folder)
 		{
-		}
-
-		NoteItem(NoteItem item)
-			: base(item)
-		{
-			Title = item.Title;
-			Body = item.Body;
-		}
-
-		[JsonProperty("title")]
-		public string Title { get; set; }
-
-		[JsonProperty("body")]
-		public string Body { get; set; }
-
-		protected override bool IsEquivalentToCore(SyncItem other)
-		{
-			var note = (NoteItem) other;
-			return base.IsEquivalentToCore(other) && note.Title == Title && note.Body == Body;
-		}
-
-		public new NoteItem Clone() => (NoteItem) CloneCore();
-
-		protected override SyncItem CloneCore() => new NoteItem(this);
-
-		protected override void ValidateCore()
-		{
-		}
-	}
-
-	/// <summary>
-	/// A SQLite client repository of notes that patches.
-	/// </summary>
-	sealed class NoteRepository : SqliteSyncClientRepository<NoteItem>
-	{
-		public NoteRepository(string folder)
-		{
-			m_database = new LocalFileDatabase(Path.Combine(folder, "Notes.db"), path => new SQLiteConnection("Data Source=" + path), c => true, c =>
+			m_database = new LocalFileDatabase(Path.Combine(folder, "Code.db"), path => new SQLiteConnection("Data Source=" + path), c => true, c =>
 			{
-				c.ExecuteNonQuery("create table Notes (Id text primary key, Title text, Body text, Modified text, IsDeleted bool not null, SyncState int not null, SyncRevision integer)");
+				c.ExecuteNonQuery("create table Code (Id text primary key, Title text, Lines text, Modified text, IsDeleted bool not null, SyncState int not null, SyncRevision integer)");
 				SqliteSyncClientRepositoryUtility.CreateSyncInfoTable(c);
 				SqliteSyncClientRepositoryUtility.CreateSyncItemsToPatchTable(c);
 			});
 		}
 
-		public void Save(string id, string title, string body)
+		public void Save(string id, string title, params string[] lines)
 		{
 			using (IConnector c = m_database.CreateConnector())
 			using (c.OpenConnection())
-				c.ExecuteNonQuery("insert or replace into Notes values (@Id, @Title, @Body, @Modified, 0, 1, (select SyncRevision from Notes where Id = @Id))", "Id", id, "Title", title, "Body", body, "Modified", DateTimeOffset.Now.ToIso8601());
+				c.ExecuteNonQuery("insert or replace into Code values (@Id, @Title, @Lines, @Modified, 0, 1, (select SyncRevision from Code where Id = @Id))", "Id", id, "Title", title, "Lines", JsonUtility.ToJson(lines), "Modified", DateTimeOffset.Now.ToIso8601());
 			RaiseItemModified();
 		}
 
@@ -81,7 +46,7 @@ namespace Sync.Tests
 		{
 			using (IConnector c = m_database.CreateConnector())
 			using (c.OpenConnection())
-				c.ExecuteNonQuery("update Notes set IsDeleted = 1, SyncState = 1, Modified = @Modified where Id = @Id", "Id", id, "Modified", DateTimeOffset.Now.ToIso8601());
+				c.ExecuteNonQuery("update Code set IsDeleted = 1, SyncState = 1, Modified = @Modified where Id = @Id", "Id", id, "Modified", DateTimeOffset.Now.ToIso8601());
 			RaiseItemModified();
 		}
 
@@ -89,40 +54,40 @@ namespace Sync.Tests
 
 		protected override void ReportChangedItems(System.Collections.ObjectModel.ReadOnlyCollection<SyncItemChange> changes) => Changes.AddRange(changes.Select(x => x.ItemId + ":" + x.Kind));
 
-		public NoteItem Get(string id) => (NoteItem) ((ISyncClientRepository) this).GetSyncItem(id);
+		public CodeDocumentSyncItem Get(string id) => (CodeDocumentSyncItem) ((ISyncClientRepository) this).GetSyncItem(id);
 
 		protected override IConnector CreateConnector() => m_database.CreateConnector();
 
 		protected override SqliteSyncClientRepositoryItemSchema ItemSchema => new SqliteSyncClientRepositoryItemSchema
 		{
-			TableName = "Notes", IdColumnName = "Id", StateColumnName = "SyncState", RevisionNumberColumnName = "SyncRevision", IsDeletedColumnName = "IsDeleted",
+			TableName = "Code", IdColumnName = "Id", StateColumnName = "SyncState", RevisionNumberColumnName = "SyncRevision", IsDeletedColumnName = "IsDeleted",
 		};
 
 		protected override void CreateItem(string itemId, SyncClientItemState itemState) =>
-			Connector.ExecuteNonQuery("insert into Notes (Id, IsDeleted, SyncState) values (@Id, 1, @State)", "Id", itemId, "State", (int) itemState);
+			Connector.ExecuteNonQuery("insert into Code (Id, IsDeleted, SyncState) values (@Id, 1, @State)", "Id", itemId, "State", (int) itemState);
 
-		protected override NoteItem ReadItem(string itemId)
+		protected override CodeDocumentSyncItem ReadItem(string itemId)
 		{
-			using (var reader = Connector.ExecuteReader("select Title, Body, Modified, IsDeleted, SyncRevision from Notes where Id = @Id", "Id", itemId))
+			using (var reader = Connector.ExecuteReader("select Title, Lines, Modified, IsDeleted, SyncRevision from Code where Id = @Id", "Id", itemId))
 			{
 				if (!reader.Read())
 					return null;
-				reader.GetValues(out string title, out string body, out string modified, out bool isDeleted, out long? revision);
-				return new NoteItem { Id = itemId, Title = title, Body = body, ModifiedDate = modified == null ? (DateTimeOffset?) null : DateTimeOffsetUtility.ParseIso8601(modified), IsDeleted = isDeleted, RevisionNumber = revision };
+				reader.GetValues(out string title, out string lines, out string modified, out bool isDeleted, out long? revision);
+				return new CodeDocumentSyncItem { Id = itemId, Title = title, Code = lines == null ? null : JsonUtility.FromJson<ReadOnlyCollection<string>>(lines), ModifiedDate = modified == null ? (DateTimeOffset?) null : DateTimeOffsetUtility.ParseIso8601(modified), IsDeleted = isDeleted, RevisionNumber = revision };
 			}
 		}
 
-		protected override void UpdateItem(NoteItem item, SyncClientItemState itemState) =>
-			Connector.ExecuteNonQuery("update Notes set Title = @Title, Body = @Body, Modified = @Modified, IsDeleted = @IsDeleted, SyncRevision = @Revision, SyncState = @State where Id = @Id",
-				"Id", item.Id, "Title", item.Title, "Body", item.Body, "Modified", item.ModifiedDate?.ToIso8601(), "IsDeleted", item.IsDeleted, "Revision", item.RevisionNumber, "State", (int) itemState);
+		protected override void UpdateItem(CodeDocumentSyncItem item, SyncClientItemState itemState) =>
+			Connector.ExecuteNonQuery("update Code set Title = @Title, Lines = @Lines, Modified = @Modified, IsDeleted = @IsDeleted, SyncRevision = @Revision, SyncState = @State where Id = @Id",
+				"Id", item.Id, "Title", item.Title, "Lines", item.Code == null ? null : JsonUtility.ToJson(item.Code), "Modified", item.ModifiedDate?.ToIso8601(), "IsDeleted", item.IsDeleted, "Revision", item.RevisionNumber, "State", (int) itemState);
 
-		protected override void DeleteItem(string itemId) => Connector.ExecuteNonQuery("delete from Notes where Id = @Id", "Id", itemId);
+		protected override void DeleteItem(string itemId) => Connector.ExecuteNonQuery("delete from Code where Id = @Id", "Id", itemId);
 
 		protected override bool SupportsPatchingCore() => true;
 
-		protected override NoteItem ReadItemToPatch(string itemId, long? revisionNumber) => SqliteSyncClientRepositoryUtility.ReadItemToPatch<NoteItem>(Connector, itemId, revisionNumber);
+		protected override CodeDocumentSyncItem ReadItemToPatch(string itemId, long? revisionNumber) => SqliteSyncClientRepositoryUtility.ReadItemToPatch<CodeDocumentSyncItem>(Connector, itemId, revisionNumber);
 
-		protected override void UpdateItemToPatch(NoteItem item) => SqliteSyncClientRepositoryUtility.UpdateItemToPatch(Connector, item);
+		protected override void UpdateItemToPatch(CodeDocumentSyncItem item) => SqliteSyncClientRepositoryUtility.UpdateItemToPatch(Connector, item);
 
 		readonly LocalFileDatabase m_database;
 	}
@@ -130,13 +95,13 @@ namespace Sync.Tests
 	/// <summary>
 	/// 017's SimpleSyncServerRepository over revisions kept in memory, making patches for downloads.
 	/// </summary>
-	sealed class PatchingServerRepository : SimpleSyncServerRepository<NoteItem>
+	sealed class PatchingServerRepository : SimpleSyncServerRepository<CodeDocumentSyncItem>
 	{
-		protected override ISimpleSyncServerDataContext<NoteItem> CreateDataContext(SyncServerDataContextPurpose purpose) => new Context(m_revisions);
+		protected override ISimpleSyncServerDataContext<CodeDocumentSyncItem> CreateDataContext(SyncServerDataContextPurpose purpose) => new Context(m_revisions);
 
 		protected override bool ShouldCreatePatches() => true;
 
-		protected override bool TryResolveConflictCore(SyncClientIds clientIds, SyncConflict<NoteItem> conflict) => false;
+		protected override bool TryResolveConflictCore(SyncClientIds clientIds, SyncConflict<CodeDocumentSyncItem> conflict) => false;
 
 		protected override string GetServerNameCore() => "memory";
 
@@ -144,7 +109,7 @@ namespace Sync.Tests
 
 		sealed class Revision : ISimpleSyncServerEntity
 		{
-			public NoteItem Item { get; set; }
+			public CodeDocumentSyncItem Item { get; set; }
 			public string ClientId { get; set; }
 			public bool IsDeleted => Item.IsDeleted;
 			public DateTimeOffset ModifiedDate => Item.ModifiedDate.Value;
@@ -152,7 +117,7 @@ namespace Sync.Tests
 			public string GetSyncItemId() => Item.Id;
 		}
 
-		sealed class Context : ISimpleSyncServerDataContext<NoteItem>, ISimpleSyncServerRevisionScope<NoteItem>
+		sealed class Context : ISimpleSyncServerDataContext<CodeDocumentSyncItem>, ISimpleSyncServerRevisionScope<CodeDocumentSyncItem>
 		{
 			public Context(List<Revision> revisions)
 			{
@@ -163,19 +128,19 @@ namespace Sync.Tests
 
 			public ISimpleSyncServerEntity GetCurrentRevision(string userId, string itemId) => Latest(itemId, long.MaxValue);
 
-			public NoteItem GetSyncItem(string itemId, long revisionNumber, string userId) => m_revisions.Where(x => x.Item.Id == itemId && x.RevisionNumber == revisionNumber).Select(x => x.Item.Clone()).FirstOrDefault();
+			public CodeDocumentSyncItem GetSyncItem(string itemId, long revisionNumber, string userId) => m_revisions.Where(x => x.Item.Id == itemId && x.RevisionNumber == revisionNumber).Select(x => x.Item.Clone()).FirstOrDefault();
 
-			public NoteItem GetSyncItemForPatching(string itemId, long maxRevisionNumber, string userId) => Latest(itemId, maxRevisionNumber)?.Item.Clone();
+			public CodeDocumentSyncItem GetSyncItemForPatching(string itemId, long maxRevisionNumber, string userId) => Latest(itemId, maxRevisionNumber)?.Item.Clone();
 
-			public bool CanCreateItem(string userId, NoteItem item, out SyncError syncError)
+			public bool CanCreateItem(string userId, CodeDocumentSyncItem item, out SyncError syncError)
 			{
 				syncError = null;
 				return true;
 			}
 
-			public bool CanEditItem(string userId, NoteItem item, ISimpleSyncServerEntity entity, out SyncError syncError) => CanCreateItem(userId, item, out syncError);
+			public bool CanEditItem(string userId, CodeDocumentSyncItem item, ISimpleSyncServerEntity entity, out SyncError syncError) => CanCreateItem(userId, item, out syncError);
 
-			public ISimpleSyncServerRevisionScope<NoteItem> StartNewRevision(SyncClientIds clientIds)
+			public ISimpleSyncServerRevisionScope<CodeDocumentSyncItem> StartNewRevision(SyncClientIds clientIds)
 			{
 				m_newRevisionNumber = m_revisions.Count == 0 ? 1 : m_revisions.Max(x => x.RevisionNumber) + 1;
 				return this;
@@ -195,13 +160,13 @@ namespace Sync.Tests
 				return m_revisions.Select(x => Latest(x.Item.Id, long.MaxValue)).Distinct().Where(x => x.RevisionNumber >= earliestRevisionNumber).ToList();
 			}
 
-			public NoteItem CreateSyncItemFromRevision(ISimpleSyncServerEntity entity) => ((Revision) entity).Item.Clone();
+			public CodeDocumentSyncItem CreateSyncItemFromRevision(ISimpleSyncServerEntity entity) => ((Revision) entity).Item.Clone();
 
 			public bool IsExpired => false;
 
-			public void AddRevision(ISimpleSyncServerEntity itemEntity, NoteItem syncItem, SyncClientIds clientIds)
+			public void AddRevision(ISimpleSyncServerEntity itemEntity, CodeDocumentSyncItem syncItem, SyncClientIds clientIds)
 			{
-				NoteItem item = syncItem.Clone();
+				CodeDocumentSyncItem item = syncItem.Clone();
 				item.RevisionNumber = m_newRevisionNumber;
 				m_revisions.Add(new Revision { Item = item, ClientId = clientIds.ClientId });
 				m_successfulItemIds.Add(item.Id);
