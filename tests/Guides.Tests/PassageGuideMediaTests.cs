@@ -6,6 +6,7 @@ using Sytato.DigitalLibrary.Documents.Handout;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.Resources;
 using Sytato.DigitalLibrary.Resources.Excerpts;
+using Sytato.DigitalLibrary.Resources.People;
 using Sytato.DigitalLibrary.Resources.Places;
 using Sytato.DigitalLibrary.Resources.SemanticDataResources;
 using Sytato.DigitalLibrary.Resources.PreachingThemes;
@@ -147,6 +148,29 @@ namespace Guides.Tests
 			Assert.True(error == null || error is System.TypeLoadException, error?.ToString());
 			Assert.Equal(new[] { "Bethany", "Jordan" }, section.PrimaryItems.Select(i => i.Place.PrimaryLabel));
 			Assert.Equal(new[] { "both", "river" }, section.PrimaryItems.Select(i => ((BiblicalPlacesMapReference) i.Media.Single().Reference).MapId));
+		}
+
+		[Fact]
+		public void BiblicalPeopleRankThePeopleOfThePassageAndGiveEachDiagramToOne()
+		{
+			var host = new GuideHost();
+			var people = host.ResourceLists.BiblicalPeople = host.Add(new PeopleResource("PEOPLE"), "Biblical People", "lbx.biblicalpeople");
+			var diagrams = host.ResourceLists.BiblicalPeopleDiagrams = host.Add(new PeopleDiagramsResource("DIAGRAMS"), "Diagrams", "lbx.biblicalpeoplediagrams");
+			diagrams.Diagrams.Add(new BiblicalDiagramModel("brothers", "Brothers", new[] { new BiblicalDiagramNodeModel("andrew", true), new BiblicalDiagramNodeModel("simon", true) }, new[] { GuideHost.Ref("John 1:40-42") }));
+			people.Objects.Add(new Person("andrew", "Andrew", new[] { GuideHost.Ref("John 1:40"), GuideHost.Ref("John 1:41") }));
+			people.Objects.Add(new Person("simon", "Simon", new[] { GuideHost.Ref("John 1:41"), GuideHost.Ref("John 1:42"), GuideHost.Ref("Matthew 4:18") }));
+			people.Objects.Add(new Person("messiah", "Messiah", new[] { GuideHost.Ref("John 1:41") }));
+			people.Objects.Add(new Person("jesus", "Jesus", new[] { GuideHost.Ref("John 1:42") }));
+			var section = new BiblicalPeopleSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences);
+
+			// Loading a diagram draws it into a BitmapSource, which Mono lacks: that last step fails there, after the people and diagrams are chosen.
+			var error = Record.Exception(() => GuideHost.Run(section, new BibleReferenceGuideKey(GuideHost.Ref("John 1:40-42"))));
+
+			Assert.True(error == null || error is System.TypeLoadException, error?.ToString());
+			Assert.Equal(new[] { "Andrew", "Jesus", "Messiah" }, section.PrimaryItems.Select(i => i.Person.PrimaryLabel));
+			Assert.Equal("Simon", section.AdditionalItems.Single().Person.PrimaryLabel);
+			Assert.Equal("brothers", ((BiblicalPeopleDiagramReference) section.PrimaryItems[0].Media.Single().Reference).DiagramName);
+			Assert.Empty(section.AdditionalItems.Single().Media);
 		}
 	}
 }
