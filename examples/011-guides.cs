@@ -29,7 +29,7 @@ Func<Resource, string, string, Resource> add = (resource, title, type) => {
 	return resource;
 };
 Func<string, List<RichTextElement>> text = s => new List<RichTextElement> { new RichTextRun { Text = s } };
-var bible = add(new Resource("LEB") { DataType = CommonDataTypes.Bible }, "Lexham English Bible", "text.monograph.bible");
+var bible = add(new Resource("SEB") { DataType = CommonDataTypes.Bible }, "Sample English Bible", "text.monograph.bible");
 // John 1:1 with a cross-reference footnote to Genesis 1:1
 var genesis = (BibleReference) CommonDataTypes.Bible.CurrentCultureFormatInfo.ParseReferences("Genesis 1:1")[0].Reference;
 bible.MilestoneIndexes.Add(new ResourceMilestoneIndex(ResourceMilestoneKind.DataType, CommonDataTypes.Bible));
@@ -37,7 +37,7 @@ var verseGenesis = bible.AddArticle("gn1.1", "Genesis 1:1", new List<RichTextEle
 services.KeyLinkManager.AddKeyLink(genesis, new ResourceMilestoneRange(verseGenesis.Position, verseGenesis.TextRange.End));
 var note = bible.AddArticle("note-a", "Note", new List<RichTextElement> { new RichTextReference { Reference = genesis }, new RichTextRun { Text = "Ge 1:1" }, new RichTextEndElement() });
 var verse = bible.AddArticle("jn1.1", "John 1:1", new List<RichTextElement> { new RichTextField("bible"), new RichTextRun { Text = "In the beginning was the Word, and the Word was with God." }, new RichTextRun { Text = " " }, new RichTextEndElement(),
-	new RichTextField("crossref"), new Sytato.DigitalLibrary.RichText.RichTextResourcePopupLink { ResourceId = "LEB", Position = note.Position.SaveToString() }, new RichTextRun { Text = "a" }, new RichTextEndElement(), new RichTextEndElement() }, john);
+	new RichTextField("crossref"), new Sytato.DigitalLibrary.RichText.RichTextResourcePopupLink { ResourceId = "SEB", Position = note.Position.SaveToString() }, new RichTextRun { Text = "a" }, new RichTextEndElement(), new RichTextEndElement() }, john);
 services.KeyLinkManager.AddKeyLink(john, new ResourceMilestoneRange(verse.Position, verse.TextRange.End));
 foreach (var id in new[] { "NICNT", "WBC" }) {
 	var article = add(new Resource(id), id + " on John", "text.monograph.commentary.bible").AddArticle("1", "John 1:1", text("On the Word (" + id + ")"), john);
@@ -45,15 +45,15 @@ foreach (var id in new[] { "NICNT", "WBC" }) {
 }
 var lexicon = add(new Resource("BDAG"), "Greek Lexicon", "text.monograph.lexicon").AddArticle("logos", "λόγος", text("λόγος: word, saying, message"));
 services.KeyLinkManager.AddKeyLink("λόγος", greek, new ResourceMilestoneRange(lexicon.Position, lexicon.TextRange.End));
-var interlinear = new ReverseInterlinearResource("RI-LEB", "LEB", new LanguageName("en"), new[] { greek }) { DataType = CommonDataTypes.Bible };
+var interlinear = new ReverseInterlinearResource("RI-SEB", "SEB", new LanguageName("en"), new[] { greek }) { DataType = CommonDataTypes.Bible };
 interlinear.Analyses[greek] = "default";
 interlinear.AddVerse(john, new[] { "In:Ἐν:ἐν", "beginning:ἀρχῇ:ἀρχή", "was:ἦν:εἰμί", "Word:λόγος:λόγος" }.Select((w, i) => w.Split(':')).Select((w, i) => new TextAlignmentContainer(i,
 	new[] { new TextAlignmentOriginalWord(w[1], " ", i, new[] { lemmas.CreateReference(greek, w[2], "default") }, null, null) },
 	new TextAlignmentTranslationWord(w[0]))));
-var riAdded = add(interlinear, "LEB Reverse Interlinear", "lbx.reverse-interlinear");
+var riAdded = add(interlinear, "SEB Reverse Interlinear", "lbx.reverse-interlinear");
 var verseOriginal = interlinear.AddArticle("jn1.1", "John 1:1", text("Ἐν ἀρχῇ ἦν ὁ λόγος"), john);
 services.KeyLinkManager.AddKeyLink(john, new ResourceMilestoneRange(verseOriginal.Position, verseOriginal.TextRange.End));
-var infoInterlinear = services.LibraryCatalog.GetResourceInfo("RI-LEB", ResourceFieldSet.None).Value;
+var infoInterlinear = services.LibraryCatalog.GetResourceInfo("RI-SEB", ResourceFieldSet.None).Value;
 infoInterlinear.Languages = new[] { greek };
 services.ResourceLists.ReverseInterlinears.Add(infoInterlinear);
 // a Greek New Testament with morphology makes the word-by-word section available
@@ -70,7 +70,7 @@ Console.WriteLine("registered: " + string.Join(", ", library.Sections.Select(s =
 
 var wordKey = WordGuideKey.Create("Word", new LanguageName("en"));
 wordKey.Lemma = lemma;
-wordKey.SourceResourceId = "LEB";
+wordKey.SourceResourceId = "SEB";
 foreach (var guide in new[] { new GuideDocument("passage", new BibleReferenceGuideKey(john), new AsyncWorkGroup()), new GuideDocument("word", wordKey, new AsyncWorkGroup()) }) {
 	Console.WriteLine();
 	Console.WriteLine("guide for {0}:", guide.Key is BibleReferenceGuideKey ? "John 1:1" : "the word λόγος");

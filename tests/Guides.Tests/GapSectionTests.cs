@@ -26,12 +26,12 @@ namespace Guides.Tests
 		public void ImportantWordsWeighTheLemmasOfThePassageInTheBibleItOpensIn()
 		{
 			var host = new GuideHost();
-			var bible = host.Add(new Resource("LEB"), "Lexham English Bible", "text.monograph.bible");
-			var info = host.LibraryCatalog.GetResourceInfo("LEB", ResourceFieldSet.None).Value;
+			var bible = host.Add(new Resource("SEB"), "Sample English Bible", "text.monograph.bible");
+			var info = host.LibraryCatalog.GetResourceInfo("SEB", ResourceFieldSet.None).Value;
 			info.Languages = new[] { s_english };
 			host.LibraryCatalog.AddResource(info);
 			host.Link(s_john1_1, bible.AddArticle("jn1.1", "John 1:1", GuideHost.Text("In the beginning was the Word"), s_john1_1));
-			host.RichTextContentExtractor.AddUnits("LEB", s_john1_1, new[] { "Word:λόγος", "God:θεός", "Word:λόγος", "the:ὁ" }
+			host.RichTextContentExtractor.AddUnits("SEB", s_john1_1, new[] { "Word:λόγος", "God:θεός", "Word:λόγος", "the:ὁ" }
 				.Select(w => w.Split(':'))
 				.Select(w => new RichTextContentUnit(new[] { "bible" }, s_english, new[] { w[0] }, new[] { new RichTextContentPart(s_lemmas.CreateReference(s_greek, w[1], "default")) })));
 
@@ -39,7 +39,7 @@ namespace Guides.Tests
 
 			Assert.Equal("λόγος", section.Words.First().Lemma.Text);
 			Assert.Equal(3, section.Words.Count);
-			Assert.Equal("Lexham English Bible", section.Subtitle);
+			Assert.Equal("Sample English Bible", section.Subtitle);
 		}
 
 		[Fact]

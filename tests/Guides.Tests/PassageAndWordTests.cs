@@ -26,7 +26,7 @@ namespace Guides.Tests
 		public void CrossReferencesCountTheVersesTheBibleFootnotesCite()
 		{
 			var host = new GuideHost();
-			var bible = host.Add(new Resource("LEB") { DataType = CommonDataTypes.Bible }, "Lexham", "text.monograph.bible");
+			var bible = host.Add(new Resource("SEB") { DataType = CommonDataTypes.Bible }, "Sample Bible", "text.monograph.bible");
 			bible.MilestoneIndexes.Add(new ResourceMilestoneIndex(ResourceMilestoneKind.DataType, CommonDataTypes.Bible));
 			var john = bible.AddArticle("jn", "John 1:1", new List<RichTextElement>(), s_john1_1);
 			var genesis = bible.AddArticle("gn", "Genesis 1:1", new List<RichTextElement> { new RichTextField("bible"), new RichTextRun { Text = "In the beginning God created" }, new RichTextEndElement() }, GuideHost.Ref("Genesis 1:1"));
@@ -36,7 +36,7 @@ namespace Guides.Tests
 				new RichTextReference { Reference = GuideHost.Ref("1 John 1:1-2") }, new RichTextRun { Text = "1 Jn 1:1-2" }, new RichTextEndElement(),
 			});
 			var content = GuideHost.Text("In the beginning was the Word");
-			content.AddRange(new RichTextElement[] { new RichTextField("crossref"), new RichTextResourcePopupLink { ResourceId = "LEB", Position = note.Position.SaveToString() }, new RichTextRun { Text = "a" }, new RichTextEndElement(), new RichTextEndElement() });
+			content.AddRange(new RichTextElement[] { new RichTextField("crossref"), new RichTextResourcePopupLink { ResourceId = "SEB", Position = note.Position.SaveToString() }, new RichTextRun { Text = "a" }, new RichTextEndElement(), new RichTextEndElement() });
 			john = bible.AddArticle("jn1", "John 1:1", content, s_john1_1);
 			host.Link(s_john1_1, john);
 			host.Link(GuideHost.Ref("Genesis 1:1"), genesis);
@@ -44,7 +44,7 @@ namespace Guides.Tests
 			var section = GuideHost.Run(new CrossReferencesSection(host.ResourceManager, host.LibraryCatalog, host.KeyLinkManager, host.ResourceLists), new BibleReferenceGuideKey(s_john1_1));
 
 			Assert.True(section.HasContent);
-			Assert.Equal("LEB", section.ResourceLinkCollection.Items.Single().ResourceId);
+			Assert.Equal("SEB", section.ResourceLinkCollection.Items.Single().ResourceId);
 			string text = string.Concat(section.CrossReferencedVerses.OfType<RichTextRun>().Select(r => r.Text));
 			Assert.Contains("In the beginning God created", text);
 			Assert.Equal(3, section.CrossReferencedVerses.OfType<RichTextSpan>().Count());

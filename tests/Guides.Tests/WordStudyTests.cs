@@ -23,22 +23,22 @@ namespace Guides.Tests
 		static readonly StringDataType s_wordNumbers = new StringDataType("WordNumber");
 
 		/// <summary>
-		/// A host with a reverse interlinear of John 1:1 ("In the beginning was the Word") aligned to the LEB.
+		/// A host with a reverse interlinear of John 1:1 ("In the beginning was the Word") aligned to the SEB.
 		/// </summary>
 		static GuideHost CreateHost()
 		{
 			var host = new GuideHost();
-			var interlinear = new ReverseInterlinearResource("RI-LEB", "LEB", new LanguageName("en"), new[] { s_greek }) { DataType = CommonDataTypes.Bible };
+			var interlinear = new ReverseInterlinearResource("RI-SEB", "SEB", new LanguageName("en"), new[] { s_greek }) { DataType = CommonDataTypes.Bible };
 			interlinear.Analyses[s_greek] = "default";
 			string[][] words = { new[] { "In", "Ἐν", "ἐν" }, new[] { "beginning", "ἀρχῇ", "ἀρχή" }, new[] { "was", "ἦν", "εἰμί" }, new[] { "Word", "λόγος", "λόγος" } };
 			interlinear.AddVerse(s_john1_1, words.Select((word, i) => new TextAlignmentContainer(i, new[]
 			{
 				new TextAlignmentOriginalWord(word[1], " ", i, new[] { s_lemmas.CreateReference(s_greek, word[2], "default") }, null, s_wordNumbers.CreateReference("w" + i))
 			}, new TextAlignmentTranslationWord(word[0]))));
-			host.Add(new Resource("LEB"), "Lexham English Bible", "text.monograph.bible");
-			host.Add(interlinear, "LEB Reverse Interlinear", "lbx.reverse-interlinear");
+			host.Add(new Resource("SEB"), "Sample English Bible", "text.monograph.bible");
+			host.Add(interlinear, "SEB Reverse Interlinear", "lbx.reverse-interlinear");
 			host.Link(s_john1_1, interlinear.AddArticle("jn1.1", "John 1:1", GuideHost.Text("Ἐν ἀρχῇ ἦν ὁ λόγος"), s_john1_1));
-			host.ResourceLists.ReverseInterlinears.Add(host.LibraryCatalog.GetResourceInfo("RI-LEB", ResourceFieldSet.None).Value);
+			host.ResourceLists.ReverseInterlinears.Add(host.LibraryCatalog.GetResourceInfo("RI-SEB", ResourceFieldSet.None).Value);
 			host.ResourceLists.PreferredReverseInterlinears[s_greek] = interlinear;
 			host.ReverseInterlinearManager.AddReverseInterlinear(interlinear);
 			host.ResourceLists.Glosses["λόγος"] = new[] { "word", "saying" };
@@ -71,7 +71,7 @@ namespace Guides.Tests
 		{
 			var host = CreateHost();
 			var section = GuideHost.Run(new GreekWordsSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)),
-				new WordGuideKey { Word = "Word", WordLanguage = new LanguageName("en"), SourceResourceId = "LEB" });
+				new WordGuideKey { Word = "Word", WordLanguage = new LanguageName("en"), SourceResourceId = "SEB" });
 
 			Assert.True(section.HasContent);
 			Assert.Equal(1, section.TotalHitCount);

@@ -280,7 +280,7 @@ namespace Sytato.DigitalLibrary.Utility
 		}
 
 		/// <summary>
-		/// The initials of the title's words when the title has no abbreviation ("Lexham English Bible" gives "LEB").
+		/// The initials of the title's words when the title has no abbreviation ("Sample English Bible" gives "SEB").
 		/// </summary>
 		public static string SimulateAbbreviatedTitleIfNecessary(this string title)
 		{
