@@ -58,6 +58,23 @@ namespace Sync.Tests
 		}
 
 		[Fact]
+		public void SyncManagerRetriesConnectionFailuresOnlyUpToItsLimit()
+		{
+			var uri = new Uri("http://127.0.0.1:" + SyncTests.FreePort() + "/sync/preferences/");
+			var repository = new Lorvinix.Sync.Client.InMemory.InMemorySyncClientRepository<PreferencesSyncItem>(null);
+			var errors = new List<Exception>();
+			using (var manager = new SyncManager { SyncDownloadInterval = null, WebExceptionRetryAttempts = 2, WebConnectRetryDelay = TimeSpan.FromMilliseconds(50) })
+			{
+				manager.AddClient(new SyncClient(repository, new Lorvinix.Sync.WebService.JsonSyncService<PreferencesSyncItem>(uri, "a", new Sytato.Utility.Net.WebServiceRequestSettings())));
+				manager.ExceptionHandled += (sender, e) => { lock (errors) errors.Add(e.Value); };
+				manager.Start();
+				manager.SyncNow(SyncPurpose.Normal);
+				WaitFor(() => manager.State == SyncManagerState.Error);
+			}
+			Assert.IsType<SyncClientException>(errors.Single());
+		}
+
+		[Fact]
 		public void UserEventManagerStoresRevisionsAndReportsChangedEvents()
 		{
 			var events = new UserEventService();
