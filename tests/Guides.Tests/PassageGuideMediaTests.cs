@@ -3,9 +3,12 @@ using System.Linq;
 using Sytato.DataTypes.Bible;
 using Sytato.DigitalLibrary;
 using Sytato.DigitalLibrary.Documents.Handout;
+using Sytato.DigitalLibrary.Guides;
 using Sytato.DigitalLibrary.Guides.Sections;
 using Sytato.DigitalLibrary.Resources;
 using Sytato.DigitalLibrary.Resources.Excerpts;
+using Sytato.DigitalLibrary.Resources.LorvinixControlledVocabulary;
+using Sytato.DigitalLibrary.Resources.Media;
 using Sytato.DigitalLibrary.Resources.People;
 using Sytato.DigitalLibrary.Resources.Places;
 using Sytato.DigitalLibrary.Resources.SemanticDataResources;
@@ -171,6 +174,34 @@ namespace Guides.Tests
 			Assert.Equal("Simon", section.AdditionalItems.Single().Person.PrimaryLabel);
 			Assert.Equal("brothers", ((BiblicalPeopleDiagramReference) section.PrimaryItems[0].Media.Single().Reference).DiagramName);
 			Assert.Empty(section.AdditionalItems.Single().Media);
+		}
+
+		[Fact]
+		public void MediaResourcesShowTheImagesOfThePassageAndItsConceptsNotYetShownBestFirst()
+		{
+			var host = new GuideHost();
+			host.ResourceLists.BiblicalThings = host.Add(new ThingsResource("THINGS"), "Biblical Things", "lbx.biblicalthings");
+			host.ResourceLists.BiblicalThings.Objects.Add(new Realia("light", "Light", new[] { s_john1_1 }));
+			host.ResourceLists.ControlledVocabulary = host.Add(new LorvinixControlledVocabularyResource("LCV"), "Vocabulary", "lbx.logoscontrolledvocabulary");
+			host.ResourceLists.ControlledVocabulary.Objects.Add(new Concept("creation", "Creation", new[] { GuideHost.Ref("John 1:1-3") }));
+			var media = host.Add(new MediaResource("MEDIA"), "Media", "media");
+			media.Media.Add(new MediaMetadata("word", "The Word", new[] { s_john1_1 }, new string[0]));
+			media.Media.Add(new MediaMetadata("light", "Light", new[] { s_john1_1 }, new[] { "light" }));
+			media.Media.Add(new MediaMetadata("shown", "Shown elsewhere", new[] { s_john1_1 }, new string[0]));
+			media.Media.Add(new MediaMetadata("creation", "Creation", new[] { Sytato.DataTypes.CommonDataTypes.BibleKnowledgebase.CreateReference("creation") }, new string[0]));
+			media.Media.Add(new MediaMetadata("rome", "Rome", new[] { GuideHost.Ref("Romans 1:7") }, new string[0]));
+			var guide = new GuideDocument("guide", new BibleReferenceGuideKey(s_john1_1), new Sytato.Utility.Threading.AsyncWorkGroup());
+			guide.MediaManager.UnsafeGetUsedMediaSet().Add(new ResourceMediaReference("MEDIA", "shown", 0));
+			var section = new MediaResourcesSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences);
+			section.AddTo(guide);
+
+			// Turning to the first page tells WPF's CommandManager, which Mono lacks: the work stops there, after the media are chosen.
+			var error = Record.Exception(() => section.StartWork(guide.WorkGroup));
+
+			Assert.True(error == null || error is System.IO.FileNotFoundException, error?.ToString());
+			Assert.Equal(3, section.TotalMedia);
+			Assert.Equal("light", ((ResourceMediaReference) section.CurrentPage.Single().Reference).MediaPath);
+			Assert.Equal(4, guide.MediaManager.UnsafeGetUsedMediaSet().Count);
 		}
 	}
 }
