@@ -120,7 +120,7 @@ namespace Guides.Tests
 		public void OriginalLanguageTranslationRingsTheTranslationsOfTheLemmaInTheChosenBible()
 		{
 			var host = new GuideHost();
-			AddInterlinear(host, "LEB", new LanguageName("en"), s_greek,
+			AddInterlinear(host, "SEB", new LanguageName("en"), s_greek,
 				"John 1:1", new[] { "beginning", "ἀρχή", "Word", "λόγος" },
 				"Luke 8:11", new[] { "word", "λόγος" },
 				"Acts 10:36", new[] { "message", "λόγος" });
@@ -130,7 +130,7 @@ namespace Guides.Tests
 			var section = GuideHost.Run(new OriginalLanguageTranslationSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)), key);
 
 			Assert.Equal(3, section.TotalHitCount);
-			Assert.Equal("LEB", section.Subtitle);
+			Assert.Equal("SEB", section.Subtitle);
 			Assert.Equal(new[] { "word", "message" }, section.RingModel.DataPoints.Select(p => p.Title.ToLowerInvariant()));
 
 			section.SettingsOpen = true;
@@ -149,8 +149,8 @@ namespace Guides.Tests
 		public void GrammaticalRelationshipsListTheRelatedWordsByRelationAndKeepTheChosenView()
 		{
 			var host = new GuideHost();
-			AddInterlinear(host, "LEB", new LanguageName("en"), s_greek, "John 1:1", new[] { "Word", "λόγος", "God", "θεός" });
-			var grammar = host.Add(new GrammaticalRelationshipsResource("GR", "LEB", "default"), "Grammar", "lbx.grammar");
+			AddInterlinear(host, "SEB", new LanguageName("en"), s_greek, "John 1:1", new[] { "Word", "λόγος", "God", "θεός" });
+			var grammar = host.Add(new GrammaticalRelationshipsResource("GR", "SEB", "default"), "Grammar", "lbx.grammar");
 			host.ResourceLists.PreferredGrammaticalRelationships[s_greek] = host.LibraryCatalog.GetResourceInfo("GR", ResourceFieldSet.None).Value;
 			var hit = new GrammaticalHit("Nominative", new DataTypeReference[0], new DataTypeReference[0], new[] { GuideHost.Ref("John 1:1") });
 			grammar.Constituents["λόγος"] = new List<GrammaticalConstituent>
@@ -182,17 +182,17 @@ namespace Guides.Tests
 		{
 			var host = new GuideHost();
 			LanguageName english = Culture.Current.LanguageName;
-			var bible = host.Add(new Resource("LEB") { DataType = CommonDataTypes.Bible }, "Lexham English Bible", "text.monograph.bible");
+			var bible = host.Add(new Resource("SEB") { DataType = CommonDataTypes.Bible }, "Sample English Bible", "text.monograph.bible");
 			var units = new Dictionary<string, string[]> { { "John 1:1", new[] { "Word λόγος", "Word λόγος", "God θεός", "God θεός", "beginning ἀρχή" } }, { "John 1:19", new[] { "God θεός" } }, { "John 1:29", new[] { "God θεός" } } };
 			foreach (var verse in units)
 			{
 				var article = bible.AddArticle(verse.Key, verse.Key, GuideHost.Text("text of " + verse.Key), GuideHost.Ref(verse.Key));
 				host.Link(GuideHost.Ref(verse.Key), article);
-				host.RichTextContentExtractor.AddUnits("LEB", GuideHost.Ref(verse.Key), verse.Value.Select(unit => unit.Split(' ')).Select(unit =>
+				host.RichTextContentExtractor.AddUnits("SEB", GuideHost.Ref(verse.Key), verse.Value.Select(unit => unit.Split(' ')).Select(unit =>
 					new RichTextContentUnit(new[] { "bible" }, english, new[] { unit[0] }, new[] { new RichTextContentPart(Lemma(s_greek, unit[1])) })));
 			}
 			host.ResourceLists.PericopeSets = new PericopeSetsResource("PERICOPES");
-			host.ResourceLists.PericopeSets.AllPericopeSets.Add(new PericopeSet(CommonDataTypes.Bible, "LEB", english, new[] { "John 1:1-18", "John 1:19-28", "John 1:29-34" }.Select(r => new Pericope(GuideHost.Ref(r)))));
+			host.ResourceLists.PericopeSets.AllPericopeSets.Add(new PericopeSet(CommonDataTypes.Bible, "SEB", english, new[] { "John 1:1-18", "John 1:19-28", "John 1:29-34" }.Select(r => new Pericope(GuideHost.Ref(r)))));
 
 			var section = GuideHost.Run(new ImportantWordsSection(host.ResourceManager, host.ResourceLists, host.LibraryCatalog, host.LibraryIndex, host.KeyLinkManager, host.ReverseInterlinearManager, host.RichTextContentExtractor), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
 
