@@ -15,5 +15,7 @@ book.MarkSegmentAsRead(new TrackedSegmentInfo(105, 50, start.AddSeconds(20)));
 book.MarkSegmentAsRead(new TrackedSegmentInfo(900, 40, start.AddSeconds(30)));
 tracker.Start();
 tracker.Stop();
+while (tracker.IsRunning)
+	System.Threading.Thread.Sleep(50);
 tracker.Dispose();
 Console.WriteLine(new WebClient().DownloadString("http://127.0.0.1:8642/tracking/submitted"));
