@@ -203,5 +203,32 @@ namespace Guides.Tests
 			Assert.Equal("light", ((ResourceMediaReference) section.CurrentPage.Single().Reference).MediaPath);
 			Assert.Equal(4, guide.MediaManager.UnsafeGetUsedMediaSet().Count);
 		}
+
+		[Fact]
+		public void VersionComparisonMeasuresTheTopBiblesGroupsTheSameTextAndKeepsItsSettings()
+		{
+			var host = new GuideHost();
+			foreach (var bible in new[] { ("KJV", "In the beginning was the Word", "The same was in the beginning"), ("ASV", "In the beginning was the Word", "The same was in the beginning"), ("NIV", "In the beginning was the Word", "He was with God in the beginning") })
+			{
+				var resource = host.Add(new Resource(bible.Item1), bible.Item1, "text.monograph.bible");
+				resource.AddArticle("1", "1", GuideHost.Text(bible.Item2), GuideHost.Ref("John 1:1"));
+				resource.AddArticle("2", "2", GuideHost.Text(bible.Item3), GuideHost.Ref("John 1:2"));
+				host.KeyLinkManager.PreferredResourceIds.Add(bible.Item1);
+			}
+			var key = new BibleReferenceGuideKey(GuideHost.Ref("John 1:1-2"));
+			System.Func<VersionComparisonSection> create = () => new VersionComparisonSection(host.ResourceManager, host.VersifiedResourceManager, host.LibraryCatalog, host.LibraryIndex, host.KeyLinkManager, host.ResourceLists,
+				new Sytato.DigitalLibrary.ViewModels.ResourceList.ResourceListProviderManager(), new Sytato.DigitalLibrary.ViewModels.ResourceList.ResourceListServices(host.LibraryCatalog, host.KeyLinkManager, host.ResourceLists, host.ResourceCollectionManager));
+
+			var section = GuideHost.Run(create(), key);
+
+			Assert.Equal(new[] { "KJV", "NIV" }, section.Matrix.Labels.Select(l => l.ResourceId));
+			Assert.Equal(new[] { "KJV", "ASV" }, section.Matrix.Labels[0].ResourceInformation.Select(t => t.ResourceId));
+			Assert.True(section.PairPercentages.Single().First < 100);
+			Assert.Equal(2, section.RiverGraph.Labels.Count);
+			section.DisplayDimensions = DisplayDimensions.ThreeD;
+			var copy = GuideHost.Run(create(), key, GuideHost.Save(section, GuideSectionXmlOptions.Settings));
+			Assert.Equal(DisplayDimensions.ThreeD, copy.DisplayDimensions);
+			Assert.Equal(2, copy.Matrix.Labels.Count);
+		}
 	}
 }
