@@ -38,6 +38,14 @@ namespace Guides.Tests
 			return resource;
 		}
 
+		/// <summary>
+		/// Mono has no PresentationCore: a step that names a WPF type fails when it is loaded, and nothing else may.
+		/// </summary>
+		static void AssertNoneOrWpfMissing(System.Exception error)
+		{
+			Assert.True(error == null || error is System.TypeLoadException || error is System.IO.FileNotFoundException, error?.ToString());
+		}
+
 		[Fact]
 		public void TopicsGatherTheHeadwordsOfTopicalArticlesOnThePassage()
 		{
@@ -148,7 +156,7 @@ namespace Guides.Tests
 			// Loading each place's maps names BitmapSource, which Mono lacks: that last step fails there, after the places and maps are chosen.
 			var error = Record.Exception(() => GuideHost.Run(section, new BibleReferenceGuideKey(passage)));
 
-			Assert.True(error == null || error is System.TypeLoadException, error?.ToString());
+			AssertNoneOrWpfMissing(error);
 			Assert.Equal(new[] { "Bethany", "Jordan" }, section.PrimaryItems.Select(i => i.Place.PrimaryLabel));
 			Assert.Equal(new[] { "both", "river" }, section.PrimaryItems.Select(i => ((BiblicalPlacesMapReference) i.Media.Single().Reference).MapId));
 		}
@@ -169,7 +177,7 @@ namespace Guides.Tests
 			// Loading a diagram draws it into a BitmapSource, which Mono lacks: that last step fails there, after the people and diagrams are chosen.
 			var error = Record.Exception(() => GuideHost.Run(section, new BibleReferenceGuideKey(GuideHost.Ref("John 1:40-42"))));
 
-			Assert.True(error == null || error is System.TypeLoadException, error?.ToString());
+			AssertNoneOrWpfMissing(error);
 			Assert.Equal(new[] { "Andrew", "Jesus", "Messiah" }, section.PrimaryItems.Select(i => i.Person.PrimaryLabel));
 			Assert.Equal("Simon", section.AdditionalItems.Single().Person.PrimaryLabel);
 			Assert.Equal("brothers", ((BiblicalPeopleDiagramReference) section.PrimaryItems[0].Media.Single().Reference).DiagramName);
@@ -198,7 +206,7 @@ namespace Guides.Tests
 			// Turning to the first page tells WPF's CommandManager, which Mono lacks: the work stops there, after the media are chosen.
 			var error = Record.Exception(() => section.StartWork(guide.WorkGroup));
 
-			Assert.True(error == null || error is System.IO.FileNotFoundException, error?.ToString());
+			AssertNoneOrWpfMissing(error);
 			Assert.Equal(3, section.TotalMedia);
 			Assert.Equal("light", ((ResourceMediaReference) section.CurrentPage.Single().Reference).MediaPath);
 			Assert.Equal(4, guide.MediaManager.UnsafeGetUsedMediaSet().Count);
