@@ -13,11 +13,5 @@ namespace Sytato.DigitalLibrary
 		Installed,
 		Superseded,
 		Failed,
-		NotStarted,
-		Requested,
-		Starting,
-		Succeeded,
-		Cancelled,
-		IncompleteUpdate,
 	}
 }
