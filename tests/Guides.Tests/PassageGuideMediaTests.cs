@@ -238,5 +238,24 @@ namespace Guides.Tests
 			Assert.Equal(DisplayDimensions.ThreeD, copy.DisplayDimensions);
 			Assert.Equal(2, copy.Matrix.Labels.Count);
 		}
+
+		[Fact]
+		public void WebSectionsAreMadeOnlyForTheWebResourcesQueriedByPassage()
+		{
+			var library = new GuideLibrary();
+			var xslt = new System.Uri("http://127.0.0.1:1/x.xslt");
+
+			SectionsUtility.CreateWebSections(library, new Sytato.DigitalLibrary.ViewModels.ImageLoader(), new[]
+			{
+				new WebResource(WebResourceQueryType.LcvConcept, "concepts", "Concepts", "Concepts on the web", "http://127.0.0.1:1/?c=%QUERY%", xslt, null, null),
+				new WebResource(WebResourceQueryType.BibleReference, "sermons", "Sermons", "Sermons on the passage", "http://127.0.0.1:1/?q=%QUERY%", xslt, null, null),
+				new WebResource(WebResourceQueryType.None, "none", "None", "Nothing", "http://127.0.0.1:1/", xslt, null, null),
+			}, new Sytato.Utility.Net.StandardHttpWebRequestFactory("Guides.Tests", new System.Net.CookieContainer()));
+
+			Assert.Equal("Sermons", ((WebResourceSection) library.Sections.Single()).Title);
+			var copy = library.PassageGuideTemplate.Sections.Single();
+			Assert.NotSame(library.Sections.Single(), copy);
+			Assert.Equal(GuideKeyKind.BibleReference, copy.Kind);
+		}
 	}
 }
