@@ -216,7 +216,7 @@ namespace Guides.Tests
 		public void VersionComparisonMeasuresTheTopBiblesGroupsTheSameTextAndKeepsItsSettings()
 		{
 			var host = new GuideHost();
-			foreach (var bible in new[] { ("KJV", "In the beginning was the Word", "The same was in the beginning"), ("ASV", "In the beginning was the Word", "The same was in the beginning"), ("NIV", "In the beginning was the Word", "He was with God in the beginning") })
+			foreach (var bible in new[] { ("BIBLE1", "In the beginning was the Word", "The same was in the beginning"), ("BIBLE2", "In the beginning was the Word", "The same was in the beginning"), ("BIBLE3", "In the beginning was the Word", "This one was with God at the start") })
 			{
 				var resource = host.Add(new Resource(bible.Item1), bible.Item1, "text.monograph.bible");
 				resource.AddArticle("1", "1", GuideHost.Text(bible.Item2), GuideHost.Ref("John 1:1"));
@@ -229,8 +229,8 @@ namespace Guides.Tests
 
 			var section = GuideHost.Run(create(), key);
 
-			Assert.Equal(new[] { "KJV", "NIV" }, section.Matrix.Labels.Select(l => l.ResourceId));
-			Assert.Equal(new[] { "KJV", "ASV" }, section.Matrix.Labels[0].ResourceInformation.Select(t => t.ResourceId));
+			Assert.Equal(new[] { "BIBLE1", "BIBLE3" }, section.Matrix.Labels.Select(l => l.ResourceId));
+			Assert.Equal(new[] { "BIBLE1", "BIBLE2" }, section.Matrix.Labels[0].ResourceInformation.Select(t => t.ResourceId));
 			Assert.True(section.PairPercentages.Single().First < 100);
 			Assert.Equal(2, section.RiverGraph.Labels.Count);
 			section.DisplayDimensions = DisplayDimensions.ThreeD;
