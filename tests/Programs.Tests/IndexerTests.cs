@@ -47,17 +47,19 @@ namespace Programs.Tests
 			host.Offer("Application", "Lorvinix4", "9.0", "#!/bin/sh\ntouch '" + marker + "'\n", "Lorvinix4Setup.exe");
 			IndexerRun run = new IndexerRun("/user:" + host.UserId);
 
-			// the update downloads, then discovery waits on the FIFO
+			// the update downloads, then discovery starts and can't get past the FIFO
 			Assert.True(Wait.For(() => run.Menu().Contains("Pause indexing")));
 			Assert.Equal(new[] { "Install update", "Pause indexing" }, run.Menu());
 			run.Click("Pause indexing");
 			Assert.Equal(new[] { "Install update", "Resume indexing" }, run.Menu());
-			Task.Run(() =>
+			// discovery is in the FIFO or, paused, before it: the FIFO (opened both ways, at once) feeds a reader in it,
+			// and a file takes its place in one rename for the reads after
+			using (StreamWriter fifo = new StreamWriter(new FileStream(blocking, FileMode.Open, FileAccess.ReadWrite)))
 			{
-				File.WriteAllText(blocking, "1\ngamma");
-				File.Delete(blocking);
-				File.WriteAllText(blocking, "1\ngamma");
-			});
+				File.WriteAllText(Path.Combine(host.Root, "B.txt"), "1\ngamma");
+				File.Replace(Path.Combine(host.Root, "B.txt"), blocking, null);
+				fifo.Write("1\ngamma");
+			}
 			Assert.False(Wait.For(() => host.Read("Index/Library.txt") != null, 2));
 
 			run.Click("Resume indexing");

@@ -42,6 +42,7 @@ namespace Sytato.DigitalLibrary
 					return false;
 				m_bDiscovering = true;
 				m_bStopDiscovery = false;
+				m_bPauseDiscovery = false;
 			}
 			new Thread(Discover) { IsBackground = true, Name = "ResourceDiscovery" }.Start();
 			return true;
