@@ -114,7 +114,8 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         }
 
         /// <summary>
-        /// Makes a verse model of each verse read: a word display for each unit that has a lemma,
+        /// Makes a verse model of each verse read that was found in the resource (the export reads
+        /// its text there): a word display for each unit that has a lemma,
         /// with the state saved for its tag, and hands the models to the section.
         /// </summary>
         private void SetVerseModels(WordByWordResource resource, List<VerseData> listVerses, ReverseInterlinearResource resourceInterlinear)
@@ -127,7 +128,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 
             var listUnits = new List<RichTextContentUnitOld>();
             var listModels = new List<WordByWordVerseModel>();
-            foreach (VerseData data in listVerses)
+            foreach (VerseData data in listVerses.Where(d => d.RangeOriginal != null))
             {
                 listUnits.AddRange(data.Units);
                 LanguageName language = GetLanguage(data.Units) ?? default(LanguageName);

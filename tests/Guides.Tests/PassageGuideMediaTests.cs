@@ -198,6 +198,7 @@ namespace Guides.Tests
 			media.Media.Add(new MediaMetadata("shown", "Shown elsewhere", new[] { s_john1_1 }, new string[0]));
 			media.Media.Add(new MediaMetadata("creation", "Creation", new[] { Sytato.DataTypes.CommonDataTypes.BibleKnowledgebase.CreateReference("creation") }, new string[0]));
 			media.Media.Add(new MediaMetadata("rome", "Rome", new[] { GuideHost.Ref("Romans 1:7") }, new string[0]));
+			host.Add(new MediaResource("HYMNS"), "Hymns", "media.music").Media.Add(new MediaMetadata("hymn", "A Hymn", new[] { s_john1_1 }, new string[0]));
 			var guide = new GuideDocument("guide", new BibleReferenceGuideKey(s_john1_1), new Sytato.Utility.Threading.AsyncWorkGroup());
 			guide.MediaManager.UnsafeGetUsedMediaSet().Add(new ResourceMediaReference("MEDIA", "shown", 0));
 			var section = new MediaResourcesSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.ResourceLists, host.UserPreferencesManager.UserPreferences);
@@ -221,8 +222,12 @@ namespace Guides.Tests
 				var resource = host.Add(new Resource(bible.Item1), bible.Item1, "text.monograph.bible");
 				resource.AddArticle("1", "1", GuideHost.Text(bible.Item2), GuideHost.Ref("John 1:1"));
 				resource.AddArticle("2", "2", GuideHost.Text(bible.Item3), GuideHost.Ref("John 1:2"));
-				host.KeyLinkManager.PreferredResourceIds.Add(bible.Item1);
+				if (bible.Item1 != "BIBLE2")
+					host.KeyLinkManager.PreferredResourceIds.Add(bible.Item1);
 			}
+			// Only Bibles are compared: a prioritized commentary is not.
+			host.Add(new Resource("COMM"), "Commentary", "text.monograph.commentary.bible").AddArticle("1", "1", GuideHost.Text("The Word is Christ"), GuideHost.Ref("John 1:1-2"));
+			host.KeyLinkManager.PreferredResourceIds.Insert(0, "COMM");
 			var key = new BibleReferenceGuideKey(GuideHost.Ref("John 1:1-2"));
 			System.Func<VersionComparisonSection> create = () => new VersionComparisonSection(host.ResourceManager, host.VersifiedResourceManager, host.LibraryCatalog, host.LibraryIndex, host.KeyLinkManager, host.ResourceLists,
 				new Sytato.DigitalLibrary.ViewModels.ResourceList.ResourceListProviderManager(), new Sytato.DigitalLibrary.ViewModels.ResourceList.ResourceListServices(host.LibraryCatalog, host.KeyLinkManager, host.ResourceLists, host.ResourceCollectionManager));

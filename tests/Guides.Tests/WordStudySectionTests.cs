@@ -78,6 +78,7 @@ namespace Guides.Tests
 			Assert.Equal("Grace is favour (D2).", Plain(section.RichTextContent));
 			Assert.True(section.ArticleFits);
 			Assert.Equal(new[] { "D3", "D1" }, section.ResourceLinkCollection.Items.Select(l => l.ResourceId));
+			Assert.Equal("Dictionary D3 | Grace", section.ResourceLinkCollection.Items[0].ResourceTitle);
 			Assert.Equal(new[] { "D2", "D3", "D1" }, section.ExportToRichText(new Size(600, 800)).OfType<RichTextResourceLink>().Select(l => l.ResourceId));
 			Assert.False(section.SupportsKey(WordGuideKey.Create("...", Culture.Current.LanguageName)));
 
@@ -102,7 +103,7 @@ namespace Guides.Tests
 				"1 Samuel 3:1", new[] { "λόγος", "דָּבָר" },
 				"Psalm 19:3", new[] { "λόγος", "אֹמֶר" },
 				"Isaiah 1:1", new[] { "ὅρασις", "חָזוֹן" },
-				"Hosea 1:1", new[] { "λόγος", "דָּבָר" });
+				"1 Samuel 3:21", new[] { "λόγος", "דָּבָר" });
 			var key = new WordGuideKey { Lemma = Lemma(s_greek, "λόγος"), WordLanguage = s_greek };
 
 			var section = GuideHost.Run(new SeptuagintTranslationSection(host.ReverseInterlinearManager, host.LibraryCatalog, new GuideServices(host)), key);
@@ -111,8 +112,9 @@ namespace Guides.Tests
 			Assert.Equal(3, section.TotalHitCount);
 			Assert.Equal("LXX", section.Subtitle);
 			Assert.Equal(new[] { 2, 1 }, section.RingModel.DataPoints.Select(p => p.Count));
+			Assert.Equal(new[] { 0, 2, 1, 0 }, section.DensityModel.Data.Select(d => d.Hits));
 			section.IsCenterSelected = true;
-			Assert.Equal(new[] { "1 Samuel 3:1", "Hosea 1:1" }, section.AllConcordances[0].ReferenceHits.Select(h => h.Reference.ToString()));
+			Assert.Equal(new[] { "1 Samuel 3:1", "1 Samuel 3:21" }, section.AllConcordances[0].ReferenceHits.Select(h => h.Reference.ToString()));
 			Assert.False(section.SupportsKey(new WordGuideKey { Lemma = Lemma(s_hebrew, "דָּבָר"), WordLanguage = s_hebrew }));
 		}
 

@@ -49,7 +49,8 @@ namespace Guides.Tests
 		public void WordByWordShowsTheOriginalWordsAndRestoresTheirState()
 		{
 			var host = CreateHost();
-			var section = GuideHost.Run(new WordByWordSection(new GuideServices(host)), new BibleReferenceGuideKey(s_john1_1));
+			// John 1:2 is not in the interlinear: it gets no verse model.
+			var section = GuideHost.Run(new WordByWordSection(new GuideServices(host)), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1-2")));
 
 			var verse = section.VerseModels.Single();
 			Assert.Contains("Ἐν ἀρχῇ ἦν λόγος", RichTextToPlainText.Convert(section.ExportToRichText(new System.Windows.Size(600, 800))));

@@ -175,10 +175,12 @@ namespace Sytato.DigitalLibrary.Resources.Media
 	{
 		/// <summary>
 		/// How many of the passage's people, places and things the image shows, plus one if its references touch
-		/// the passage.
+		/// the passage; -1 (not an image) for the items of a music resource.
 		/// </summary>
 		public static int GetResourceImageRank(this MediaMetadata metadata, string resourceType, IList<string> peopleIds, IList<string> placeIds, IList<string> thingIds, Func<IEnumerable<DataTypeReference>, bool> fnIntersectsPassage, IWorkState workState)
 		{
+			if (resourceType == "media.music")
+				return -1;
 			return metadata.BkIds.Count(id => peopleIds.Contains(id) || placeIds.Contains(id) || thingIds.Contains(id)) + (fnIntersectsPassage(metadata.References) ? 1 : 0);
 		}
 
@@ -220,7 +222,7 @@ namespace Sytato.DigitalLibrary.Resources.Media
 
 		/// <summary>
 		/// The media of the index's resources tagged with the query's references, ranked by the function, at most the
-		/// given number, highest first.
+		/// given number, highest first; a negative rank marks an item not of the kind asked for, which is left out.
 		/// </summary>
 		public static ReadOnlyCollection<MediaReferenceInfo> GetMedia(Query query, ResourceManager resourceManager, LibraryCatalog libraryCatalog, LibraryIndex libraryIndex, Func<MediaMetadata, string, int> fnRank, int maxResults, IWorkState workState)
 		{
@@ -230,7 +232,7 @@ namespace Sytato.DigitalLibrary.Resources.Media
 				from metadata in resource.Media
 				where metadata.References.Any(r => references.Any(q => Resource.ReferencesIntersect(r, q)))
 				select new MediaReferenceInfo(new ResourceMediaReference(resource.ResourceId, metadata.Name, 0), metadata, fnRank(metadata, info.HasValue ? info.Value.Type : null)))
-				.OrderByDescending(x => x.Rank).Take(maxResults).ToList().AsReadOnly();
+				.Where(x => x.Rank >= 0).OrderByDescending(x => x.Rank).Take(maxResults).ToList().AsReadOnly();
 		}
 
 		sealed class MediaQueryNode : QueryNode

@@ -222,11 +222,12 @@ namespace Sytato.DigitalLibrary.Resources.ReverseInterlinear
 		}
 
 		/// <summary>
-		/// The verses the interlinear covers.
+		/// The ranges the interlinear covers: one for each book, from its first verse to its last.
 		/// </summary>
 		public ReadOnlyCollection<DataTypeReference> GetReferenceSupersets()
 		{
-			return m_verses.Select(v => (DataTypeReference) v.Item1).ToList().AsReadOnly();
+			return m_verses.Select(v => v.Item1).GroupBy(v => v.FirstBook)
+				.Select(g => (DataTypeReference) g.Key.DataType.CreateReferenceRange(g.Min(), g.Select(v => (BibleReference) v.LastVerse).Max())).ToList().AsReadOnly();
 		}
 
 		/// <summary>

@@ -108,6 +108,14 @@ namespace Sytato.DigitalLibrary.Utility
 		/// </summary>
 		public ReadOnlyCollection<DataTypeReference> References => this.SelectMany(m => m.References).Distinct().ToList().AsReadOnly();
 
+		/// <summary>
+		/// The range as a reader sees it: the title of its article, else its first reference.
+		/// </summary>
+		public override string ToString()
+		{
+			return First.Position.DisplayArticle?.Title ?? References.FirstOrDefault()?.ToString() ?? "";
+		}
+
 		public IEnumerator<ResourceMilestone> GetEnumerator()
 		{
 			yield return First;

@@ -148,29 +148,32 @@ namespace Sytato.DigitalLibrary.ViewModels.ResourceList
 	}
 
 	/// <summary>
-	/// The Bibles the user put first.
+	/// The user's Bibles, those the user put first at the top.
 	/// </summary>
 	public sealed class ResourceListTopProvider : ResourceListProvider
 	{
-		ResourceListTopProvider(string title, KeyLinkManager keyLinkManager)
+		ResourceListTopProvider(string title, KeyLinkManager keyLinkManager, ResourceLists resourceLists)
 			: base(title)
 		{
 			m_keyLinkManager = keyLinkManager;
+			m_resourceLists = resourceLists;
 		}
 
 		public static ResourceListProvider CreateTopBiblesProvider(string title, KeyLinkManager keyLinkManager, ResourceLists resourceLists)
 		{
-			return new ResourceListTopProvider(title, keyLinkManager);
+			return new ResourceListTopProvider(title, keyLinkManager, resourceLists);
 		}
 
 		public override IEnumerable<string> GetSortedResourceIds(IWorkState workState)
 		{
-			return m_keyLinkManager.PreferredResourceIds.ToList();
+			var listBibleIds = m_resourceLists.Catalog.GetResourcesByResourceType("text.monograph.bible", ResourceFieldSet.ResourceId).Select(info => info.ResourceId).ToList();
+			return m_keyLinkManager.PreferredResourceIds.Where(listBibleIds.Contains).Concat(listBibleIds.Except(m_keyLinkManager.PreferredResourceIds)).ToList();
 		}
 
 		public override string Save() => "top:" + Title;
 
 		readonly KeyLinkManager m_keyLinkManager;
+		readonly ResourceLists m_resourceLists;
 	}
 
 	/// <summary>
