@@ -35,6 +35,11 @@ namespace Documents.Tests
 				"column-start='0' column-end='1' is-found='false' is-placed='true'/></available-words><removed-words/><passage value='p'/></word-find-data></doc>");
 			Assert.Equal(new[] { "ab", "cd" }, wordFind.Grid);
 			Assert.Equal(WordDirection.Horizontal, wordFind.Words["ab"].Direction);
+			wordFind.Id = WordFindSyncItem.ConvertGuidToId(Guid.NewGuid());
+			wordFind.Title = "Word find";
+			wordFind.ModifiedDate = DateTimeOffset.UtcNow;
+			var server = new Lorvinix.Sync.Server.SyncServer(new Lorvinix.Sync.Server.InMemory.InMemorySyncServerRepository<WordFindSyncItem>());
+			Assert.Equal(new[] { wordFind.Id }, server.SubmitItems(new Lorvinix.Sync.Server.SyncClientIds { ServerId = server.ServerId, ClientId = "a" }, new SyncItem[] { wordFind }, new SyncSubmitItemsSettings()).SuccessfulItemIds);
 
 			VisualFilterSyncItem filter = VisualFiltersUtility.LoadFromXml("<filter><search-kind>bible</search-kind><match-case>true</match-case><queries><query formatting-style='Bold'><text>love</text></query></queries>" +
 				"<saved-resource-list-provider>=All&amp;Title=Bibles</saved-resource-list-provider></filter>", x => "styles/" + x);

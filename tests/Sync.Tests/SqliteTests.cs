@@ -77,5 +77,33 @@ namespace Sync.Tests
 			SyncSubmitResult<SyncItem> result = server.SubmitItems(new SyncClientIds { ServerId = server.ServerId, ClientId = "a" }, new SyncItem[] { badPatch }, new SyncSubmitItemsSettings { CanPatch = true });
 			Assert.Equal(SyncErrorCode.UnableToApplyPatch, result.Errors.Single().ErrorCode);
 		}
+
+		[Fact]
+		public void PatchingClientsSyncAnEditBothWaysThroughTheInMemoryServer()
+		{
+			var server = new SyncServer(new InMemorySyncServerRepository<CodeDocumentSyncItem>());
+			var a = new CodeRepository(CreateFolder());
+			var b = new CodeRepository(CreateFolder());
+			var serviceB = new RecordingSyncService(new InMemorySyncService(server) { ClientId = "b" });
+			var clientA = new SyncClient(a, new InMemorySyncService(server) { ClientId = "a" });
+			var clientB = new SyncClient(b, serviceB);
+			string[] lines = Enumerable.Range(0, 200).Select(x => "int line" + x + " = " + x + ";").ToArray();
+			a.Save(s_first, "Counter", lines);
+			clientA.Sync();
+			clientB.Sync();
+
+			b.Save(s_first, "Counter, renamed", lines);
+			clientB.Sync();
+			clientA.Sync();
+			a.Save(s_first, "Counter, final", lines);
+			clientA.Sync();
+			clientB.Sync();
+
+			Assert.True(((CodeDocumentSyncItem) serviceB.Uploaded.Last()).IsPatch());
+			Assert.Equal("Counter, final", b.Get(s_first).Title);
+			Assert.Equal(lines, b.Get(s_first).Code);
+			Assert.Equal(SyncClientItemState.Synced, ((ISyncClientRepository) a).GetSyncItemState(s_first));
+			Assert.Equal(SyncClientItemState.Synced, ((ISyncClientRepository) b).GetSyncItemState(s_first));
+		}
 	}
 }

@@ -4,6 +4,7 @@ using Lorvinix.Preferences;
 using Lorvinix.Sync;
 using Lorvinix.Sync.Client;
 using Lorvinix.Sync.Server;
+using Lorvinix.Sync.Server.Database;
 using Lorvinix.Sync.Server.InMemory;
 using Lorvinix.Sync.WebService;
 using Services;
@@ -124,6 +125,31 @@ namespace Sync.Tests
 			client.UpdateItem(font, null);
 			Assert.Equal(new[] { "theme" }, client.GetAllItems().Select(x => x.Id));
 			Assert.Null(client.GetItem("font"));
+		}
+
+		[Fact]
+		public void AnArchivedRevisionReadsBackWithTheRowsBookkeeping()
+		{
+			var item = Pref("theme", "dark");
+			ArchiveRow row = SyncServerArchiveUtility.CreateArchiveFromSyncItem<ArchiveRow>(item, 7, new SyncClientIds { ClientId = "a", UserId = "42" });
+			row.ModifiedDate = row.ModifiedDate.AddMinutes(1);
+
+			PreferencesSyncItem read = SyncServerArchiveUtility.CreateSyncItemFromArchive<PreferencesSyncItem>(row);
+
+			Assert.Equal(new object[] { "theme", "dark", 7L, item.ModifiedDate.Value.AddMinutes(1), 42 }, new object[] { read.Id, (string) read.Value, read.RevisionNumber, read.ModifiedDate, row.UserId });
+			Assert.Null(item.RevisionNumber);
+		}
+
+		sealed class ArchiveRow : ISyncServerArchivedEntity
+		{
+			public string SyncId { get; set; }
+			public int UserId { get; set; }
+			public string ClientId { get; set; }
+			public DateTimeOffset ModifiedDate { get; set; }
+			public long RevisionNumber { get; set; }
+			public bool IsDeleted { get; set; }
+			public byte[] CompressedJson { get; set; }
+			public DateTime UploadDate { get; set; }
 		}
 
 		internal static int FreePort()

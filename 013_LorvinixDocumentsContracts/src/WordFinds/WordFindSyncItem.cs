@@ -242,8 +242,9 @@ namespace Lorvinix.Documents.Contracts.WordFinds
         throw new SyncItemException("Word Finds must have a passage");
       }
 
-      // Unlike Grid, References is not checked for null first. This check runs before the Words
-      // check, so the order of the failure messages follows the order of these checks.
+      // References is not checked for null first: it is always set (a migrated word find has an
+      // empty list). This check runs before the Words check, so the order of the failure messages
+      // follows the order of these checks.
       if (References.Any(item => item == null))
       {
         throw new SyncItemException("Word Finds cannot have empty reference");
@@ -277,7 +278,8 @@ namespace Lorvinix.Documents.Contracts.WordFinds
       AllowDiagonals = source.AllowDiagonals;
       AllowBackwards = source.AllowBackwards;
       // Grid and References are copied into new wrappers so the clone does not share the source's
-      // collection. A null source collection is not guarded against here.
+      // collection. Both are always set (Validate requires a grid; a migrated word find has empty
+      // References), so a null source collection is not guarded against here.
       Grid = new ReadOnlyCollection<string>(source.Grid);
       // Each Word value is cloned, so changing a Word in the clone leaves the source's Word
       // unchanged.

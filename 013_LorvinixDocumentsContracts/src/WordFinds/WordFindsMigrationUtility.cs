@@ -88,7 +88,8 @@ namespace Lorvinix.Documents.Contracts.WordFinds
 				AllowBackwards = GetOptionalBooleanAttributeValue(settingsElement, "allow-backwards"),
 				Grid = grid,
 				Words = new Sytato.Utility.ReadOnlyDictionary<string, Word>(words),
-				Passage = passageValue
+				Passage = passageValue,
+				References = new ReadOnlyCollection<string>(new string[0])
 			};
 
 		}

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Lorvinix.Sync.Patch;
 using Sytato.Utility;
+using Sytato.Utility.Json;
 
 namespace Lorvinix.Sync.Server.InMemory
 {
@@ -163,8 +165,15 @@ namespace Lorvinix.Sync.Server.InMemory
 				var errors = new List<SyncError>();
 				var conflicts = new List<SyncConflict<TSyncItem>>();
 				var accepted = new List<TSyncItem>();
-				foreach (TSyncItem item in items.OrderBy(x => x.Id, StringComparer.Ordinal))
+				foreach (TSyncItem submitted in items.OrderBy(x => x.Id, StringComparer.Ordinal))
 				{
+					TSyncItem item = ApplyPatchIfAny(submitted);
+					if (item == null)
+					{
+						errors.Add(new SyncError { SubmittedItemId = submitted.Id, ErrorCode = SyncErrorCode.UnableToApplyPatch });
+						continue;
+					}
+
 					TSyncItem existing = m_records.Where(x => x.Item.Id == item.Id).OrderByDescending(x => x.Item.RevisionNumber).Select(x => x.Item).FirstOrDefault();
 					string existingClientId = m_records.Where(x => x.Item == existing).Select(x => x.ClientId).FirstOrDefault();
 
@@ -218,6 +227,28 @@ namespace Lorvinix.Sync.Server.InMemory
 					Errors = errors.AsReadOnly().NullIfEmpty(),
 					Conflicts = conflicts.AsReadOnly().NullIfEmpty(),
 				};
+			}
+		}
+
+		/// <summary>
+		/// A patch applied to the stored revision it was made against; null if that revision is not stored or the
+		/// patch can't be applied. Items that are not patches are returned unchanged.
+		/// </summary>
+		private TSyncItem ApplyPatchIfAny(TSyncItem item)
+		{
+			var patchableItem = item as IPatchableSyncItem;
+			if (patchableItem == null || !patchableItem.IsPatch())
+				return item;
+
+			long? originalRevisionNumber = patchableItem.GetPatchedRevisionNumber();
+			TSyncItem originalItem = m_records.Where(x => x.Item.Id == item.Id && x.Item.RevisionNumber == originalRevisionNumber).Select(x => (TSyncItem) x.Item.Clone()).FirstOrDefault();
+			try
+			{
+				return originalItem == null ? null : (TSyncItem) patchableItem.ApplyPatchTo(originalItem);
+			}
+			catch (JsonPatchException)
+			{
+				return null;
 			}
 		}
 
