@@ -92,9 +92,8 @@ namespace AccountServices.Client
 			bool fetchFullDescription = false, 
 			FullDescriptionKind fullDescriptionKind = FullDescriptionKind.Html)
 		{
-			// Only groupId and fullDescriptionKind are sent. The value of fetchFullDescription
-			// does not change this request.
-			var request = CreateRequest<GetGroupResponse>("groups/{groupId}", new { groupId, fullDescriptionKind });
+			// groupId and both description options are sent on this request.
+			var request = CreateRequest<GetGroupResponse>("groups/{groupId}", new { groupId, fullDescriptionKind, fetchFullDescription });
 			return request.GetResponse();
 		}
 
@@ -252,9 +251,8 @@ namespace AccountServices.Client
 			bool fetchFullDescription = false,
 			FullDescriptionKind fullDescriptionKind = FullDescriptionKind.Html)
 		{
-			// Only userId and fullDescriptionKind are sent. The value of fetchFullDescription does
-			// not change this request.
-			var request = CreateRequest<GetUserResponse>("users/{userId}", new { userId, fullDescriptionKind });
+			// userId and both description options are sent on this request.
+			var request = CreateRequest<GetUserResponse>("users/{userId}", new { userId, fullDescriptionKind, fetchFullDescription });
 			return request.GetResponse();
 		}
 
