@@ -239,9 +239,6 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         {
             if (CanShowAll())
             {
-                // Load the maps and images of the rest of the items
-                StartAdditionalWork();
-
                 // The primary items are compared directly to these object
                 // references, so the additional items must be added to the
                 // collection instead of removed from it.
@@ -254,6 +251,9 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 // Clearing this disables ShowAll, so the additional items cannot be appended or
                 // loaded a second time.
                 AdditionalItems = null;
+
+                // Load the maps and images of the rest of the items
+                StartAdditionalWork();
             }
         }
 
@@ -615,9 +615,9 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 // get the collections we'll need for our work
                 yield return AsyncActions.SwitchToSyncContext;
                 // The additional items are read on the dispatcher thread. ShowAll starts this work
-                // before it clears AdditionalItems, and the switch here runs later, so this read
-                // may see null after that clear.
-                ReadOnlyCollection<BiblicalPlaceModel> collPlaces = section.m_collAdditionalItems;
+                // after appending them to the primary items and clearing AdditionalItems, so they
+                // are taken from the primary items past the first c_nMaxPrimaryItems.
+                ReadOnlyCollection<BiblicalPlaceModel> collPlaces = section.m_collPrimaryItems.Skip(c_nMaxPrimaryItems).ToReadOnlyCollection();
                 ResourceLists resourceLists = section.ResourceLists;
 
                 // switch to the background
