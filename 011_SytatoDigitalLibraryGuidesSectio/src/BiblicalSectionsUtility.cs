@@ -76,9 +76,9 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 {
                     yield break;
                 }
-
-                yield return new RichTextEndElement();
             }
+
+            yield return new RichTextEndElement();
         }
 
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "dtrGuideKey", Justification = "The caller is expected to supply a value for this parameter based on their circumstances.")]
@@ -126,9 +126,9 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                         yield return moreElement;
                     }
                 }
-
-                yield return new RichTextEndElement();
             }
+
+            yield return new RichTextEndElement();
         }
 
         /// <summary>
@@ -173,6 +173,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         public static ResourceImageMedia GetResourceMediaThumbnailItem(System.Windows.Threading.Dispatcher dispatcher, ResourceManager resourceManager, MediaReferenceInfo info, BitmapSizeConstraint constraint, IWorkState state)
         {
             ResourceImageMedia res = null;
+            try
             {
                 // The cast throws if the reference is not a resource media reference, so callers
                 // must pass only resource media.
@@ -205,6 +206,9 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                         res = new ResourceImageMedia(strTitle, source);
                     }
                 }
+            }
+            catch (Exception)
+            {
             }
 
             return res;
