@@ -380,7 +380,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		{
 			// With no collection, the selector lists all resources under the same title used by
 			// SelectedCollectionTitle.
-			var provider = m_collectionInfo.IfNotNull(info => new ResourceListCollectionProvider(info, LibraryCatalog));
+			ResourceListProvider provider = m_collectionInfo.IfNotNull(info => new ResourceListCollectionProvider(info, LibraryCatalog));
 			if (provider == null)
 				provider = new ResourceListAllProvider(OurResources.CollectionsSelectorAllResources);
 			return provider;
@@ -529,6 +529,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 					// FindMore. With 25 matches, 10 are shown now and 15 are cached.
 					section.ResourceLinkCollection = new ResourceLinkCollection(section.m_collCachedResults.Take(c_nMaxDisplayedResults));
 					section.m_collCachedResults = section.m_collCachedResults.Skip(c_nMaxDisplayedResults).ToList().AsReadOnly();
+					section.CanContinue = section.m_collCachedResults.Count != 0;
 				});
 
 			// Runs last because query2 is lazy and opens positions on these resources while the

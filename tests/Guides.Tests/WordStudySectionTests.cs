@@ -277,6 +277,20 @@ namespace Guides.Tests
 		}
 
 		[Fact]
+		public void CollectionsShowTenBooksThenTheRestOnMore()
+		{
+			var host = CreateLibraryHost();
+			for (int i = 0; i < 10; i++)
+				host.Add(new Resource("MORE" + i), "More " + i, "text.monograph").AddArticle("a", "On John 1:2", GuideHost.Text("About John 1:2"), GuideHost.Ref("John 1:2"));
+
+			var section = GuideHost.Run(new CollectionsSection(host.ResourceManager, host.LibraryCatalog, host.LibraryIndex, host.PersonalBookIndex, host.ResourceCollectionManager), new BibleReferenceGuideKey(GuideHost.Ref("John 1:1")));
+			Assert.Equal(new object[] { 10, true }, new object[] { section.ResourceLinkCollection.Items.Count(), section.CanContinue });
+
+			section.ContinueWork();
+			Assert.Equal(new object[] { 12, false }, new object[] { section.ResourceLinkCollection.Items.Count(), section.CanContinue });
+		}
+
+		[Fact]
 		public void GrammarsFindOnlyTheGrammarsOnTheChapter()
 		{
 			var host = CreateLibraryHost();
