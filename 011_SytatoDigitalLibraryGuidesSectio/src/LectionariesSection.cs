@@ -213,7 +213,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 						// compare later hits against the next day.
 						YearMonthDayReference currentDayReference = ymdType.CreateReference(DateTime.Today.Year, DateTime.Today.Month, DateTime.Today.Day);
 
-						YearMonthDayReference reference2 = (YearMonthDayReference) milestone.References.FirstOrDefault();
+						YearMonthDayReference reference2 = milestone.References.FirstOrDefault() as YearMonthDayReference;
 						// Only readings dated today or later are kept; milestones of other kinds
 						// or with no reference do not reach this list.
 						if (reference2 >= currentDayReference)

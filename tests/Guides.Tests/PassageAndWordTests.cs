@@ -54,7 +54,8 @@ namespace Guides.Tests
 		public void LectionariesListTheReadingsToComeOfEachLectionary()
 		{
 			var host = new GuideHost();
-			foreach (var reading in new[] { Tuple.Create("LECT1", 7), Tuple.Create("LECT2", -7), Tuple.Create("LECT3", 14) })
+			// LECT4's reading is dated by a Bible reference, not a day: it is left out
+			foreach (var reading in new[] { Tuple.Create("LECT1", 7), Tuple.Create("LECT2", -7), Tuple.Create("LECT3", 14), Tuple.Create("LECT4", 0) })
 			{
 				var lectionary = host.Add(new Resource(reading.Item1), "Lectionary " + reading.Item1, "text.lectionary");
 				host.ResourceLists.BibleLectionaries.Add(host.LibraryCatalog.GetResourceInfo(reading.Item1, ResourceFieldSet.None).Value);
@@ -62,7 +63,7 @@ namespace Guides.Tests
 				lectionary.MilestoneIndexes.Add(index);
 				DateTime date = DateTime.Today.AddDays(reading.Item2);
 				var article = lectionary.AddArticle("d", "Sunday " + reading.Item2, GuideHost.Text("Gospel reading"), s_john1_1);
-				index.Milestones.Add(new ResourceMilestone(article.TextRange, null, new[] { CommonDataTypes.YearMonthDay.CreateReference(date.Year, date.Month, date.Day) }));
+				index.Milestones.Add(new ResourceMilestone(article.TextRange, null, new[] { reading.Item2 == 0 ? (DataTypeReference) s_john1_1 : CommonDataTypes.YearMonthDay.CreateReference(date.Year, date.Month, date.Day) }));
 			}
 			host.KeyLinkManager.PreferredResourceIds.Add("LECT3");
 
