@@ -475,6 +475,7 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                 // m_collItems is then an empty list rather than null.
                 section.HasContent = (readOnlyCollection.Count > 0);
                 yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToThreadPool;
+                int nModelIndex = 0;
                 foreach (MediaReferenceInfo current2 in mediaToLoad)
                 {
                     ResourceMediaReference resourceMediaReference = (ResourceMediaReference)current2.Reference;
@@ -491,15 +492,15 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                     {
                         yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToSyncContext;
                         // Thumbnails load in the same order as mediaToLoad, which is also the
-                        // order of readOnlyCollection, so the first unloaded model is the one
+                        // order of readOnlyCollection, so the model at the same index is the one
                         // matching current2. When GetResourceMediaThumbnailItem returns null, that
-                        // model stays unloaded and the next loaded item fills it instead, so a
-                        // model can end up showing a different item's image.
-                        MediaItemModel mediaItemModel = readOnlyCollection.First(mediaUnloaded => !mediaUnloaded.IsLoaded);
+                        // model stays unloaded.
+                        MediaItemModel mediaItemModel = readOnlyCollection[nModelIndex];
                         mediaItemModel.SetMediaItem(item);
                         mediaItemModel.SetLoaded();
                         yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToThreadPool;
                     }
+                    nModelIndex++;
                     yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
                 }
                 stopwatch3.Stop();
