@@ -252,7 +252,8 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 				if (SelectedDataPoint != null)
 				{
 					//one concordance was selected from the graph
-					ExportSegmentToRichText(SelectedSegmentConcordance, listRichText);
+					if (SelectedSegmentConcordance != null)
+						ExportSegmentToRichText(SelectedSegmentConcordance, listRichText);
 				}
 				else if (IsCenterSelected)
 				{
