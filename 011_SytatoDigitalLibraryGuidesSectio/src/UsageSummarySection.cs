@@ -462,9 +462,9 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 						// empty.
 						if (nResultHitFirstPosition >= 0)
 						{
-							// With a first position of zero, the whole tuple list becomes the
-							// before text rather than an empty slice.
-							richBefore = (nResultHitFirstPosition > 0) ? ConcordanceUtility.GetTranslatedSummaryRichTextForReference(tuplereadableArStrings.Take(nResultHitFirstPosition), arDataTypeReferenceLemmas, arMarkReferences, funcRichTextElementCreator, funcHighlightCreator, funcRichNoneCreator) : ConcordanceUtility.GetTranslatedSummaryRichTextForReference(tuplereadableArStrings, arDataTypeReferenceLemmas, arMarkReferences, funcRichTextElementCreator, funcHighlightCreator, funcRichNoneCreator);
+							// With a first position of zero, the before text stays an empty
+							// slice.
+							richBefore = (nResultHitFirstPosition > 0) ? ConcordanceUtility.GetTranslatedSummaryRichTextForReference(tuplereadableArStrings.Take(nResultHitFirstPosition), arDataTypeReferenceLemmas, arMarkReferences, funcRichTextElementCreator, funcHighlightCreator, funcRichNoneCreator) : new RichTextElement[] { };
 
 							if (nResultHitFirstPosition >= 0)
 							{
