@@ -29,6 +29,8 @@ namespace Documents.Tests
 			PassageListsMigrationUtility.LoadFromXml("<PassageList PreviewResourceListProvider='=Single&amp;ResourceId=LLS%3A1'><Items><Head>H</Head><Ref>Bible.Jn3.16</Ref></Items></PassageList>", out PassageListSyncItem passages);
 			Assert.Equal("LLS:1", ((SingleResourceList) passages.ResourceList).ResourceId);
 			Assert.Equal("Bible.Jn3.16", passages.Items[1].Reference);
+			PassageListsMigrationUtility.LoadFromXml("<PassageList PassageListResourceListProvider='=Single&amp;ResourceId=LLS%3A2'><Items/></PassageList>", out PassageListSyncItem ownList);
+			Assert.Equal("LLS:2", ((SingleResourceList) ownList.ResourceList).ResourceId);
 
 			WordFindSyncItem wordFind = WordFindsMigrationUtility.LoadFromXml("<doc><word-find-data><settings culture='en' display='WordList' size='Small' allow-up='true'/>" +
 				"<word-grid value='abcd' rows='2'/><available-words><word root='ab' culture='en' content='ab' weight='0.5' direction='Horizontal' angle='Zero' row-start='0' row-end='0' " +

@@ -51,9 +51,10 @@ namespace Lorvinix.Documents.Contracts.PassageLists
 
       passageListSyncItem = new PassageListSyncItem();
 
-      // The resource list comes only from the preview provider attribute; when it is absent the
-      // list stays null rather than failing.
-      var resourceListProvider = document.Attribute(XmlAttributeNames.PreviewResourceListProvider);
+      // The resource list comes from the passage list provider attribute, or else the preview
+      // provider attribute; when both are absent the list stays null rather than failing.
+      var resourceListProvider = document.Attribute(XmlAttributeNames.PassageListResourceListProvider)
+        ?? document.Attribute(XmlAttributeNames.PreviewResourceListProvider);
       passageListSyncItem.ResourceList = resourceListProvider == null
         ? null
         : ResourceList.LoadFromParametersDictionary(new ParametersDictionary(resourceListProvider.Value));
