@@ -110,6 +110,13 @@ namespace Documents.Tests
 			var mergedList = PrayerListSyncItem.MergeChanges(new MergeTriple<PrayerListSyncItem> { Original = list, Older = listOlder, Newer = listNewer });
 			Assert.Equal("Renamed", mergedList.Title);
 			Assert.Equal(new[] { "n", "o", "p2" }, mergedList.Prayers.Values.Select(x => x.Title).OrderBy(x => x));
+
+			// a date prayed on one side only is kept
+			var status = new PrayerStatusSyncItem { Id = "s" };
+			var statusOlder = status.Clone();
+			statusOlder.LastPrayed = new DateTime(2020, 1, 2);
+			var mergedStatus = PrayerStatusSyncItem.MergeChanges(new MergeTriple<PrayerStatusSyncItem> { Original = status, Older = statusOlder, Newer = status.Clone() });
+			Assert.Equal(new DateTime(2020, 1, 2), mergedStatus.LastPrayed);
 		}
 
 		[Fact]

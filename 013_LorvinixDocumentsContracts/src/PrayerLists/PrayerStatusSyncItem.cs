@@ -91,11 +91,11 @@ namespace Lorvinix.Documents.Contracts.PrayerLists
         public static PrayerStatusSyncItem MergeChanges(MergeTriple<PrayerStatusSyncItem> mergeTriple)
         {
             var result = mergeTriple.Newer.Clone();
-            // LastPrayed takes the older value when only one side is set (a null newer side stays
-            // null), and otherwise the later of the two dates.
+            // LastPrayed takes the set value when only one side is set, and otherwise the later
+            // of the two dates.
             result.LastPrayed =
-                mergeTriple.Older.LastPrayed == null && mergeTriple.Newer.LastPrayed != null ? mergeTriple.Older.LastPrayed :
-                mergeTriple.Older.LastPrayed != null && mergeTriple.Newer.LastPrayed == null ? mergeTriple.Newer.LastPrayed :
+                mergeTriple.Older.LastPrayed == null && mergeTriple.Newer.LastPrayed != null ? mergeTriple.Newer.LastPrayed :
+                mergeTriple.Older.LastPrayed != null && mergeTriple.Newer.LastPrayed == null ? mergeTriple.Older.LastPrayed :
                 mergeTriple.Older.LastPrayed != null && mergeTriple.Newer.LastPrayed != null && mergeTriple.Older.LastPrayed.Value.CompareTo(mergeTriple.Newer.LastPrayed.Value) <= 0 ? mergeTriple.Newer.LastPrayed :
                 mergeTriple.Older.LastPrayed;
 
