@@ -58,6 +58,9 @@ namespace Documents.Tests
 			CheckItem(session);
 			Assert.Equal(session.Id, session.Clone().Id);
 			Assert.Equal(7, session.Clone().RevisionNumber);
+			var progress = new ReadingProgressSyncItem { Id = "p", Ranges = new[] { new ReadingProgressRange { StartPosition = 1, EndPosition = 5 } }.ToReadOnlyCollection() };
+			progress.Clone().Ranges[0].EndPosition = 9;
+			Assert.Equal(5, progress.Ranges[0].EndPosition);
 
 			// an invalid item is refused
 			Assert.Throws<SyncItemException>(() => new FavoritesSyncItem { Id = favorite.Id, Rank = 0 }.Validate());

@@ -232,8 +232,8 @@ namespace Lorvinix.Documents.Contracts.ReadingProgress
         {
             this.ResourceId = item.ResourceId;
             this.ResourceVersion = item.ResourceVersion;
-            // Ranges is shared with the source, not copied; the ranges themselves are not cloned.
-            this.Ranges = item.Ranges;
+            // Ranges and the ranges within it are copied, so the clone shares no range objects with the source.
+            this.Ranges = item.Ranges.IfNotNull(x => x.Select(range => range.Clone()).ToReadOnlyCollection());
         }
     }
 }
