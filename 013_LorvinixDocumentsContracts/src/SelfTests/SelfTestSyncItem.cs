@@ -227,9 +227,8 @@ namespace Lorvinix.Documents.Contracts.SelfTests
          this.LastAccessed = source.LastAccessed;
          this.PercentCompleted = source.PercentCompleted;
          this.PercentCorrect = source.PercentCorrect;
-         // Answers is assigned by reference, so the clone shares the same dictionary and Answer
-         // instances as the source.
-         this.Answers = source.Answers;
+         // Answers is copied into a new dictionary holding clones of each Answer instance.
+         this.Answers = source.Answers.IfNotNull( x => x.ToDictionary( y => y.Key, y => y.Value.Clone() ).AsReadOnly() );
       }
    }
 
