@@ -395,9 +395,10 @@ namespace Lorvinix.DocumentSharing.Client
 					// the poll. The total can therefore run past millisecondsToWait by up to one
 					// delay plus one request. For example, with a wait of 5000 and a delay of
 					// 1000, a poll at 4999 ms is followed by a sleep to about 5999 ms before the
-					// loop stops. A wait of zero or less returns the original response without
-					// polling.
-					while (stopwatch.ElapsedMilliseconds < millisecondsToWait)
+					// loop stops. A wait of Timeout.Infinite (-1) polls until the response is no
+					// longer accepted. Any other wait of zero or less returns the original response
+					// without polling.
+					while (millisecondsToWait == Timeout.Infinite || stopwatch.ElapsedMilliseconds < millisecondsToWait)
 					{
 						// Each poll replaces the response, so the next poll follows the Location
 						// of the latest response. If time runs out, the last response is returned

@@ -39,7 +39,7 @@ namespace Clients.Tests
 			// a long operation is accepted with a root-relative Location, polled until it has its result
 			DocumentSharingClient.NoContentAsyncResponse accepted = m_client.Rename(m_notesId, 1, "Sower");
 			Assert.Equal(new object[] { true, true }, new object[] { accepted.Accepted, accepted.Location.StartsWith("/documentsharing/", StringComparison.Ordinal) });
-			Assert.Same(accepted, m_client.ProcessAsyncResponse(accepted));
+			Assert.True(m_client.ProcessAsyncResponse(accepted, millisecondsToDelay: 20).NoContent);
 			Assert.True(Process(accepted).NoContent);
 			Assert.Equal(new object[] { "Sower", 2L }, new object[] { m_client.GetDocument(m_notesId).Ok.Title, m_client.GetDocument(m_notesId).Ok.RevisionNumber });
 			Assert.True(Process(m_client.Rename(m_notesId, 1, "Stale")).Conflict);
