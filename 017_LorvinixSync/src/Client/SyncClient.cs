@@ -388,7 +388,7 @@ namespace Lorvinix.Sync.Client
                                 continue;
 
                             var itemIdsDownloaded = new HashSet<string>();
-                            var lastKnownMilestones = m_repository.GetLastKnownMilestones();
+                            var lastKnownMilestones = m_repository.GetLastKnownMilestones() ?? new SyncMilestones();
                             Log.Debug("Got last known milestones: {0}", lastKnownMilestones);
 
                             if (!state.Canceled)
