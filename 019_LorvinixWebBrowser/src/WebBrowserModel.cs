@@ -562,14 +562,16 @@ namespace Lorvinix.WebBrowser
 
         private void DoSetUriWhitelist(IEnumerable<string> uriPatterns)
         {
-            // Null removes all filters; a non-null sequence switches to whitelist mode and adds
-            // patterns, so an empty sequence sets whitelist mode with no patterns added.
+            // Null removes all filters; a non-null sequence removes existing filters, switches to
+            // whitelist mode and adds patterns, so an empty sequence sets whitelist mode with no
+            // patterns added.
             if (uriPatterns == null)
             {
                 m_webView.ClearAllURLFilters();
             }
             else
             {
+                m_webView.ClearAllURLFilters();
                 m_webView.SetURLFilteringMode(URLFilteringMode.Whitelist);
                 foreach (string uriPattern in uriPatterns)
                     m_webView.AddURLFilter(uriPattern);
