@@ -247,6 +247,7 @@ public class WebBrowserControl : FrameworkElement
         // resumes, and the old one is paused.
         if (m_isLoaded)
         {
+            oldModel?.PauseRendering();
             StopRendering();
             StartRendering();
         }
