@@ -68,15 +68,31 @@ namespace BRIVIVEX.Indexer
 				// lives on in the Exited handler, which disposes it.
 				using (var memoryStatus = CreateStatusMemory(user.Id))
 				{
-					var process = Process.GetProcessById(GetProcessId(memoryStatus));
+					Process process = null;
+					try
+					{
+						process = Process.GetProcessById(GetProcessId(memoryStatus));
+					}
+					catch (ArgumentException)
+					{
+						// An ArgumentException is thrown if the process already exited.
+					}
 
-					// Wait for the process to exit.  Use its Exited event to do so.
-					process.EnableRaisingEvents = true;
-					process.Exited += (sender, e) =>
-						{
-							process.Dispose();
-							result.Finish(false);
-						};
+					if (process == null)
+					{
+						// The process has already exited, so there is nothing to wait for.
+						result.Finish(true);
+					}
+					else
+					{
+						// Wait for the process to exit.  Use its Exited event to do so.
+						process.EnableRaisingEvents = true;
+						process.Exited += (sender, e) =>
+							{
+								process.Dispose();
+								result.Finish(false);
+							};
+					}
 				}
 
 				Log.Info("Setting per-user indexer shut down event.");
