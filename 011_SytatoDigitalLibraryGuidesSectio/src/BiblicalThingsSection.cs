@@ -36,12 +36,10 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		{
 			// This builds the expression x => x.PrimaryItems so the property name is taken from
 			// the getter and not written as a literal string.
-			var paramX = System.Linq.Expressions.Expression.Parameter(typeof(BiblicalThingsSection), "x");
-			PrimaryItemsProperty = ExpressionUtility.GetPropertyName<BiblicalThingsSection, ReadOnlyCollection<BiblicalThingModel>>(System.Linq.Expressions.Expression.Lambda<Func<BiblicalThingsSection, ReadOnlyCollection<BiblicalThingModel>>>(System.Linq.Expressions.Expression.Property(paramX, typeof(BiblicalThingsSection).GetMethod("get_PrimaryItems", new Type[] {})), paramX));
+			PrimaryItemsProperty = ExpressionUtility.GetPropertyName((BiblicalThingsSection x) => x.PrimaryItems);
 
 			// Same as above, for AdditionalItems.
-			var paramX2 = System.Linq.Expressions.Expression.Parameter(typeof(BiblicalThingsSection), "x");
-			AdditionalItemsProperty = ExpressionUtility.GetPropertyName<BiblicalThingsSection, ReadOnlyCollection<BiblicalThingModel>>(System.Linq.Expressions.Expression.Lambda<Func<BiblicalThingsSection, ReadOnlyCollection<BiblicalThingModel>>>(System.Linq.Expressions.Expression.Property(paramX2, typeof(BiblicalThingsSection).GetMethod("get_AdditionalItems", new Type[] {})), paramX2));
+			AdditionalItemsProperty = ExpressionUtility.GetPropertyName((BiblicalThingsSection x) => x.AdditionalItems);
 		}
 
 		public BiblicalThingsSection(ResourceManager resourceManager, LibraryCatalog libraryCatalog, LibraryIndex libraryIndex, ResourceLists resourceLists, PreferencesSource userPreferences)
