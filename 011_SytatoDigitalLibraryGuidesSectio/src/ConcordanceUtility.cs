@@ -32,7 +32,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         /// </summary>
         public static IEnumerable<RichTextElement> GetTranslatedRichTextForReference(IEnumerable<TextAlignmentColumnBase> seqAlignment)
         {
-            foreach (RichTextElement element in ConcordanceUtility.GetTranslatedRichTextForReference(seqAlignment, (IEnumerable<StringReference>) null, (IEnumerable<StringReference>) null, (Func<string, RichTextRun>) null, (Func<string, RichTextRun>) null, (Func<string, RichTextRun>) null))
+            foreach (RichTextElement element in GetTranslatedRichTextForReference(seqAlignment, null, null, null, null, null))
             {
                 yield return element;
             }
@@ -40,7 +40,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 
         public static IEnumerable<RichTextElement> GetTranslatedRichTextForReference(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits, Func<string, RichTextRun> fnCreateHit)
         {
-            foreach (RichTextElement element in ConcordanceUtility.GetTranslatedRichTextForReference(seqAlignment, seqHits, (IEnumerable<StringReference>) null, fnCreateHit, (Func<string, RichTextRun>) null, (Func<string, RichTextRun>) null))
+            foreach (RichTextElement element in GetTranslatedRichTextForReference(seqAlignment, seqHits, null, fnCreateHit, null, null))
             {
                 yield return element;
             }
@@ -58,45 +58,45 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             }
             // The highlight is worked out before the translation-word check, but only containers
             // with a translation word are added to the list.
-            List<TupleStruct<string, ConcordanceHighlight>> list1 = new List<TupleStruct<string, ConcordanceHighlight>>();
+            List<TupleStruct<string, ConcordanceHighlight>> listWords = new List<TupleStruct<string, ConcordanceHighlight>>();
             foreach (TextAlignmentColumnBase column in seqAlignment)
             {
                 TextAlignmentContainer container = column as TextAlignmentContainer;
                 if (container != null)
                 {
-                    ConcordanceHighlight highlight = ConcordanceUtility.GetHighlight(container, seqHits);
+                    ConcordanceHighlight highlight = GetHighlight(container, seqHits);
                     if (container.TranslationLine is TextAlignmentTranslationWord)
                     {
-                        list1.Add(new TupleStruct<string, ConcordanceHighlight>(((TextAlignmentTranslationWord)container.TranslationLine).Value, highlight));
+                        listWords.Add(new TupleStruct<string, ConcordanceHighlight>(((TextAlignmentTranslationWord)container.TranslationLine).Value, highlight));
                     }
                 }
             }
-            ConcordanceHighlight highlight1 = ConcordanceHighlight.None;
+            ConcordanceHighlight currentHighlight = ConcordanceHighlight.None;
             StringBuilder sb = new StringBuilder();
-            foreach (TupleStruct<string, ConcordanceHighlight> tuple in list1)
+            foreach (TupleStruct<string, ConcordanceHighlight> tuple in listWords)
             {
                 // While the buffer holds highlighted text, its last character is the trailing
                 // space from AppendFormat, so it is left out of the run being closed. That space
                 // then starts the next run, and highlighting never covers the gap after a word.
                 // With "in" as Hit followed by "the" as None, this yields "in" and then " the ".
-                int length = ConcordanceUtility.IsHighlighted((ConcordanceHighlight?)new ConcordanceHighlight?(highlight1)) ? sb.Length - 1 : sb.Length;
+                int length = IsHighlighted(currentHighlight) ? sb.Length - 1 : sb.Length;
 
                 // A run is emitted only when the highlight changes. Neighbouring words with the
                 // same highlight stay in one run. The length check stops an empty run being
                 // emitted before the first word.
-                if (length > 0 && highlight1 != tuple.Second)
+                if (length > 0 && currentHighlight != tuple.Second)
                 {
-                    yield return ConcordanceUtility.CreateRun(sb.ToString(0, length), highlight1, fnCreateHit, (Func<string, RichTextRun>)null, (Func<string, RichTextRun>)null);
+                    yield return CreateRun(sb.ToString(0, length), currentHighlight, fnCreateHit, null, null);
                     sb.Remove(0, length);
                 }
 
-                highlight1 = tuple.Second;
-                sb.AppendFormat("{0} ", (object)tuple.First);
+                currentHighlight = tuple.Second;
+                sb.AppendFormat("{0} ", tuple.First);
             }
             // The final run keeps its trailing space, because nothing follows it.
             if (sb.Length > 0)
             {
-                yield return ConcordanceUtility.CreateRun(sb.ToString(), highlight1, fnCreateHit, (Func<string, RichTextRun>)null, (Func<string, RichTextRun>)null);
+                yield return CreateRun(sb.ToString(), currentHighlight, fnCreateHit, null, null);
             }
         }
 
@@ -106,36 +106,36 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         public static ReadOnlyCollection<TupleStruct<string, ConcordanceHighlight>> GetTranslatedTuples(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks, out int nCenterColumnWordIndex, out int nLength, out string strPrimaryWord)
         {
             // Build a list of containers with translated words, with the proper highlights
-            List<TupleStruct<TextAlignmentContainer, ConcordanceHighlight>> list1 = new List<TupleStruct<TextAlignmentContainer, ConcordanceHighlight>>();
+            List<TupleStruct<TextAlignmentContainer, ConcordanceHighlight>> listContainers = new List<TupleStruct<TextAlignmentContainer, ConcordanceHighlight>>();
             foreach (TextAlignmentContainer container in seqAlignment.OfType<TextAlignmentContainer>())
             {
                 if (container.TranslationLine is TextAlignmentTranslationWord)
                 {
-                    ConcordanceHighlight highlight = ConcordanceUtility.GetHighlight(container, seqHits, seqMarks);
-                    list1.Add(TupleStruct.Create(container, highlight));
+                    ConcordanceHighlight highlight = GetHighlight(container, seqHits, seqMarks);
+                    listContainers.Add(TupleStruct.Create(container, highlight));
                 }
             }
 
             // The centre is the first marked word that is also primary. If there is none, the
             // index stays at -1, the length at 0 and the primary word at null.
-            nCenterColumnWordIndex = list1.FindIndex(t => t.Second == ConcordanceHighlight.Mark && t.First.IsPrimary);
+            nCenterColumnWordIndex = listContainers.FindIndex(t => t.Second == ConcordanceHighlight.Mark && t.First.IsPrimary);
             nLength = 0;
             strPrimaryWord = null;
 
             if (nCenterColumnWordIndex >= 0)
             {
-                strPrimaryWord = ((TextAlignmentTranslationWord)list1[nCenterColumnWordIndex].First.TranslationLine).Value;
+                strPrimaryWord = ((TextAlignmentTranslationWord)listContainers[nCenterColumnWordIndex].First.TranslationLine).Value;
 
                 // These two loops widen the centre to the whole unbroken stretch of marked words
                 // around it. With marks at indexes 3, 4 and 5 and the primary word at 4, the
                 // forward loop counts 2, the backward loop moves the index to 3, and nLength ends
                 // at 3.
-                for (int i = nCenterColumnWordIndex; i < list1.Count && list1[i].Second == ConcordanceHighlight.Mark; ++i)
+                for (int i = nCenterColumnWordIndex; i < listContainers.Count && listContainers[i].Second == ConcordanceHighlight.Mark; ++i)
                 {
                     nLength += 1;
                 }
 
-                while (nCenterColumnWordIndex > 0 && list1[nCenterColumnWordIndex - 1].Second == ConcordanceHighlight.Mark)
+                while (nCenterColumnWordIndex > 0 && listContainers[nCenterColumnWordIndex - 1].Second == ConcordanceHighlight.Mark)
                 {
                     nLength += 1;
                     --nCenterColumnWordIndex;
@@ -144,22 +144,22 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 
             // The returned strings share their indexes with the containers used above, so
             // nCenterColumnWordIndex indexes into this list.
-            return (from t in list1 select TupleStruct.Create(((TextAlignmentTranslationWord)t.First.TranslationLine).Value, t.Second)).ToList().AsReadOnly();
+            return (from t in listContainers select TupleStruct.Create(((TextAlignmentTranslationWord)t.First.TranslationLine).Value, t.Second)).ToList().AsReadOnly();
         }
 
         public static ReadOnlyCollection<TupleStruct<TextAlignmentOriginalWord, ConcordanceHighlight>> GetOriginalTuples(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks, out int nCenterColumnWordVersePosition)
         {
-            List<TupleStruct<TextAlignmentOriginalWord, ConcordanceHighlight>> list1 = new List<TupleStruct<TextAlignmentOriginalWord, ConcordanceHighlight>>();
-            foreach (TextAlignmentContainer TextAlignmentContainer in seqAlignment.OfType<TextAlignmentContainer>())
+            List<TupleStruct<TextAlignmentOriginalWord, ConcordanceHighlight>> listWords = new List<TupleStruct<TextAlignmentOriginalWord, ConcordanceHighlight>>();
+            foreach (TextAlignmentContainer container in seqAlignment.OfType<TextAlignmentContainer>())
             {
                 // Containers whose original line is a cell reference are skipped, so their words
                 // take no part in the list or in the centre position.
-                if (!(TextAlignmentContainer.OriginalLine is TextAlignmentCellReferenceBase))
+                if (!(container.OriginalLine is TextAlignmentCellReferenceBase))
                 {
-                    foreach (TextAlignmentOriginalWord TextAlignmentOriginalWord in Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(TextAlignmentContainer))
+                    foreach (TextAlignmentOriginalWord word in Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container))
                     {
-                        ConcordanceHighlight highlight = ConcordanceUtility.GetHighlight(TextAlignmentOriginalWord, seqHits, seqMarks);
-                        list1.Add(TupleStruct.Create(TextAlignmentOriginalWord, highlight));
+                        ConcordanceHighlight highlight = GetHighlight(word, seqHits, seqMarks);
+                        listWords.Add(TupleStruct.Create(word, highlight));
                     }
                 }
             }
@@ -167,9 +167,9 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             TupleStruct<TextAlignmentOriginalWord, ConcordanceHighlight> centerColumn;
             // The centre is the verse position of the first marked original word in alignment
             // order. It is -1 when nothing is marked.
-            nCenterColumnWordVersePosition = list1.TryFirst(word => word.Second == ConcordanceHighlight.Mark, out centerColumn) ? centerColumn.First.VersePosition : -1;
+            nCenterColumnWordVersePosition = listWords.TryFirst(word => word.Second == ConcordanceHighlight.Mark, out centerColumn) ? centerColumn.First.VersePosition : -1;
 
-            return list1.AsReadOnly();
+            return listWords.AsReadOnly();
         }
 
         public static IEnumerable<RichTextElement> GetTranslatedSummaryRichTextForReference(IEnumerable<TupleStruct<string, ConcordanceHighlight>> seqWords, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks, Func<string, RichTextRun> fnCreateHit, Func<string, RichTextRun> fnCreateMark, Func<string, RichTextRun> fnCreateNone)
@@ -185,26 +185,26 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 throw new ArgumentNullException("fnCreateMark", "fnCreateMark must be specified when highlighting marks.");
             }
 
-            ConcordanceHighlight highlight1 = ConcordanceHighlight.None;
+            ConcordanceHighlight currentHighlight = ConcordanceHighlight.None;
             StringBuilder sb = new StringBuilder();
             foreach (TupleStruct<string, ConcordanceHighlight> tuple in seqWords)
             {
-                int length = ConcordanceUtility.IsHighlighted((ConcordanceHighlight?)new ConcordanceHighlight?(highlight1)) ? sb.Length - 1 : sb.Length;
+                int length = IsHighlighted(currentHighlight) ? sb.Length - 1 : sb.Length;
 
                 // Runs are split the same way as in the other builders: the trailing space of a
                 // highlighted stretch is moved into the following run.
-                if (length > 0 && highlight1 != tuple.Second)
+                if (length > 0 && currentHighlight != tuple.Second)
                 {
-                    yield return ConcordanceUtility.CreateRun(sb.ToString(0, length), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                    yield return CreateRun(sb.ToString(0, length), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
                     sb.Remove(0, length);
                 }
 
-                highlight1 = tuple.Second;
-                sb.AppendFormat("{0} ", (object)tuple.First);
+                currentHighlight = tuple.Second;
+                sb.AppendFormat("{0} ", tuple.First);
             }
             if (sb.Length > 0)
             {
-                yield return ConcordanceUtility.CreateRun(sb.ToString(), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                yield return CreateRun(sb.ToString(), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
             }
         }
 
@@ -219,26 +219,26 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 throw new ArgumentNullException("fnCreateMark", "fnCreateMark must be specified when highlighting marks.");
             }
 
-            ConcordanceHighlight highlight1 = ConcordanceHighlight.None;
+            ConcordanceHighlight currentHighlight = ConcordanceHighlight.None;
             StringBuilder sb = new StringBuilder();
             // Words are re-sorted by verse position, so the alignment order of the input does not
             // decide the output order.
             foreach (TupleStruct<TextAlignmentOriginalWord, ConcordanceHighlight> tuple in seqWords.OrderBy(w => w.First.VersePosition))
             {
-                int length = ConcordanceUtility.IsHighlighted((ConcordanceHighlight?)new ConcordanceHighlight?(highlight1)) ? sb.Length - 1 : sb.Length;
+                int length = IsHighlighted(currentHighlight) ? sb.Length - 1 : sb.Length;
 
-                if (length > 0 && highlight1 != tuple.Second)
+                if (length > 0 && currentHighlight != tuple.Second)
                 {
-                    yield return ConcordanceUtility.CreateRun(sb.ToString(0, length), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                    yield return CreateRun(sb.ToString(0, length), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
                     sb.Remove(0, length);
                 }
 
-                highlight1 = tuple.Second;
-                sb.AppendFormat("{0} ", (object)tuple.First.Form);
+                currentHighlight = tuple.Second;
+                sb.AppendFormat("{0} ", tuple.First.Form);
             }
             if (sb.Length > 0)
             {
-                yield return ConcordanceUtility.CreateRun(sb.ToString(), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                yield return CreateRun(sb.ToString(), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
             }
         }
 
@@ -260,7 +260,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 throw new ArgumentNullException("fnCreateMark", "fnCreateMark must be specified when highlighting marks.");
             }
 
-            List<TupleStruct<string, ConcordanceHighlight>> list1 = new List<TupleStruct<string, ConcordanceHighlight>>();
+            List<TupleStruct<string, ConcordanceHighlight>> listWords = new List<TupleStruct<string, ConcordanceHighlight>>();
             foreach (TextAlignmentColumnBase column in seqAlignment)
             {
                 // Columns that are not containers, and containers without a translation word,
@@ -268,32 +268,32 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 TextAlignmentContainer container = column as TextAlignmentContainer;
                 if (container != null)
                 {
-                    ConcordanceHighlight highlight = ConcordanceUtility.GetHighlight(container, seqHits, seqMarks);
+                    ConcordanceHighlight highlight = GetHighlight(container, seqHits, seqMarks);
                     if (container.TranslationLine is TextAlignmentTranslationWord)
                     {
-                        list1.Add(new TupleStruct<string, ConcordanceHighlight>(((TextAlignmentTranslationWord)container.TranslationLine).Value, highlight));
+                        listWords.Add(new TupleStruct<string, ConcordanceHighlight>(((TextAlignmentTranslationWord)container.TranslationLine).Value, highlight));
                     }
                 }
             }
 
-            ConcordanceHighlight highlight1 = ConcordanceHighlight.None;
+            ConcordanceHighlight currentHighlight = ConcordanceHighlight.None;
             StringBuilder sb = new StringBuilder();
-            foreach (TupleStruct<string, ConcordanceHighlight> tuple in list1)
+            foreach (TupleStruct<string, ConcordanceHighlight> tuple in listWords)
             {
-                int length = ConcordanceUtility.IsHighlighted((ConcordanceHighlight?)new ConcordanceHighlight?(highlight1)) ? sb.Length - 1 : sb.Length;
+                int length = IsHighlighted(currentHighlight) ? sb.Length - 1 : sb.Length;
 
-                if (length > 0 && highlight1 != tuple.Second)
+                if (length > 0 && currentHighlight != tuple.Second)
                 {
-                    yield return ConcordanceUtility.CreateRun(sb.ToString(0, length), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                    yield return CreateRun(sb.ToString(0, length), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
                     sb.Remove(0, length);
                 }
 
-                highlight1 = tuple.Second;
-                sb.AppendFormat("{0} ", (object)tuple.First);
+                currentHighlight = tuple.Second;
+                sb.AppendFormat("{0} ", tuple.First);
             }
             if (sb.Length > 0)
             {
-                yield return ConcordanceUtility.CreateRun(sb.ToString(), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                yield return CreateRun(sb.ToString(), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
             }
         }
 
@@ -313,21 +313,21 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             var words = from container in seqAlignment.OfType<TextAlignmentContainer>()
                         from word in Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container, true)
                         orderby word.VersePosition
-                        select new { Word = word, Highlight = ConcordanceUtility.GetHighlight(word, seqHits, seqMarks) };
+                        select new { Word = word, Highlight = GetHighlight(word, seqHits, seqMarks) };
 
-            ConcordanceHighlight highlight1 = ConcordanceHighlight.None;
+            ConcordanceHighlight currentHighlight = ConcordanceHighlight.None;
             StringBuilder stringBuilder = new StringBuilder();
             foreach (var tuple in words)
             {
-                int length = ConcordanceUtility.IsHighlighted((ConcordanceHighlight?)new ConcordanceHighlight?(highlight1)) ? stringBuilder.Length - 1 : stringBuilder.Length;
+                int length = IsHighlighted(currentHighlight) ? stringBuilder.Length - 1 : stringBuilder.Length;
 
-                if (length > 0 && highlight1 != tuple.Highlight)
+                if (length > 0 && currentHighlight != tuple.Highlight)
                 {
-                    yield return ConcordanceUtility.CreateRun(stringBuilder.ToString(0, length), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                    yield return CreateRun(stringBuilder.ToString(0, length), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
                     stringBuilder.Remove(0, length);
                 }
 
-                highlight1 = tuple.Highlight;
+                currentHighlight = tuple.Highlight;
                 // Words are joined by their own suffix instead of a fixed space. The trim step
                 // above still drops one character from the end of a highlighted buffer, which here
                 // is the last character of the suffix.
@@ -336,7 +336,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 
             if (stringBuilder.Length > 0)
             {
-                yield return ConcordanceUtility.CreateRun(stringBuilder.ToString(), highlight1, fnCreateHit, fnCreateMark, fnCreateNone);
+                yield return CreateRun(stringBuilder.ToString(), currentHighlight, fnCreateHit, fnCreateMark, fnCreateNone);
             }
         }
         #endregion
@@ -382,34 +382,34 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         /// </summary>
         private static ConcordanceHighlight GetHighlight(TextAlignmentContainer container, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks)
         {
-            ConcordanceHighlight highlight1 = ConcordanceHighlight.None;
+            ConcordanceHighlight containerHighlight = ConcordanceHighlight.None;
             if (seqHits != null || seqMarks != null)
             {
-                foreach (TextAlignmentOriginalWord TextAlignmentOriginalWord in Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container))
+                foreach (TextAlignmentOriginalWord word in Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container))
                 {
-                    ConcordanceHighlight highlight2 = ConcordanceUtility.GetHighlight(TextAlignmentOriginalWord, seqHits, seqMarks);
-                    if (highlight2 > highlight1)
+                    ConcordanceHighlight wordHighlight = GetHighlight(word, seqHits, seqMarks);
+                    if (wordHighlight > containerHighlight)
                     {
-                        highlight1 = highlight2;
+                        containerHighlight = wordHighlight;
                     }
                     // Mark is the highest value, so the remaining words cannot change the result.
-                    if (highlight2 == ConcordanceHighlight.Mark)
+                    if (wordHighlight == ConcordanceHighlight.Mark)
                     {
                         break;
                     }
                 }
             }
-            return highlight1;
+            return containerHighlight;
         }
 
         private static ConcordanceHighlight GetHighlight(TextAlignmentOriginalWord word, IEnumerable<StringReference> seqHits, IEnumerable<StringReference> seqMarks)
         {
             // Marks are tested first, so a word that is both marked and hit is treated as Mark.
-            if (seqMarks != null && seqMarks.Any((Func<StringReference, bool>)(sr => sr == word.WordNumber)))
+            if (seqMarks != null && seqMarks.Any(sr => sr == word.WordNumber))
             {
                 return ConcordanceHighlight.Mark;
             }
-            if (seqHits != null && seqHits.Any((Func<StringReference, bool>)(sr => sr == word.WordNumber)))
+            if (seqHits != null && seqHits.Any(sr => sr == word.WordNumber))
             {
                 return ConcordanceHighlight.Hit;
             }
@@ -423,7 +423,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         /// </summary>
         private static ConcordanceHighlight GetHighlight(TextAlignmentContainer container, IEnumerable<LemmaReference> seqHits)
         {
-            ConcordanceHighlight highlight1 = ConcordanceHighlight.None;
+            ConcordanceHighlight containerHighlight = ConcordanceHighlight.None;
             if (seqHits != null)
             {
                 LemmaReference[] containerLemmas = Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container).Where(w => w.Lemmas.Any()).SelectMany(w => w.Lemmas).ToArray();
@@ -436,16 +436,16 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                 {
                     for (int j = 0; j < hitCount; j++)
                     {
-                        ConcordanceHighlight highlight2 = containerLemmas[i + j] == hitLemmas[j] ? ConcordanceHighlight.Hit : ConcordanceHighlight.None;
-                        if (highlight2 == ConcordanceHighlight.None)
+                        ConcordanceHighlight lemmaHighlight = containerLemmas[i + j] == hitLemmas[j] ? ConcordanceHighlight.Hit : ConcordanceHighlight.None;
+                        if (lemmaHighlight == ConcordanceHighlight.None)
                         {
                             break;
                         }
-                        highlight1 = highlight2;
+                        containerHighlight = lemmaHighlight;
                     }
                 }
             }
-            return highlight1;
+            return containerHighlight;
         }
 
         #region Exposed Helper Methods
@@ -459,13 +459,13 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             // where any original word carries any of the hit lemmas. Unlike the run builder,
             // sequence order does not matter here. When nothing matches, the result is 0 from
             // FirstOrDefault.
-            return seqAlignment.OfType<TextAlignmentContainer>().Where<TextAlignmentContainer>(delegate(TextAlignmentContainer container)
+            return seqAlignment.OfType<TextAlignmentContainer>().Where(delegate(TextAlignmentContainer container)
             {
-                return Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container).Any<TextAlignmentOriginalWord>(delegate(TextAlignmentOriginalWord w)
+                return Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container).Any(delegate(TextAlignmentOriginalWord w)
                 {
-                    return w.Lemmas.Any<LemmaReference>((Func<LemmaReference, bool>)(l => seqHits.Contains<LemmaReference>(l)));
+                    return w.Lemmas.Any(l => seqHits.Contains(l));
                 });
-            }).Select(container => container.FirstDocumentPosition).FirstOrDefault<int>();
+            }).Select(container => container.FirstDocumentPosition).FirstOrDefault();
         }
 
         /// <summary>
@@ -474,10 +474,10 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         public static int GetFirstHitDocumentPosition(IEnumerable<TextAlignmentColumnBase> seqAlignment, IEnumerable<StringReference> seqHits)
         {
             // Here a hit is matched by word number. When no container matches, the result is 0.
-            return seqAlignment.OfType<TextAlignmentContainer>().Where<TextAlignmentContainer>(delegate(TextAlignmentContainer container)
+            return seqAlignment.OfType<TextAlignmentContainer>().Where(delegate(TextAlignmentContainer container)
             {
-                return Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container).Any<TextAlignmentOriginalWord>(w => seqHits.Contains<StringReference>(w.WordNumber));
-            }).Select(container => container.FirstDocumentPosition).FirstOrDefault<int>();
+                return Sytato.DigitalLibrary.Resources.ReverseInterlinear.TextAlignmentContainerUtility.GetOriginalWords(container).Any(w => seqHits.Contains(w.WordNumber));
+            }).Select(container => container.FirstDocumentPosition).FirstOrDefault();
         }
         #endregion
     }
