@@ -111,7 +111,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		{
 			get
 			{
-				return new Behavior<double>(new Action<double>(this.SizeChanged));
+				return new Behavior<double>(this.SizeChanged);
 			}
 		}
 
@@ -132,92 +132,91 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 
 		protected override IEnumerable<RichTextElement> ExportToRichTextCore(Size pageSize)
 		{
-			List<RichTextElement> list = new List<RichTextElement>(GuideSectionExportUtility.CreateSectionHeading(this.Title, base.Subtitle));
-			foreach (ParallelPassageResourceResult current in this.m_listResults)
+			List<RichTextElement> listElements = new List<RichTextElement>(GuideSectionExportUtility.CreateSectionHeading(this.Title, base.Subtitle));
+			foreach (ParallelPassageResourceResult resourceResult in this.m_listResults)
 			{
-				List<RichTextElement> list2 = list;
 				RichTextHeading richTextHeading = new RichTextHeading();
-				richTextHeading.Level = new int?(3);
-				richTextHeading.Margin = new RichTextFrameThickness?(new RichTextFrameThickness(0.0, 8.0, 0.0, 4.0));
-				richTextHeading.FontBold = new bool?(true);
-				using (RichTextUtility.AddScopedElement(list2, richTextHeading))
+				richTextHeading.Level = 3;
+				richTextHeading.Margin = new RichTextFrameThickness(0.0, 8.0, 0.0, 4.0);
+				richTextHeading.FontBold = true;
+				using (RichTextUtility.AddScopedElement(listElements, richTextHeading))
 				{
-					list.Add(new RichTextRun
+					listElements.Add(new RichTextRun
 					{
-						Text = current.ResourceTitle
+						Text = resourceResult.ResourceTitle
 					});
 				}
-				foreach (ParallelPassageSectionResult current2 in current.AllParallelPassageSectionResults)
+				foreach (ParallelPassageSectionResult sectionResult in resourceResult.AllParallelPassageSectionResults)
 				{
-					using (RichTextUtility.AddScopedElement(list, new RichTextParagraph()))
+					using (RichTextUtility.AddScopedElement(listElements, new RichTextParagraph()))
 					{
-						using (RichTextUtility.AddScopedElement(list, new RichTextResourceLink
+						using (RichTextUtility.AddScopedElement(listElements, new RichTextResourceLink
 						{
-							ResourceId = current.ResourceId,
-							Position = current2.SectionPosition.SaveToString()
+							ResourceId = resourceResult.ResourceId,
+							Position = sectionResult.SectionPosition.SaveToString()
 						}))
 						{
-							list.Add(new RichTextRun
+							listElements.Add(new RichTextRun
 							{
-								Text = current2.SectionTitle
+								Text = sectionResult.SectionTitle
 							});
 						}
 					}
 					// Each narrow-row group is exported as one indented paragraph, whatever layout
 					// is currently on screen.
-					foreach (ReadOnlyCollection<ParallelPassageResult> current3 in current2.ParallelSectionNarrowResults)
+					foreach (ReadOnlyCollection<ParallelPassageResult> collRowPassages in sectionResult.ParallelSectionNarrowResults)
 					{
-						string text = new string(' ', 3);
-						using (RichTextUtility.AddScopedElement(list, new RichTextParagraph()))
+						string strIndent = new string(' ', 3);
+						using (RichTextUtility.AddScopedElement(listElements, new RichTextParagraph()))
 						{
-							list.Add(new RichTextRun
+							listElements.Add(new RichTextRun
 							{
-								Text = text
+								Text = strIndent
 							});
-							foreach (ParallelPassageResult current4 in current3)
+							foreach (ParallelPassageResult passage in collRowPassages)
 							{
 								// Links are joined by " || ". The last passage in a row closes the
 								// paragraph instead. Equals compares against Last(), so a
 								// duplicate of the last item earlier in the row would also take
 								// this branch.
-								if (!current4.Equals(current3.Last<ParallelPassageResult>()))
+								if (!passage.Equals(collRowPassages.Last()))
 								{
-									using (RichTextUtility.AddScopedElement(list, new RichTextResourceLink
+									using (RichTextUtility.AddScopedElement(listElements, new RichTextResourceLink
 									{
-										Reference = current4.Reference
+										Reference = passage.Reference
 									}))
 									{
-										list.Add(new RichTextRun
+										listElements.Add(new RichTextRun
 										{
-											Text = current4.ShortRenderStyle
+											Text = passage.ShortRenderStyle
 										});
 									}
-									list.Add(new RichTextRun
+									listElements.Add(new RichTextRun
 									{
 										Text = " || "
 									});
 								}
 								else
 								{
-									using (RichTextUtility.AddScopedElement(list, new RichTextResourceLink
+									using (RichTextUtility.AddScopedElement(listElements, new RichTextResourceLink
 									{
-										Reference = current4.Reference
+										Reference = passage.Reference
 									}))
 									{
-										list.Add(new RichTextRun
+										listElements.Add(new RichTextRun
 										{
-											Text = current4.ShortRenderStyle
+											Text = passage.ShortRenderStyle
 										});
 									}
-									list.Add(new RichTextEndElement());
-									list.Add(new RichTextParagraph());
+									listElements.Add(new RichTextEndElement());
+									listElements.Add(new RichTextParagraph());
 								}
 							}
 						}
 					}
 				}
 			}
-			return list;
+			return listElements;
 		}
 
 		/// <summary>
@@ -236,12 +235,12 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		protected override void FindMore()
 		{
 			this.m_bShowMore = true;
-			DispatcherAsyncWorker.Start(base.Parent.WorkGroup, ParallelPassagesSection.DoWork(this), ref this.m_work);
+			DispatcherAsyncWorker.Start(base.Parent.WorkGroup, DoWork(this), ref this.m_work);
 		}
 
 		protected override IEnumerable<AsyncAction> OnStartWork()
 		{
-			return ParallelPassagesSection.DoWork(this);
+			return DoWork(this);
 		}
 
 		/// <summary>
@@ -264,16 +263,16 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 				yield return AsyncActions.SwitchToThreadPool;
 				// On show-more this relies on m_collResources saved by an earlier run. FindMore is
 				// only meaningful after a run has set CanContinue.
-				ReadOnlyCollection<ResourceInfo> readOnlyCollection = bShowMore ? section.m_collResources : ParallelPassagesSection.GetParallelPassageResources(libraryCatalog, linker, bibleReference.DataType, AsyncWorkItem.Current);
-				IEnumerator<ResourceInfo> collectionEnumerator = readOnlyCollection.Skip(nCurrentIndex).GetEnumerator();
+				ReadOnlyCollection<ResourceInfo> collResources = bShowMore ? section.m_collResources : GetParallelPassageResources(libraryCatalog, linker, bibleReference.DataType, AsyncWorkItem.Current);
+				IEnumerator<ResourceInfo> collectionEnumerator = collResources.Skip(nCurrentIndex).GetEnumerator();
 				using (collectionEnumerator)
 				{
 					while (collectionEnumerator.MoveNext())
 					{
-						ResourceInfo current = collectionEnumerator.Current;
-						AsyncWorkItem<ParallelPassageResourceResult> asyncWorkItem;
-						yield return AsyncActions.Execute<ParallelPassageResourceResult>(ParallelPassagesSectionUtility.DoResourceWork(current, resources, bibleReference), out asyncWorkItem);
-						ParallelPassageResourceResult result = asyncWorkItem.Result;
+						ResourceInfo resourceInfo = collectionEnumerator.Current;
+						AsyncWorkItem<ParallelPassageResourceResult> awiResourceWork;
+						yield return AsyncActions.Execute(ParallelPassagesSectionUtility.DoResourceWork(resourceInfo, resources, bibleReference), out awiResourceWork);
+						ParallelPassageResourceResult result = awiResourceWork.Result;
 						yield return AsyncActions.SwitchToSyncContext;
 						// The index advances for every resource tried, including ones with no
 						// results, so a later show-more run never queries the same resource twice.
@@ -304,10 +303,10 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 				section.HasContent = section.m_listResultsReadOnly.Count != 0;
 				// CanContinue is true only when the loop broke early. For example, if 5 resources
 				// exist and the third one tried makes the list reach 3, the index is 3 and 3 < 5.
-				section.CanContinue = (section.m_nCurrentIndex < readOnlyCollection.Count);
+				section.CanContinue = (section.m_nCurrentIndex < collResources.Count);
 				// The list is saved for the next show-more run. It is assigned on the UI thread,
 				// after the loop.
-				section.m_collResources = readOnlyCollection;
+				section.m_collResources = collResources;
 			}
 		}
 
@@ -336,19 +335,19 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 			// The widest result sets the layout. Only the first section of each resource is
 			// measured, so every result must have at least one section. DoWork only adds results
 			// with a nonzero section count.
-			int num = this.m_listResultsReadOnly.IsNullOrEmpty<ParallelPassageResourceResult>() ? 0 : this.m_listResultsReadOnly.Select(delegate(ParallelPassageResourceResult result)
+			int nMaxColumnCount = this.m_listResultsReadOnly.IsNullOrEmpty() ? 0 : this.m_listResultsReadOnly.Select(delegate(ParallelPassageResourceResult result)
 			{
 				return result.AllParallelPassageSectionResults[0].ColumnHeaders.Count;
 			}).Max();
 			// Each column needs 150 units. For example, 4 columns need 600 units, so a width of
 			// 500 switches to the narrow layout.
-			bool flag = num * ParallelPassagesSection.ColumnViewWidth > this.m_fWidth;
-			if (this.m_bIsNarrowView != flag)
+			bool bIsNarrowView = nMaxColumnCount * ColumnViewWidth > this.m_fWidth;
+			if (this.m_bIsNarrowView != bIsNarrowView)
 			{
-				this.m_bIsNarrowView = flag;
+				this.m_bIsNarrowView = bIsNarrowView;
 				this.m_listResultsReadOnly.SelectMany((ParallelPassageResourceResult result) => result.AllParallelPassageSectionResults).ForEach(delegate(ParallelPassageSectionResult results)
 				{
-					results.IsNarrowView = flag;
+					results.IsNarrowView = bIsNarrowView;
 				});
 			}
 		}
