@@ -291,7 +291,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 							// On a first load with three resources already showing, the loop stops
 							// here and the remaining resources wait for FindMore. The limit is
 							// counted in resources that produced results, not in resources tried.
-							if (!bShowMore && section.m_listResultsReadOnly.Count >= 3)
+							if (!bShowMore && section.m_listResultsReadOnly.Count >= c_nMaxResources)
 							{
 								break;
 							}
