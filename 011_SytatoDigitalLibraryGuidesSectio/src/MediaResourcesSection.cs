@@ -29,7 +29,7 @@ using System.Windows.Input;
 using Sytato.DigitalLibrary.Resources.SemanticDataResources;
 namespace Sytato.DigitalLibrary.Guides.Sections
 {
-[global::Sytato.Utility.ObjectiveCVisibleAttribute()]
+[ObjectiveCVisible]
 public sealed class MediaResourcesSection : MediaGuideSectionBase
 {
 	private const int c_nMaxExportTableColumns = 5;
@@ -117,13 +117,13 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
             // size changes, so the page number can be recomputed to keep that item in view.
             // Example: page 3 at 10 per page starts at item 20; at 8 per page that becomes 20 / 8
             // + 1 = page 3.
-            int num = this.m_nMaxMediaPerPage * (this.m_nCurrentPageNumber - 1);
+            int nFirstItemIndex = this.m_nMaxMediaPerPage * (this.m_nCurrentPageNumber - 1);
             // Zero is stored but not used as a divisor; the page number and TotalPages are then
             // left as they were.
-            if (base.SetPropertyField<int>(MediaResourcesSection.MaxMediaPerPageProperty, value, ref this.m_nMaxMediaPerPage) && this.m_nMaxMediaPerPage != 0)
+            if (base.SetPropertyField(MaxMediaPerPageProperty, value, ref this.m_nMaxMediaPerPage) && this.m_nMaxMediaPerPage != 0)
             {
-                this.CurrentPageNumber = num / this.m_nMaxMediaPerPage + 1;
-                base.RaisePropertyChanged(MediaResourcesSection.TotalPagesProperty);
+                this.CurrentPageNumber = nFirstItemIndex / this.m_nMaxMediaPerPage + 1;
+                base.RaisePropertyChanged(TotalPagesProperty);
             }
         }
     }
@@ -131,14 +131,14 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
     {
         get
         {
-            return this.m_collItems.IfNotNull<ReadOnlyCollection<MediaItemModel>, ReadOnlyCollection<MediaItemModel>>((ReadOnlyCollection<MediaItemModel> x) =>
+            return this.m_collItems.IfNotNull(x =>
             {
                 if (x.Count <= 0)
                 {
                     return null;
                 }
                 // Page numbers are one-based. An empty list gives null rather than an empty page.
-                return x.Skip<MediaItemModel>((this.m_nCurrentPageNumber - 1) * this.m_nMaxMediaPerPage).Take(this.m_nMaxMediaPerPage).ToList<MediaItemModel>().AsReadOnly();
+                return x.Skip((this.m_nCurrentPageNumber - 1) * this.m_nMaxMediaPerPage).Take(this.m_nMaxMediaPerPage).ToList().AsReadOnly();
             });
         }
     }
@@ -151,8 +151,8 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
         private set
         {
             this.VerifyAccess();
-            base.SetPropertyField<int>(MediaResourcesSection.CurrentPageNumberProperty, value, ref this.m_nCurrentPageNumber);
-            base.RaisePropertyChanged(MediaResourcesSection.CurrentPageProperty);
+            base.SetPropertyField(CurrentPageNumberProperty, value, ref this.m_nCurrentPageNumber);
+            base.RaisePropertyChanged(CurrentPageProperty);
             // Asks WPF to re-evaluate CanExecute so the next and previous page commands enable or
             // disable for the new page.
             CommandManager.InvalidateRequerySuggested();
@@ -162,12 +162,12 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
     {
         get
         {
-            return this.m_collItems.IfNotNull<ReadOnlyCollection<MediaItemModel>, int>((ReadOnlyCollection<MediaItemModel> x) =>
+            return this.m_collItems.IfNotNull(x =>
             {
                 // Rounds up so a partial last page counts. Example: 97 items at 10 per page gives
                 // 10 pages. With a page size of zero this divides by zero and the double result is
                 // cast to int.
-                return (int)Math.Ceiling((double)x.Count / (double)this.m_nMaxMediaPerPage);
+                return (int)Math.Ceiling((double)x.Count / this.m_nMaxMediaPerPage);
             }, 0);
         }
     }
@@ -175,7 +175,7 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
     {
         get
         {
-            return this.m_collItems.IfNotNull<ReadOnlyCollection<MediaItemModel>, int>((ReadOnlyCollection<MediaItemModel> x) =>
+            return this.m_collItems.IfNotNull(x =>
             {
                 return x.Count;
             });
@@ -186,7 +186,7 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
         get
         {
             this.VerifyAccess();
-            return this.m_collItems.IfNotNull<ReadOnlyCollection<MediaItemModel>, bool>((ReadOnlyCollection<MediaItemModel> x) =>
+            return this.m_collItems.IfNotNull(x =>
             {
                 return x.Count > 0;
             }, false);
@@ -196,14 +196,14 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
     {
         get
         {
-            return new Behavior(new Action(this.GoToNextPage), new Func<bool>(this.CanGoToNextPage));
+            return new Behavior(this.GoToNextPage, this.CanGoToNextPage);
         }
     }
     public Behavior GoToPreviousPageBehavior
     {
         get
         {
-            return new Behavior(new Action(this.GoToPreviousPage), new Func<bool>(this.CanGoToPreviousPage));
+            return new Behavior(this.GoToPreviousPage, this.CanGoToPreviousPage);
         }
     }
     public override bool HasRequiredResources(ResourceManager resourceManager, LibraryCatalog libraryCatalog, ResourceLists resourceLists, HashSet<string> availableResourceTypes, IWorkState workState)
@@ -221,11 +221,7 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
         this.m_collItems = null;
         // TotalPages and TotalMedia are not raised here, even though both now read from the null
         // list.
-        base.RaisePropertyChanged(new string[]
-        {
-            MediaResourcesSection.CurrentPageProperty,
-            MediaResourcesSection.HasMediaProperty
-        });
+        base.RaisePropertyChanged(CurrentPageProperty, HasMediaProperty);
     }
     private bool CanGoToNextPage()
     {
@@ -253,74 +249,74 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
     }
     protected override IEnumerable<AsyncAction> OnStartWork()
     {
-        return MediaResourcesSection.DoWork(this);
+        return DoWork(this);
     }
     protected override IEnumerable<RichTextElement> ExportToRichTextCore(Size pageSize)
     {
-        List<RichTextElement> list = new List<RichTextElement>(GuideSectionExportUtility.CreateSectionHeading(this.Title, base.Subtitle));
+        List<RichTextElement> listElements = new List<RichTextElement>(GuideSectionExportUtility.CreateSectionHeading(this.Title, base.Subtitle));
         if (this.m_collItems != null)
         {
-            using (RichTextUtility.AddScopedElement(list, new RichTextTable()))
+            using (RichTextUtility.AddScopedElement(listElements, new RichTextTable()))
             {
-                int num = 0;
+                int nCell = 0;
                 using (IEnumerator<MediaItemModel> enumerator = (from mediaItemModel in this.m_collItems
                  where mediaItemModel.Reference != null && mediaItemModel.IsLoaded
                  select mediaItemModel).GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {
-                        MediaItemModel current = enumerator.Current;
+                        MediaItemModel item = enumerator.Current;
                         // Starts a new table row every c_nMaxExportTableColumns (5) exported
                         // images; the literal 5 here and in the checks below has to stay equal to
                         // that constant.
-                        if (num % 5 == 0)
+                        if (nCell % 5 == 0)
                         {
-                            list.Add(new RichTextTableRow
+                            listElements.Add(new RichTextTableRow
                             {
-                                KeepRowsTogether = new bool?(true)
+                                KeepRowsTogether = true
                             });
                         }
-                        using (RichTextUtility.AddScopedElement(list, new RichTextTableCell
+                        using (RichTextUtility.AddScopedElement(listElements, new RichTextTableCell
                         {
-                            TextAlignment = new RichTextAlignment?(RichTextAlignment.Center),
-                            Padding = new RichTextFrameThickness?(new RichTextFrameThickness(0.5, 0.5, 0.5, 0.5))
+                            TextAlignment = RichTextAlignment.Center,
+                            Padding = new RichTextFrameThickness(0.5, 0.5, 0.5, 0.5)
                         }))
                         {
-                            using (RichTextUtility.AddScopedElement(list, new RichTextParagraph()))
+                            using (RichTextUtility.AddScopedElement(listElements, new RichTextParagraph()))
                             {
-                                using (RichTextUtility.AddScopedElement(list, new RichTextResourceLink
+                                using (RichTextUtility.AddScopedElement(listElements, new RichTextResourceLink
                                 {
-                                    ResourceId = ((ResourceMediaReference)current.Reference).ResourceId,
-                                    Offset = new int?(((ResourceMediaReference)current.Reference).Offset)
+                                    ResourceId = ((ResourceMediaReference)item.Reference).ResourceId,
+                                    Offset = ((ResourceMediaReference)item.Reference).Offset
                                 }))
                                 {
-                                    list.Add(new RichTextBitmap
+                                    listElements.Add(new RichTextBitmap
                                     {
-                                        Bitmap = current.Item.Media.ScaleToUniformlyFitOrFill(MediaResourcesSection.s_constraint).CropCenter(250, 250),
-                                        Width = new double?(80.0),
-                                        Height = new double?(80.0)
+                                        Bitmap = item.Item.Media.ScaleToUniformlyFitOrFill(s_constraint).CropCenter(250, 250),
+                                        Width = 80.0,
+                                        Height = 80.0
                                     });
                                 }
                             }
                         }
                         // Closes the row after its fifth cell.
-                        if (num % 5 == 4)
+                        if (nCell % 5 == 4)
                         {
-                            list.Add(new RichTextEndElement());
+                            listElements.Add(new RichTextEndElement());
                         }
-                        num++;
+                        nCell++;
                     }
                 }
                 // Closes a last row that has fewer than five cells; when the count is a multiple
                 // of five, that row was already closed inside the loop.
-                if (num % 5 != 0)
+                if (nCell % 5 != 0)
                 {
-                    list.Add(new RichTextEndElement());
+                    listElements.Add(new RichTextEndElement());
                 }
             }
         }
-        list.AddRange(GuideSectionExportUtility.CreateNotesSection(base.Notes));
-        return list;
+        listElements.AddRange(GuideSectionExportUtility.CreateNotesSection(base.Notes));
+        return listElements;
     }
     /// <summary>
     /// Runs as an iterator of async steps: it finds people, places, things and concepts in the
@@ -338,9 +334,9 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                 LibraryIndex libraryIndex = section.LibraryIndex;
                 BibleReferenceGuideKey key = (BibleReferenceGuideKey)section.Key;
                 ResourceLists resourceLists = section.ResourceLists;
-                yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToThreadPool;
-                List<MediaReferenceInfo> list = new List<MediaReferenceInfo>();
-                Stopwatch stopwatch = Stopwatch.StartNew();
+                yield return AsyncActions.SwitchToThreadPool;
+                List<MediaReferenceInfo> listMedia = new List<MediaReferenceInfo>();
+                Stopwatch swResourceMedia = Stopwatch.StartNew();
                 PeopleResource peopleResource = resourceLists.OpenBiblicalPeople();
                 PlacesResource placesResource = resourceLists.OpenBiblicalPlaces();
                 ThingsResource thingsResource = resourceLists.OpenBiblicalThings();
@@ -351,14 +347,14 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                     personIds = peopleResource.FindPeople(new PersonQuery
                     {
                         Reference = key.Reference,
-                        MaxResults = new int?(2147483647)
-                    }, AsyncWorkItem.Current).Select(x => x.PersonId).ToList<string>().AsReadOnly();
+                        MaxResults = 2147483647
+                    }, AsyncWorkItem.Current).Select(x => x.PersonId).ToList().AsReadOnly();
                 }
                 else
                 {
                     personIds = new List<string>().AsReadOnly();
                 }
-                yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                yield return AsyncActions.AllowCancel;
                 ReadOnlyCollection<string> placeIds;
                 if (placesResource != null)
                 {
@@ -366,35 +362,35 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                     {
                         Reference = key.Reference,
                         WantOnlyIds = true
-                    }, AsyncWorkItem.Current).Select(x => x.PlaceId).ToList<string>().AsReadOnly();
+                    }, AsyncWorkItem.Current).Select(x => x.PlaceId).ToList().AsReadOnly();
                 }
                 else
                 {
                     placeIds = new List<string>().AsReadOnly();
                 }
-                yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                yield return AsyncActions.AllowCancel;
                 ReadOnlyCollection<string> realiaIds;
                 if (thingsResource != null)
                 {
                     realiaIds = thingsResource.FindRealia(new RealiaQuery
                     {
                         Reference = key.Reference
-                    }, AsyncWorkItem.Current).Select(x => x.RealiaId).ToList<string>().AsReadOnly();
+                    }, AsyncWorkItem.Current).Select(x => x.RealiaId).ToList().AsReadOnly();
                 }
                 else
                 {
                     realiaIds = new List<string>().AsReadOnly();
                 }
-                yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                yield return AsyncActions.AllowCancel;
                 ReadOnlyCollection<Concept> concepts;
                 if (lorvinixControlledVocabularyResource != null)
                 {
                     concepts = (from result in lorvinixControlledVocabularyResource.FindConcepts(new ConceptQuery
                     {
                         Reference = key.Reference,
-                        MaxResults = new int?(c_nMaxConcepts)
+                        MaxResults = c_nMaxConcepts
                     }, AsyncWorkItem.Current)
-                        select result.Concept).ToArray<Concept>().AsReadOnly<Concept>();
+                        select result.Concept).ToArray().AsReadOnly();
                 }
                 else
                 {
@@ -402,25 +398,19 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                 }
                 // Media tied directly to the passage; the boolean true marks this call apart from
                 // the per-concept calls, which pass false.
-                list.AddRange(BiblicalSectionsUtility.GetMedia(MediaSearchingUtility.GetMediaQuery(key.Reference), resourceManager, libraryCatalog, libraryIndex, personIds, placeIds, realiaIds, key.Reference, true, AsyncWorkItem.Current));
-                yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                listMedia.AddRange(BiblicalSectionsUtility.GetMedia(MediaSearchingUtility.GetMediaQuery(key.Reference), resourceManager, libraryCatalog, libraryIndex, personIds, placeIds, realiaIds, key.Reference, true, AsyncWorkItem.Current));
+                yield return AsyncActions.AllowCancel;
                 BibleKnowledgebaseDataType bibleKnowledgebase = CommonDataTypes.BibleKnowledgebase;
-                foreach (Concept current in concepts)
+                foreach (Concept concept in concepts)
                 {
-                    MediaResourcesSection.Log.Debug("Getting resource images for {0}", new object[]
-                    {
-                        ((SemanticDataObject)current).Id
-                    });
-                    Query mediaQuery = MediaSearchingUtility.GetMediaQuery(bibleKnowledgebase.CreateReference(((SemanticDataObject)current).Id));
-                    list.AddRange(BiblicalSectionsUtility.GetMedia(mediaQuery, resourceManager, libraryCatalog, libraryIndex, personIds, placeIds, realiaIds, key.Reference, false, AsyncWorkItem.Current));
-                    yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                    Log.Debug("Getting resource images for {0}", concept.Id);
+                    Query mediaQuery = MediaSearchingUtility.GetMediaQuery(bibleKnowledgebase.CreateReference(concept.Id));
+                    listMedia.AddRange(BiblicalSectionsUtility.GetMedia(mediaQuery, resourceManager, libraryCatalog, libraryIndex, personIds, placeIds, realiaIds, key.Reference, false, AsyncWorkItem.Current));
+                    yield return AsyncActions.AllowCancel;
                 }
-                stopwatch.Stop();
-                MediaResourcesSection.Log.Debug("swResourceMedia: {0}ms", new object[]
-                {
-                    stopwatch.ElapsedMilliseconds
-                });
-                Stopwatch stopwatch2 = Stopwatch.StartNew();
+                swResourceMedia.Stop();
+                Log.Debug("swResourceMedia: {0}ms", swResourceMedia.ElapsedMilliseconds);
+                Stopwatch swWaitForUsedMedia = Stopwatch.StartNew();
                 List<MediaReferenceInfo> mediaToLoad;
                 AsyncAction next;
                 using (LockedUsedMediaSet usedMedia = section.WaitForUsedMedia(usedMediaProvider, out next))
@@ -429,102 +419,85 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                     // it here holds this work until the used-media set is ready, and the lock is
                     // kept until the using block ends.
                     yield return next;
-                    stopwatch2.Stop();
-                    MediaResourcesSection.Log.Debug("swWaitForUsedMedia: {0}ms", new object[]
-                    {
-                        stopwatch2.ElapsedMilliseconds
-                    });
-                    yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                    swWaitForUsedMedia.Stop();
+                    Log.Debug("swWaitForUsedMedia: {0}ms", swWaitForUsedMedia.ElapsedMilliseconds);
+                    yield return AsyncActions.AllowCancel;
                     // Distinct by reference comes before the used-media filter and the rank sort,
                     // so a reference found both for the passage and for a concept counts once,
                     // keeping whichever entry DistinctBy meets first rather than the higher-ranked
                     // one.
-                    list = list.DistinctBy(info => info.Reference)
+                    listMedia = listMedia.DistinctBy(info => info.Reference)
                         .Where(info => !usedMedia.Contains(info.Reference))
                         .OrderByDescending(info => info.Rank)
-                        .ToList<MediaReferenceInfo>();
-                    mediaToLoad = list.Take(MediaResourcesSection.c_nMaxMedia).ToList<MediaReferenceInfo>();
-                    yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                        .ToList();
+                    mediaToLoad = listMedia.Take(c_nMaxMedia).ToList();
+                    yield return AsyncActions.AllowCancel;
                     // The chosen items are added to the shared used-media set while it is still
                     // locked, so other sections that wait for it skip these images. Only the
                     // c_nMaxMedia items actually shown are claimed, not the whole filtered list.
-                    usedMedia.AddRange(mediaToLoad.Select(info => info.Reference).ToList<MediaReference>());
+                    usedMedia.AddRange(mediaToLoad.Select(info => info.Reference).ToList());
                 }
-                Stopwatch stopwatch3 = Stopwatch.StartNew();
+                Stopwatch swLoadMedia = Stopwatch.StartNew();
                 // MediaItemModel instances and the section's properties are created and changed on
                 // the UI thread; the later thumbnail loading switches back to the pool and returns
                 // to the sync context only to update each model.
-                yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToSyncContext;
-                ReadOnlyCollection<MediaItemModel> readOnlyCollection = mediaToLoad.Select(x => new MediaItemModel(x.Reference, x.Rank, new MediaItemType[]
-                    {
-                        MediaItemType.ResourceMedia
-                    })).ToList<MediaItemModel>().AsReadOnly();
-                section.m_collItems = readOnlyCollection;
-                if (readOnlyCollection.Count > 0)
+                yield return AsyncActions.SwitchToSyncContext;
+                ReadOnlyCollection<MediaItemModel> collItems = mediaToLoad.Select(x => new MediaItemModel(x.Reference, x.Rank, MediaItemType.ResourceMedia)).ToList().AsReadOnly();
+                section.m_collItems = collItems;
+                if (collItems.Count > 0)
                 {
-                    section.RaisePropertyChanged(new string[]
-                        {
-                            MediaResourcesSection.TotalPagesProperty,
-                            MediaResourcesSection.HasMediaProperty
-                        });
+                    section.RaisePropertyChanged(TotalPagesProperty, HasMediaProperty);
                     // Set after TotalPages is raised so that command requery sees the new page
                     // count. When the list is empty the page number is left unchanged.
                     section.CurrentPageNumber = 1;
                 }
                 // HasContent goes false when nothing survives the filtering, even though
                 // m_collItems is then an empty list rather than null.
-                section.HasContent = (readOnlyCollection.Count > 0);
-                yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToThreadPool;
+                section.HasContent = (collItems.Count > 0);
+                yield return AsyncActions.SwitchToThreadPool;
                 int nModelIndex = 0;
-                foreach (MediaReferenceInfo current2 in mediaToLoad)
+                foreach (MediaReferenceInfo info in mediaToLoad)
                 {
-                    ResourceMediaReference resourceMediaReference = (ResourceMediaReference)current2.Reference;
+                    ResourceMediaReference resourceMediaReference = (ResourceMediaReference)info.Reference;
                     MediaItem item;
-                    using (LogUtility.TimedDebug(MediaResourcesSection.Log, "Loading resource image: ResourceId={0}, Name={1}", new object[]
-                        {
-                            resourceMediaReference.ResourceId,
-                            resourceMediaReference.MediaPath
-                        }))
+                    using (LogUtility.TimedDebug(Log, "Loading resource image: ResourceId={0}, Name={1}", resourceMediaReference.ResourceId, resourceMediaReference.MediaPath))
                     {
-                        item = BiblicalSectionsUtility.GetResourceMediaThumbnailItem(section.Dispatcher, resourceManager, current2, MediaResourcesSection.s_constraint, AsyncWorkItem.Current);
+                        item = BiblicalSectionsUtility.GetResourceMediaThumbnailItem(section.Dispatcher, resourceManager, info, s_constraint, AsyncWorkItem.Current);
                     }
                     if (item != null)
                     {
-                        yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToSyncContext;
+                        yield return AsyncActions.SwitchToSyncContext;
                         // Thumbnails load in the same order as mediaToLoad, which is also the
-                        // order of readOnlyCollection, so the model at the same index is the one
-                        // matching current2. When GetResourceMediaThumbnailItem returns null, that
+                        // order of collItems, so the model at the same index is the one
+                        // matching info. When GetResourceMediaThumbnailItem returns null, that
                         // model stays unloaded.
-                        MediaItemModel mediaItemModel = readOnlyCollection[nModelIndex];
+                        MediaItemModel mediaItemModel = collItems[nModelIndex];
                         mediaItemModel.SetMediaItem(item);
                         mediaItemModel.SetLoaded();
-                        yield return global::Sytato.Utility.Threading.AsyncActions.SwitchToThreadPool;
+                        yield return AsyncActions.SwitchToThreadPool;
                     }
                     nModelIndex++;
-                    yield return global::Sytato.Utility.Threading.AsyncActions.AllowCancel;
+                    yield return AsyncActions.AllowCancel;
                 }
-                stopwatch3.Stop();
-                MediaResourcesSection.Log.Debug("swLoadMedia: {0}ms", new object[]
-                {
-                    stopwatch3.ElapsedMilliseconds
-                });
+                swLoadMedia.Stop();
+                Log.Debug("swLoadMedia: {0}ms", swLoadMedia.ElapsedMilliseconds);
             }
         }
     }
     static MediaResourcesSection()
     {
-        MediaResourcesSection.MaxMediaPerPageProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.MaxMediaPerPage);
-        MediaResourcesSection.CurrentPageProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.CurrentPage);
-        MediaResourcesSection.CurrentPageNumberProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.CurrentPageNumber);
-        MediaResourcesSection.TotalPagesProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.TotalPages);
-        MediaResourcesSection.TotalMediaProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.TotalMedia);
-        MediaResourcesSection.HasMediaProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.HasMedia);
-        MediaResourcesSection.s_constraint = new BitmapSizeConstraint
+        MaxMediaPerPageProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.MaxMediaPerPage);
+        CurrentPageProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.CurrentPage);
+        CurrentPageNumberProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.CurrentPageNumber);
+        TotalPagesProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.TotalPages);
+        TotalMediaProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.TotalMedia);
+        HasMediaProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.HasMedia);
+        s_constraint = new BitmapSizeConstraint
         {
             Width = 250,
             Height = 250,
             Kind = BitmapSizeConstraintKind.Crop
         };
-        MediaResourcesSection.Log = LogManager.GetLogger("MediaResourcesSection");
+        Log = LogManager.GetLogger("MediaResourcesSection");
     }
 }}
