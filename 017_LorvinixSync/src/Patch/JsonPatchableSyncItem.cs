@@ -27,17 +27,17 @@ namespace Lorvinix.Sync.Patch {
 			if(Patch != null)
 				throw new InvalidOperationException("A patch cannot be created from a patch.");
 
-			TSyncItem item2 = item as TSyncItem;
+			TSyncItem oldItem = item as TSyncItem;
 			// The exact runtime type must match, not just TSyncItem. A subclass would serialize
 			// different properties.
-			if(item2 == null || item2.GetType() != GetType())
+			if(oldItem == null || oldItem.GetType() != GetType())
 				throw new ArgumentException("The item is the wrong type.");
-			if(item2.Patch != null)
+			if(oldItem.Patch != null)
 				throw new InvalidOperationException("A patch cannot be created from a patch.");
 
 			// Both sides are serialized with the same output settings and stripped the same way.
 			// The diff then covers only content, not identity or revision metadata.
-			JObject oldJson = (JObject) JsonUtility.ToJToken(item2, s_jsonOutputSettings);
+			JObject oldJson = (JObject) JsonUtility.ToJToken(oldItem, s_jsonOutputSettings);
 			PrepareJTokenForPatching(oldJson);
 			JObject newJson = (JObject) JsonUtility.ToJToken(this, s_jsonOutputSettings);
 			PrepareJTokenForPatching(newJson);
@@ -98,21 +98,21 @@ namespace Lorvinix.Sync.Patch {
 			if(Patch == null)
 				throw new InvalidOperationException("This item is not a patch.");
 
-			TSyncItem item2 = item as TSyncItem;
-			if(item2 == null || item2.GetType() != GetType())
+			TSyncItem baseItem = item as TSyncItem;
+			if(baseItem == null || baseItem.GetType() != GetType())
 				throw new ArgumentException("The item is the wrong type.");
-			if(item2.Patch != null)
+			if(baseItem.Patch != null)
 				throw new InvalidOperationException("A patch cannot be applied to a patch.");
 
 			var jsonPatch = JsonPatch.FromJArray(Patch.Operations);
-			var jToken = JsonUtility.ToJToken(item2, s_jsonOutputSettings);
+			var jToken = JsonUtility.ToJToken(baseItem, s_jsonOutputSettings);
 			PrepareJTokenForPatching(jToken);
 			// ApplyTo takes the token by ref because applying a patch can replace the root token.
 			jsonPatch.ApplyTo(ref jToken);
 
 			// The check runs before deserialization, so a mismatched base is rejected before any
 			// item is built.
-			VerifyPatchCheck(item2, jToken);
+			VerifyPatchCheck(baseItem, jToken);
 
 			// The identity and revision fields were stripped before patching, so they come from
 			// this patch item.
@@ -126,12 +126,12 @@ namespace Lorvinix.Sync.Patch {
 		}
 
 		protected virtual void VerifyPatchCheck(TSyncItem patchableItem, JToken patched) {
-			string str = PatchCheck;
-			if(str == null)
+			string storedCheck = PatchCheck;
+			if(storedCheck == null)
 				throw new JsonPatchException("The patch check is missing.");
-			var str2 = CreatePatchCheck(patched);
-			if(str != str2)
-				throw new SyncItemPatchException(StringUtility.FormatInvariant("The patch check is incorrect. '{0}' should be '{1}'", str, str2), patchableItem, this);
+			var computedCheck = CreatePatchCheck(patched);
+			if(storedCheck != computedCheck)
+				throw new SyncItemPatchException(StringUtility.FormatInvariant("The patch check is incorrect. '{0}' should be '{1}'", storedCheck, computedCheck), patchableItem, this);
 		}
 
 		public static string CreatePatchCheck(JToken token) {
