@@ -267,9 +267,8 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                     {
                         MediaItemModel item = enumerator.Current;
                         // Starts a new table row every c_nMaxExportTableColumns (5) exported
-                        // images; the literal 5 here and in the checks below has to stay equal to
-                        // that constant.
-                        if (nCell % 5 == 0)
+                        // images.
+                        if (nCell % c_nMaxExportTableColumns == 0)
                         {
                             listElements.Add(new RichTextTableRow
                             {
@@ -292,15 +291,15 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                                 {
                                     listElements.Add(new RichTextBitmap
                                     {
-                                        Bitmap = item.Item.Media.ScaleToUniformlyFitOrFill(s_constraint).CropCenter(250, 250),
-                                        Width = 80.0,
-                                        Height = 80.0
+                                        Bitmap = item.Item.Media.ScaleToUniformlyFitOrFill(s_constraint).CropCenter(c_nSizeAtPrintDpi, c_nSizeAtPrintDpi),
+                                        Width = c_nSize,
+                                        Height = c_nSize
                                     });
                                 }
                             }
                         }
                         // Closes the row after its fifth cell.
-                        if (nCell % 5 == 4)
+                        if (nCell % c_nMaxExportTableColumns == c_nMaxExportTableColumns - 1)
                         {
                             listElements.Add(new RichTextEndElement());
                         }
@@ -309,7 +308,7 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
                 }
                 // Closes a last row that has fewer than five cells; when the count is a multiple
                 // of five, that row was already closed inside the loop.
-                if (nCell % 5 != 0)
+                if (nCell % c_nMaxExportTableColumns != 0)
                 {
                     listElements.Add(new RichTextEndElement());
                 }
@@ -494,8 +493,8 @@ public sealed class MediaResourcesSection : MediaGuideSectionBase
         HasMediaProperty = ExpressionUtility.GetPropertyName((MediaResourcesSection x) => x.HasMedia);
         s_constraint = new BitmapSizeConstraint
         {
-            Width = 250,
-            Height = 250,
+            Width = c_nSizeAtPrintDpi,
+            Height = c_nSizeAtPrintDpi,
             Kind = BitmapSizeConstraintKind.Crop
         };
         Log = LogManager.GetLogger("MediaResourcesSection");
