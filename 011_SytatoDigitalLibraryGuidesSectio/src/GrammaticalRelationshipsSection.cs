@@ -598,9 +598,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             {
                 foreach (GrammaticalContextModel context in GrammaticalContexts)
                 {
-                    // The paragraph is opened and closed by hand here. The first
-                    // RichTextEndElement closes the paragraph, and the second closes the element
-                    // left after the table.
+                    // The paragraph is opened and closed by hand here; the table closes itself.
                     richTextElements.Add(new RichTextParagraph());
                     richTextElements.Add(new RichTextRun { FontBold = true, Text = Culture.Current.Format(OurResources.GrammaticalRelationshipsResults, context.Title, context.TotalCount) });
                     richTextElements.Add(new RichTextEndElement());
@@ -609,7 +607,6 @@ namespace Sytato.DigitalLibrary.Guides.Sections
                     {
                         richTextElements.AddRange(CreateRichTextTableFromHits(context.Hits));
                     }
-                    richTextElements.Add(new RichTextEndElement());
                 }
             }
             // Notes are appended in both modes, and also when neither list has been loaded.
