@@ -71,7 +71,7 @@ namespace Sytato.DigitalLibrary.Guides.Sections
 		{
 			get
 			{
-				return OurResources.GuidePanelPrepositionUsageSectionDescription;
+				return OurResources.GuidePanelParallelPassagesSectionDescription;
 			}
 		}
 

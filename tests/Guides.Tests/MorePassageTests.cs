@@ -43,6 +43,7 @@ namespace Guides.Tests
 
 			var section = GuideHost.Run(new ParallelPassagesSection(host.ResourceManager, host.LibraryCatalog, host.KeyLinkManager), new BibleReferenceGuideKey(s_john1_1));
 
+			Assert.Equal("Passages that tell of the same events.", section.Description);
 			var result = section.Results.Single();
 			Assert.Equal("HARM", result.ResourceId);
 			var passage = result.ParallelPassageSectionResults.Single();
