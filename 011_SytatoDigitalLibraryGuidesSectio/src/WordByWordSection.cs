@@ -1005,14 +1005,15 @@ namespace Sytato.DigitalLibrary.Guides.Sections
         /// <summary>
         /// The copy takes view settings only; resources, selection and verse state are rebuilt when
         /// the copy loads. The constructor defaults run first, and the initializer then overwrites
-        /// them through the setters in order, with their side effects.
+        /// them through the setters in order, with their side effects; the threshold goes before
+        /// ShowAllWords, which its setter would clear.
         /// </summary>
         protected override GuideSection OnCopy()
         {
             return new WordByWordSection(m_guideServices)
             {
-                ShowAllWords = ShowAllWords,
                 LemmaOccurrenceCountThreshold = LemmaOccurrenceCountThreshold,
+                ShowAllWords = ShowAllWords,
                 ShowAllPartsOfSpeech = ShowAllPartsOfSpeech,
                 ShowPartOfSpeechVerb = ShowPartOfSpeechVerb,
                 ShowPartOfSpeechNoun = ShowPartOfSpeechNoun,
@@ -1051,11 +1052,10 @@ namespace Sytato.DigitalLibrary.Guides.Sections
             {
                 // The explicit casts throw if an attribute is missing, so a settings element must
                 // carry all three of these attributes.
-                ShowAllWords = (bool)settingsElement.Attribute(ShowAllWordsProperty);
-                // Set before ShowAllWords is used in the view; the setter clears ShowAllWords when
-                // the value changes, so a saved "show all" can be lost here. Values of 0 or less
-                // are ignored.
+                // Set before ShowAllWords, because the setter clears ShowAllWords when the value
+                // changes. Values of 0 or less are ignored.
                 LemmaOccurrenceCountThreshold = (int)settingsElement.Attribute(LemmaOccurrenceCountThresholdProperty);
+                ShowAllWords = (bool)settingsElement.Attribute(ShowAllWordsProperty);
                 ShowAllPartsOfSpeech = (bool)settingsElement.Attribute(ShowAllPartsOfSpeechProperty);
                 // The resource id is only stored here; it is resolved against the available
                 // resources once DoWork has loaded them.

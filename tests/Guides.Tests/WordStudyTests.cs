@@ -60,7 +60,12 @@ namespace Guides.Tests
 			verse.OriginalWords[3].IsExpanded = true;
 			verse.OriginalWords[3].Notes = GuideHost.Text("the Word is Christ");
 			Assert.True(section.NeedsSaving);
-			var copy = GuideHost.Run((WordByWordSection) section.Copy(GuideSectionXmlOptions.None), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.InternalStorage));
+			section.LemmaOccurrenceCountThreshold = 10;
+			section.ShowAllWords = true;
+			Assert.True(((WordByWordSection) section.Copy(GuideSectionXmlOptions.None)).ShowAllWords);
+			var copy = GuideHost.Run(new WordByWordSection(new GuideServices(host)), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.InternalStorage));
+			Assert.Equal(new object[] { true, 10 }, new object[] { copy.ShowAllWords, copy.LemmaOccurrenceCountThreshold });
+			copy = GuideHost.Run((WordByWordSection) section.Copy(GuideSectionXmlOptions.None), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.InternalStorage));
 
 			var words = copy.VerseModels.Single().OriginalWords;
 			Assert.Equal(new[] { false, false, false, true }, words.Select(w => w.IsExpanded));
