@@ -63,9 +63,10 @@ namespace Guides.Tests
 			section.LemmaOccurrenceCountThreshold = 10;
 			section.ShowAllWords = true;
 			Assert.True(((WordByWordSection) section.Copy(GuideSectionXmlOptions.None)).ShowAllWords);
-			var copy = GuideHost.Run(new WordByWordSection(new GuideServices(host)), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.InternalStorage));
+			var saved = GuideHost.Save(section, GuideSectionXmlOptions.InternalStorage);
+			var copy = GuideHost.Run(new WordByWordSection(new GuideServices(host)), section.Key, saved);
 			Assert.Equal(new object[] { true, 10 }, new object[] { copy.ShowAllWords, copy.LemmaOccurrenceCountThreshold });
-			copy = GuideHost.Run((WordByWordSection) section.Copy(GuideSectionXmlOptions.None), section.Key, GuideHost.Save(section, GuideSectionXmlOptions.InternalStorage));
+			copy = GuideHost.Run((WordByWordSection) section.Copy(GuideSectionXmlOptions.None), section.Key, saved);
 
 			var words = copy.VerseModels.Single().OriginalWords;
 			Assert.Equal(new[] { false, false, false, true }, words.Select(w => w.IsExpanded));
